@@ -1,0 +1,23 @@
+using System;
+
+ /// <summary>
+ /// Inspector-edited anomaly settings for a zone; the shown code stores them without reading any
+ /// field.
+ /// </summary>
+ [Serializable]
+    public class Anomalies
+    {
+        public bool hasAnomalies;
+        public bool mixed;
+
+        public int maxPerZone;
+        public int probabilityPerZone;
+        public int probabilityStepPerZone;
+
+        public int minPerSeg;
+        public int maxPerSeg;
+        public int probabilityPerSeg;
+        public int probabilityStepPerSeg;
+        public int animRandomVicinity;
+        public int animPathVicinity;
+    }

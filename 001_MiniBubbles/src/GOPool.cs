@@ -1,0 +1,103 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+public class GOPool {
+
+	private List<GameObject> pool;
+	private List<bool> inUse;
+	private int preferredSize;
+
+	public GOPool() : this(65) {
+	}
+
+	public GOPool(int capacity) {
+		preferredSize = capacity;
+		pool = new List<GameObject>(capacity);
+		inUse = new List<bool>(capacity);
+	}
+
+	public GameObject GetGameObject(GameObject src, Vector3 position, Quaternion rotation) {
+		// The first free slot is reused. If none is free, the pool grows by one object that is
+		// marked in use.
+		for(int i = 0; i < pool.Count; i++) {
+			if(!inUse[i]) {
+				inUse[i] = true;
+				return RecycleGameObject(pool[i], position);
+			}
+		}
+
+		GameObject newItem = CreateObject(src, position, rotation);
+		pool.Add(newItem);
+		inUse.Add(true);
+		return RecycleGameObject(newItem, position);//Instantiated as in use
+	}
+
+	private GameObject CreateObject(GameObject src, Vector3 position, Quaternion rotation) {
+		return UnityEngine.Object.Instantiate(src, position, rotation) as GameObject;
+	}
+
+	private GameObject RecycleGameObject(GameObject obj, Vector3 position) {
+		// Reused objects may still carry scale, position and gold material from earlier use, so
+		// all are reset here.
+		obj.transform.localScale = Vector3.one;
+		obj.transform.position = position;
+		obj.SetActive (true);
+
+		//Restore default tile color
+		MeshRenderer mr = (MeshRenderer)obj.GetComponent<MeshRenderer>();
+		mr.material = ColorController.Instance.tileMaterial;
+
+		return obj;
+	}
+
+	public void FreeGameObject(Tile t) {
+		//Destroy attached object's boy as well
+		if(t.Rock != null) {
+			UnityEngine.Object.Destroy(t.Rock.gameObject);
+			t.Rock = null;
+		}
+
+		if(t.Star != null) {
+			UnityEngine.Object.Destroy(t.Star.gameObject);
+			t.Star = null;
+		}
+
+
+		if(t.Transform != null) {
+			GameObject obj = t.Transform.gameObject;
+			for(int i = 0; i < pool.Count; i++) {
+				// Compared by reference. An object not from this pool is destroyed rather than
+				// pooled.
+				if(object.ReferenceEquals(obj, pool[i])) {
+					obj.SetActive (false);					//Return to pool as not in use
+					inUse[i] = false;
+					return;
+				}
+			}
+			UnityEngine.Object.Destroy(obj);
+		}
+	}
+
+	/// <summary>Destroys all cashed GameObjects and empties queues.
+	/// </summary>
+	public void Cleanse(Transform parent, GameObject quadObj, bool prepareNew = true) {
+		for(int i = 0; i < pool.Count; i++) {
+			UnityEngine.Object.Destroy(pool[i]);
+		}
+		pool.Clear();
+		inUse.Clear();
+
+		if(prepareNew) {
+			Vector3 origin = Vector3.zero;
+	        for (int i = 0; i < preferredSize; i++) {
+				GameObject newItem = CreateObject(quadObj, origin, quadObj.transform.rotation);
+				newItem.transform.parent = parent;
+				// Pre-made objects start inactive and free, so later calls can take them up to
+				// preferredSize before growing.
+				newItem.SetActive(false);					//Return to pool as not in use
+				pool.Add(newItem);
+				inUse.Add(false);
+	        }
+		}
+	}
+}

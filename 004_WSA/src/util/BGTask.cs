@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Reflection;
+
+namespace WSA.util {
+  /**
+   * THis doi er BG task wif backups for cross-platform file stuff
+   *  
+   */
+  public class BGTask {
+    private readonly string path;
+    private static MethodInfo replaceMethod;
+
+    public BGTask( string p, string name ) {
+      this.path = p + name;
+      if(replaceMethod == null) {
+        replaceMethod = typeof(File).GetMethod( "Replace", new Type[]{typeof(string), typeof(string), typeof(string), typeof(bool)} );
+        if( replaceMethod != null && !File.Exists( path ) ) {
+          File.Create(path).Dispose();
+        }   
+      }
+    }
+
+    public static void Run( Action a ) {
+      new Thread( delegate() {
+        a();
+      } ).Start();
+    }
+
+    public string readFileData() {
+      using( FileStream fs = new FileStream( path, FileMode.Open ) ) {
+        using( BinaryReader br = new BinaryReader( fs ) ) {
+          return br.ReadString();
+        }
+      }
+    }
+
+    public void saveFileData( uint v, string stringData) {
+      string tpath = path + "_tmp_" + v;
+      File.Delete( tpath );
+
+      using( FileStream fs = new FileStream( tpath, FileMode.OpenOrCreate ) ) {
+        using( BinaryWriter bw = new BinaryWriter( fs ) ) {
+          bw.Write( stringData );
+        }
+      }
+
+      if(replaceMethod != null) {
+        string backupPath = tpath + "_b";
+
+        try {
+          replaceMethod.Invoke( null, new object[]{tpath, path, backupPath, true} );
+        } catch(Exception) {}
+        finally {
+          File.Delete( backupPath );
+        }
+      } else {
+        try {
+          File.Delete( path );
+          File.Move( tpath, path );
+        } catch(Exception) {}
+        finally {
+          File.Delete( tpath );
+        }
+      }
+    }
+  }
+}
