@@ -16,9 +16,9 @@ namespace WSA.util {
       this.path = p + name;
       if(replaceMethod == null) {
         replaceMethod = typeof(File).GetMethod( "Replace", new Type[]{typeof(string), typeof(string), typeof(string), typeof(bool)} );
-        if( replaceMethod != null && !File.Exists( path ) ) {
-          File.Create(path).Dispose();
-        }   
+      }
+      if( replaceMethod != null && !File.Exists( path ) ) {
+        File.Create(path).Dispose();
       }
     }
 
