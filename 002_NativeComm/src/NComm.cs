@@ -9,6 +9,13 @@ namespace NativeComm {
 	public abstract class NComm : NCommInterface {
 		public enum Platform { iOS, Android, OSX, WSA, Other }
 
+		public enum AVAILABLE_COMPONENTS { NC_GAME_LIB = COMP_GAME_LIB, NC_STORE = COMP_STORE, NC_SOCIAL = COMP_SOCIAL, NC_MISC = COMP_MISC, NC_ADS = COMP_ADS }
+
+		/// <summary>
+		/// The login status that GameLib hands to its login callback.
+		/// </summary>
+		public enum GAMES_SERVICES_LOGIN_STATUS { LOGGED_IN = BaseComp.OK, NOT_LOGGED_IN = GameLib.LOGIN_NO }
+
 		public const int COMP_GAME_LIB = 1;
 		public const int COMP_STORE = 2;
 		public const int COMP_SOCIAL = 3;

@@ -19,6 +19,11 @@ namespace NativeComm.components {
 			OTHER
 		}
 
+		/// <summary>
+		/// Game services asked for at login.
+		/// </summary>
+		public enum GAMES_SERVICES_TYPE { LEADERBOARD = 1 }
+
 		// --- Other consts ---
 
 		/// <summary>

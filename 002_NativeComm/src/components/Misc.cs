@@ -29,6 +29,11 @@ namespace NativeComm.components {
 		/// </summary>
 		public const int PLATFORM_VARIANT_APPWORLD = 3;
 
+		/// <summary>
+		/// Store variants of the Android build, as the platform variant reply's arg1 gives them.
+		/// </summary>
+		public enum GooglePlayVariant { GOOGLE_PLAY = 0, YANDEX, SLIDEME }
+
 		// ---------------------- Command ids ------------------------
 
 		/// <summary>
