@@ -33,5 +33,9 @@ public class UtilTests {
     Assert.Equal("first", new BGTask(dir, "data").readFileData());
     new BGTask(dir, "data").saveFileData(2, "second");
     Assert.Equal("second", new BGTask(dir, "data").readFileData());
+    BGTask task = new BGTask(dir, "data");
+    task.saveFileData(4, "newer");
+    task.saveFileData(3, "older");
+    Assert.Equal("newer", task.readFileData());
   }
 }

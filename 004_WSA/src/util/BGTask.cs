@@ -36,7 +36,16 @@ namespace WSA.util {
       }
     }
 
+    private uint savedVersion;
+
+    // Commits run on their own threads: one write at a time, and an older version never
+    // replaces a newer one.
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     public void saveFileData( uint v, string stringData) {
+      if( v < savedVersion ) {
+        return;
+      }
+      savedVersion = v;
       string tpath = path + "_tmp_" + v;
       File.Delete( tpath );
 
