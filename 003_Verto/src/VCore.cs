@@ -95,7 +95,7 @@ namespace Verto {
         /// the achievements manager read from it.
         /// </summary>
         private VCore() {
-            if (base.getPlatform() == NativeComm.NComm.Platform.WIN8) {
+            if (base.getPlatform() == NativeComm.NComm.Platform.WSA) {
                 inappBase = "com.gallenia.vertox.stars_";
             }
             else {
@@ -104,18 +104,15 @@ namespace Verto {
             // The last argument is the star amount credited on purchase, later read back as
             // userData; 0x640 is 1600 and 0xbb8 is 3000.
             consumables = new NativeComm.components.store.StoreProductRequestInfo[] { new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_200, 200), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_700, 700), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_1600, 0x640), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_3000, 0xbb8) };
-            AchievementsDataBase achievementsData = (base.getPlatform() == NativeComm.NComm.Platform.IOS) || (base.getPlatform() == NativeComm.NComm.Platform.WIN8) ? new AchievementsDataiOS() : new AchievementsDataBase();
+            AchievementsDataBase achievementsData = (base.getPlatform() == NativeComm.NComm.Platform.iOS) || (base.getPlatform() == NativeComm.NComm.Platform.WSA) ? new AchievementsDataiOS() : new AchievementsDataBase();
             this.publicStorage = new NativeComm.storage.Storage("pstor");
             this.rand = new NativeComm.rand.MersenneTwister();
             this.storage = base.getEncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY");
             this.bestScore = this.storage.get("bscore", 0);
-            // Ads default to on except on WIN8 and on WP8 when not running on a phone; a stored
+            // Ads default to on except on WSA; a stored
             // "ads" value overrides the default.
             bool defaultAds = true;
-            if (base.getPlatform() == NativeComm.NComm.Platform.WIN8) {
-                defaultAds = false;
-            }
-            else if ((base.getPlatform() == NativeComm.NComm.Platform.WP8) && !NativeComm.WSA.isRunningOnPhone()) {
+            if (base.getPlatform() == NativeComm.NComm.Platform.WSA) {
                 defaultAds = false;
             }
             this.hasAds = this.storage.get("ads", defaultAds);
@@ -135,20 +132,14 @@ namespace Verto {
         }
 
         /// <summary>
-        /// Only WIN8, and WP8 off a phone, require saving state at game over, and never in
+        /// Only WSA requires saving state at game over, and never in
         /// multiplayer.
         /// </summary>
         public bool mustSaveStateOnGameOver() {
             if (!this.inMultiplayer) {
                 switch (base.getPlatform()) {
-                    case NativeComm.NComm.Platform.WIN8:
+                    case NativeComm.NComm.Platform.WSA:
                         return true;
-
-                    case NativeComm.NComm.Platform.WP8:
-                        if (!NativeComm.WSA.isRunningOnPhone()) {
-                            return true;
-                        }
-                        break;
                     default: break;
                 }
             }
@@ -162,12 +153,10 @@ namespace Verto {
 
         public bool hasGameServices() {
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.IOS:
-                case NativeComm.NComm.Platform.ANDROID:
-                case NativeComm.NComm.Platform.WIN8:
-                case NativeComm.NComm.Platform.KINDLE_FIRE:
+                case NativeComm.NComm.Platform.iOS:
+                case NativeComm.NComm.Platform.Android:
+                case NativeComm.NComm.Platform.WSA:
                     return true;
-                case NativeComm.NComm.Platform.WP8:
                 default: break;
             }
             return false;
@@ -175,12 +164,10 @@ namespace Verto {
 
         public bool hasMoreGames() {
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.IOS:
-                case NativeComm.NComm.Platform.ANDROID:
-                case NativeComm.NComm.Platform.WP8:
-                case NativeComm.NComm.Platform.KINDLE_FIRE:
+                case NativeComm.NComm.Platform.iOS:
+                case NativeComm.NComm.Platform.Android:
                     return true;
-                case NativeComm.NComm.Platform.WIN8:
+                case NativeComm.NComm.Platform.WSA:
                 default: break;
             }
             return false;
@@ -228,7 +215,7 @@ namespace Verto {
         }
 
         public bool mustShowGamesLoginButton() {
-            return ((base.getPlatform() == NativeComm.NComm.Platform.ANDROID) && (base.getGamesVariant() == 1));
+            return ((base.getPlatform() == NativeComm.NComm.Platform.Android) && (base.getGamesVariant() == 1));
         }
 
         public void setGamesLoginStatusCB(Action<bool> cb) {
@@ -302,7 +289,7 @@ namespace Verto {
                 }
             }
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.WIN8:
+                case NativeComm.NComm.Platform.WSA:
                     x = 300;
                     y = 300;
                     xl = 0;
@@ -339,7 +326,7 @@ namespace Verto {
         }
 
         public NativeComm.storage.Storage getPublicStorage() {
-            return this.storage;
+            return this.publicStorage;
         }
 
         public int getGiftStars() {
@@ -371,7 +358,7 @@ namespace Verto {
 
         private string getLeaderboardId() {
             NativeComm.NComm.Platform platform = base.getPlatform();
-            if ((platform == NativeComm.NComm.Platform.IOS) || (platform == NativeComm.NComm.Platform.WIN8)) {
+            if ((platform == NativeComm.NComm.Platform.iOS) || (platform == NativeComm.NComm.Platform.WSA)) {
                 return "grp.Cosmoboard";
             }
             return "LEADERBOARD_ID_MAIN";
@@ -379,7 +366,7 @@ namespace Verto {
 
         private string getMiniGameLeaderboardId() {
             NativeComm.NComm.Platform platform = base.getPlatform();
-            if ((platform == NativeComm.NComm.Platform.IOS) || (platform == NativeComm.NComm.Platform.WIN8)) {
+            if ((platform == NativeComm.NComm.Platform.iOS) || (platform == NativeComm.NComm.Platform.WSA)) {
                 return "grp.MiniGame";
             }
             return "LEADERBOARD_ID_MINIGAME";
@@ -465,7 +452,7 @@ namespace Verto {
         /// the start is fresh, in multiplayer, or when the achievements manager asks for it.
         /// Interstitials are only preloaded on fresh starts.
         /// </summary>
-        public void onGameStart(bool isMulti) {
+        public void onGameStart(bool isMulti = false) {
             if (this.gameStarted) {
                 throw new Exception("Game already started");
             }
@@ -675,7 +662,7 @@ namespace Verto {
             this.giftStars = this.rand.Next(30, 70);
         }
 
-        public void saveGameState(string gameState, bool died) {
+        public void saveGameState(string gameState = null, bool died = false) {
             if (!this.inMultiplayer) {
                 this.saveGameState(gameState, died, true);
             }
@@ -829,7 +816,7 @@ namespace Verto {
             if (status) {
                 this.checkAchievements();
             }
-            else if (((base.getPlatform() == NativeComm.NComm.Platform.ANDROID) && (base.getGamesVariant() == 1)) && !this.storage.get<bool>("inilog", false)) {
+            else if (((base.getPlatform() == NativeComm.NComm.Platform.Android) && (base.getGamesVariant() == 1)) && !this.storage.get<bool>("inilog", false)) {
                 this.storage.set("inilog", true);
                 this.storage.commit();
                 base.getGameLib().authenticateUser();

@@ -239,6 +239,8 @@ public class NativeCommTests {
     Assert.True(st.get("b", false));
     Assert.Equal("x", st.get("s", (object) null));
     Assert.Equal(9, st.get("none", 9));
+    Assert.Equal(5, st.get<int>("i", 0));
+    Assert.Equal("x", st.get<string>("s", null));
   }
 
   [Fact]

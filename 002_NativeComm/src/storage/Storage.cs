@@ -33,6 +33,15 @@ namespace NativeComm.storage {
 			return def;
 		}
 
+		// * Get an item as T - numbers parsed from JSON are converted to T
+		public T get<T>(string key, T def) {
+			object o = get(key, (object) def);
+			if (o == null || o is T) {
+				return (T)o;
+			}
+			return (T)Convert.ChangeType(o, typeof(T));
+		}
+
 		// Can convert to short and int
 		public int get(string key, int def) {
 			// Numbers parsed from JSON come back as long, while values set directly stay int. A
