@@ -257,6 +257,10 @@ namespace Verto {
         /// Next(0, 4) yields 0 to 3.
         /// </summary>
         public void share(bool inSettings) {
+            // A platform without a store (Other) has no market info to share.
+            if (this.getMarketInfo() == null) {
+                return;
+            }
             string toShare;
             int x;
             int y;

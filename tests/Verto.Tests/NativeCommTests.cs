@@ -62,6 +62,20 @@ public class NativeCommTests {
   }
 
   [Fact]
+  public void AndroidSendsThroughTheJavaClassAndWSAThroughItsStub() {
+    Func<string, NComm> make = n => (NComm) Activator.CreateInstance(typeof(NComm).Assembly.GetType("NativeComm." + n), true);
+    NComm android = make("Android");
+    ((Misc) android.getComponent(4)).showToast("hi");
+    var java = (AndroidJavaClass) android.GetType().GetField("aNative", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(android);
+    Assert.Equal("com.gallenia.anative.ANative", java.className);
+    Assert.Equal("onMessage", java.calls[0][0]);
+    Assert.Equal(new object[] { 4, 5, 0, 0, 0, "{\"t\":\"hi\"}" }, (object[]) java.calls[0][1]);
+    NComm wsa = make("WSA");
+    ((Ads) wsa.getComponent(5)).showAds();
+    wsa.onUpdate();
+  }
+
+  [Fact]
   public void JsonMessageReachesTheComponentAndItsRequestCallbackOnce() {
     var rec = new RecComm();
     var bh = new GameObject("bh").AddComponent<CoreNativeBehaviour>();

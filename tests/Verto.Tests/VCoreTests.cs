@@ -253,6 +253,14 @@ public class VCoreTests {
   }
 
   [Fact]
+  public void ShareWithoutAStoreDoesNothing() {
+    VCore c = Fresh();
+    int r = NC.LastReq(Lib);
+    c.share(true);
+    Assert.Equal(r, NC.LastReq(Lib));
+  }
+
+  [Fact]
   public void MersenneTwisterNextStaysInItsRange() {
     var r = new MersenneTwister();
     var seen = new SortedSet<int>();
