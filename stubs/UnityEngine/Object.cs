@@ -1,8 +1,7 @@
-// Stand-in for the game engine (UnityEngine): objects, game objects and components.
-// It renders nothing; it keeps the objects and calls the scripts' messages.
+// Stand-in for the game engine (UnityEngine): the base Object with the engine's null semantics,
+// Instantiate, Destroy and the object queries, and ScriptableObject.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine {
   [Flags]
@@ -11,9 +10,15 @@ namespace UnityEngine {
   public class Object {
     internal static readonly List<Object> all = new List<Object>();
     internal bool destroyed;
+    string objName = "";
 
-    public string name;
     public HideFlags hideFlags;
+
+    // A component's name is its game object's name.
+    public string name {
+      get { Component c = this as Component; return c != null && c.gameObject != null ? c.gameObject.name : objName; }
+      set { Component c = this as Component; if (c != null && c.gameObject != null) { c.gameObject.name = value; } else { objName = value; } }
+    }
 
     public Object() {
       all.Add(this);
@@ -44,71 +49,95 @@ namespace UnityEngine {
       return base.GetHashCode();
     }
 
+    public override string ToString() {
+      return name + " (" + GetType().FullName + ")";
+    }
+
+    public int GetInstanceID() {
+      return base.GetHashCode();
+    }
+
+    static bool Found(Object o, Type t) {
+      if (!o || !t.IsInstanceOfType(o)) {
+        return false;
+      }
+      Component c = o as Component;
+      return c == null ? !(o is GameObject) || ((GameObject) o).activeInHierarchy : c.gameObject.activeInHierarchy;
+    }
+
     public static Object FindObjectOfType(Type t) {
       foreach (Object o in all) {
-        if (o && t.IsInstanceOfType(o) && (!(o is Component) || ((Component) o).gameObject.activeInHierarchy)) {
+        if (Found(o, t)) {
           return o;
         }
       }
       return null;
     }
 
+    public static T FindObjectOfType<T>() where T : Object {
+      return (T) FindObjectOfType(typeof(T));
+    }
+
+    public static Object[] FindObjectsOfType(Type t) {
+      return all.FindAll(o => Found(o, t)).ToArray();
+    }
+
+    public static T[] FindObjectsOfType<T>() where T : Object {
+      return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T) o);
+    }
+
     public static void DontDestroyOnLoad(Object o) {
     }
-  }
 
-  public class Component : Object {
-    public GameObject gameObject { get; internal set; }
-
-    public Transform transform {
-      get { return gameObject.transform; }
-    }
-  }
-
-  public class Behaviour : Component {
-    public bool enabled = true;
-  }
-
-  public class MonoBehaviour : Behaviour {
-    internal void SendToSelf(string message) {
-      MethodInfo m = GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-      if (m != null) {
-        m.Invoke(this, null);
+    // Destroy happens at the end of the frame, or once the delay has passed.
+    public static void Destroy(Object o, float t = 0) {
+      if (o) {
+        Engine.ScheduleDestroy(o, t);
       }
     }
-  }
 
-  public class Transform : Component {
-  }
-
-  public class GameObject : Object {
-    internal readonly List<Component> components = new List<Component>();
-    public bool activeSelf { get; private set; }
-
-    public GameObject(string name) {
-      this.name = name;
-      activeSelf = true;
-      AddComponent<Transform>();
-    }
-
-    public bool activeInHierarchy {
-      get { return activeSelf && !destroyed; }
-    }
-
-    public Transform transform {
-      get { return (Transform) components[0]; }
-    }
-
-    public T AddComponent<T>() where T : Component, new() {
-      T c = new T();
-      c.gameObject = this;
-      components.Add(c);
-      MonoBehaviour mb = c as MonoBehaviour;
-      if (mb != null && activeInHierarchy) {
-        mb.SendToSelf("Awake");
-        mb.SendToSelf("OnEnable");
+    public static void DestroyImmediate(Object o) {
+      if (o) {
+        Engine.DestroyNow(o);
       }
-      return c;
+    }
+
+    public static Object Instantiate(Object original) {
+      return Cloner.Clone(original, null);
+    }
+
+    public static T Instantiate<T>(T original) where T : Object {
+      return (T) Cloner.Clone(original, null);
+    }
+
+    public static T Instantiate<T>(T original, Transform parent) where T : Object {
+      return Instantiate(original, parent, false);
+    }
+
+    public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object {
+      return (T) Cloner.Clone(original, t => t.SetParent(parent, worldPositionStays));
+    }
+
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
+      return (T) Cloner.Clone(original, t => { t.position = position; t.rotation = rotation; });
+    }
+
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
+      return (T) Cloner.Clone(original, t => { t.SetParent(parent, false); t.position = position; t.rotation = rotation; });
+    }
+  }
+
+  public class ScriptableObject : Object {
+    public static ScriptableObject CreateInstance(Type t) {
+      ScriptableObject o = (ScriptableObject) Activator.CreateInstance(t);
+      o.name = "";
+      Engine.Send(o, "Awake");
+      Engine.Send(o, "OnEnable");
+      return o;
+    }
+
+    public static T CreateInstance<T>() where T : ScriptableObject {
+      return (T) CreateInstance(typeof(T));
     }
   }
 }

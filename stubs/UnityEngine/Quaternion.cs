@@ -1,0 +1,163 @@
+// Stand-in for the game engine (UnityEngine): Quaternion with the engine's conventions
+// (Euler angles in degrees applied z, then x, then y).
+using System;
+
+namespace UnityEngine {
+  public struct Quaternion {
+    public float x, y, z, w;
+
+    public Quaternion(float x, float y, float z, float w) {
+      this.x = x;
+      this.y = y;
+      this.z = z;
+      this.w = w;
+    }
+
+    public static Quaternion identity { get { return new Quaternion(0, 0, 0, 1); } }
+
+    public static Quaternion operator *(Quaternion a, Quaternion b) {
+      return new Quaternion(
+        a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+        a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,
+        a.w * b.z + a.z * b.w + a.x * b.y - a.y * b.x,
+        a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+    }
+
+    public static Vector3 operator *(Quaternion q, Vector3 v) {
+      Vector3 u = new Vector3(q.x, q.y, q.z);
+      Vector3 t = 2 * Vector3.Cross(u, v);
+      return v + q.w * t + Vector3.Cross(u, t);
+    }
+
+    public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
+    public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
+    public override bool Equals(object o) { return o is Quaternion && this == (Quaternion) o; }
+    public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
+    public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
+
+    public static float Dot(Quaternion a, Quaternion b) {
+      return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+    }
+
+    public static Quaternion AngleAxis(float angle, Vector3 axis) {
+      Vector3 n = axis.normalized;
+      double h = angle * Mathf.Deg2Rad / 2;
+      float s = (float) Math.Sin(h);
+      return new Quaternion(n.x * s, n.y * s, n.z * s, (float) Math.Cos(h));
+    }
+
+    public static Quaternion Euler(float x, float y, float z) {
+      return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
+    }
+
+    public static Quaternion Euler(Vector3 e) {
+      return Euler(e.x, e.y, e.z);
+    }
+
+    public Vector3 eulerAngles {
+      get {
+        float m12 = 2 * (y * z - w * x), m02 = 2 * (x * z + w * y), m22 = 1 - 2 * (x * x + y * y);
+        float m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z);
+        float m20 = 2 * (x * z - w * y), m00 = 1 - 2 * (y * y + z * z);
+        double ax = Math.Asin(Mathf.Clamp(-m12, -1, 1)), ay, az;
+        if (Math.Abs(m12) < 0.99999f) {
+          ay = Math.Atan2(m02, m22);
+          az = Math.Atan2(m10, m11);
+        } else {
+          ay = Math.Atan2(-m20, m00);
+          az = 0;
+        }
+        return new Vector3(Deg(ax), Deg(ay), Deg(az));
+      }
+      set { this = Euler(value); }
+    }
+
+    static float Deg(double r) {
+      float d = (float) (r * Mathf.Rad2Deg) % 360;
+      return d < 0 ? d + 360 : d;
+    }
+
+    public static Quaternion Inverse(Quaternion q) {
+      float n = Dot(q, q);
+      return n < 1e-12f ? identity : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+    }
+
+    public static float Angle(Quaternion a, Quaternion b) {
+      float d = Math.Min(Math.Abs(Dot(a, b)), 1);
+      return d > 0.999999f ? 0 : (float) Math.Acos(d) * 2 * Mathf.Rad2Deg;
+    }
+
+    static Quaternion Normalize(Quaternion q) {
+      float n = (float) Math.Sqrt(Dot(q, q));
+      return n < 1e-12f ? identity : new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+    }
+
+    public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
+      return LerpUnclamped(a, b, Mathf.Clamp01(t));
+    }
+
+    public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t) {
+      float s = Dot(a, b) < 0 ? -1 : 1;
+      return Normalize(new Quaternion(a.x + (s * b.x - a.x) * t, a.y + (s * b.y - a.y) * t, a.z + (s * b.z - a.z) * t, a.w + (s * b.w - a.w) * t));
+    }
+
+    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) {
+      t = Mathf.Clamp01(t);
+      float d = Dot(a, b), s = 1;
+      if (d < 0) {
+        d = -d;
+        s = -1;
+      }
+      if (d > 0.9995f) {
+        return LerpUnclamped(a, b, t);
+      }
+      double th = Math.Acos(d), sn = Math.Sin(th);
+      float ka = (float) (Math.Sin((1 - t) * th) / sn), kb = (float) (Math.Sin(t * th) / sn) * s;
+      return new Quaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb);
+    }
+
+    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
+      float angle = Angle(from, to);
+      return angle == 0 ? to : Slerp(from, to, Math.Min(1, maxDegreesDelta / angle));
+    }
+
+    public static Quaternion LookRotation(Vector3 forward) {
+      return LookRotation(forward, Vector3.up);
+    }
+
+    public static Quaternion LookRotation(Vector3 forward, Vector3 up) {
+      Vector3 f = forward.normalized;
+      if (f == Vector3.zero) {
+        return identity;
+      }
+      Vector3 r = Vector3.Cross(up, f).normalized;
+      if (r == Vector3.zero) {
+        r = Vector3.Cross(Vector3.forward, f).normalized;
+      }
+      Vector3 u = Vector3.Cross(f, r);
+      float m00 = r.x, m01 = u.x, m02 = f.x, m10 = r.y, m11 = u.y, m12 = f.y, m20 = r.z, m21 = u.z, m22 = f.z;
+      float tr = m00 + m11 + m22;
+      if (tr > 0) {
+        float s = (float) Math.Sqrt(tr + 1) * 2;
+        return new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, s / 4);
+      } else if (m00 > m11 && m00 > m22) {
+        float s = (float) Math.Sqrt(1 + m00 - m11 - m22) * 2;
+        return new Quaternion(s / 4, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
+      } else if (m11 > m22) {
+        float s = (float) Math.Sqrt(1 + m11 - m00 - m22) * 2;
+        return new Quaternion((m01 + m10) / s, s / 4, (m12 + m21) / s, (m02 - m20) / s);
+      }
+      float s2 = (float) Math.Sqrt(1 + m22 - m00 - m11) * 2;
+      return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, s2 / 4, (m10 - m01) / s2);
+    }
+
+    public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
+      Vector3 axis = Vector3.Cross(from, to);
+      float angle = Vector3.Angle(from, to);
+      if (axis.sqrMagnitude < 1e-12f) {
+        axis = Math.Abs(from.x) < 0.9f ? Vector3.Cross(from, Vector3.right) : Vector3.Cross(from, Vector3.up);
+      }
+      return AngleAxis(angle, axis);
+    }
+  }
+}
