@@ -201,12 +201,12 @@ namespace MiniBubbles
         /// </summary>
         /// <param name="bubble">The <see cref="Bubble"/> to translate.</param>
         /// <param name="targetPosition">The target position.</param>
-        /// <param name="imediate">The translation speed of the animation is determined by the distance to the target.
-        /// If imediate is true, the <see cref="Bubble"/> jumps directly to the target position without an animation.</param>
+        /// <param name="instant">The translation speed of the animation is determined by the distance to the target.
+        /// If instant is true, the <see cref="Bubble"/> jumps directly to the target position without an animation.</param>
         /// <returns>The duration of the translation animation.</returns>
-        public float TranslateBubble(Bubble bubble, Vector3 targetPosition, bool imediate = false)
+        public float TranslateBubble(Bubble bubble, Vector3 targetPosition, bool instant = false)
         {
-            float translationAnimLength = Translate(bubble.transform, targetPosition, imediate);
+            float translationAnimLength = Translate(bubble.transform, targetPosition, instant);
             // Runs separately from the translation, so IsMoving clears after the estimated time,
             // not when the transform actually arrives.
             StartCoroutine(UpdateBubbleMovingStateRoutine(bubble, translationAnimLength));
