@@ -108,7 +108,11 @@ namespace UnityEngine {
       info.stateName = next;
       if (runtimeAnimatorController != null) {
         foreach (StateMachineBehaviour b in runtimeAnimatorController.behaviours.ToArray()) {
-          b.OnStateEnter(this, info, 0);
+          try {
+            b.OnStateEnter(this, info, 0);
+          } catch (System.Exception e) {
+            Debug.LogException(e);
+          }
         }
       }
     }

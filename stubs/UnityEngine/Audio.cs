@@ -25,6 +25,12 @@ namespace UnityEngine {
     public Audio.AudioMixerGroup outputAudioMixerGroup;
     double start = -1, end = double.MaxValue;
 
+    void OnEnable() {
+      if (playOnAwake && clip != null) {
+        Play();
+      }
+    }
+
     // Seconds into the clip: from the start of play, wrapping when it loops.
     public float time {
       get {
