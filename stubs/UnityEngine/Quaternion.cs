@@ -74,7 +74,7 @@ namespace UnityEngine {
 
     static float Deg(double r) {
       float d = (float) (r * Mathf.Rad2Deg) % 360;
-      return d < 0 ? d + 360 : d;
+      return d < 0 ? d + 360 : d + 0f;
     }
 
     public static Quaternion Inverse(Quaternion q) {
