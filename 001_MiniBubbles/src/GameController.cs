@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Verto;
-using InputHelper;
+using static InputHelper;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using NativeComm.storage;
@@ -199,6 +199,16 @@ public class GameController : MonoBehaviour {
 				return item;
 		}
 		return null;
+    }
+
+    public PlayerController player { get { return GetPlayer(); } }
+
+    /// <summary>
+    /// The place of player 0's shown skin among its skins.
+    /// </summary>
+    public int PlayerIndex {
+        get { return player != null ? player.skinPrefabs.FindIndex(t => t.gameObject.activeSelf) : -1; }
+        set { if (player != null) player.ActivateSkinPrefab(value); }
     }
 
     public int GetPlayersCount() {

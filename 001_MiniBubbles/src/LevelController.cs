@@ -323,10 +323,10 @@ public class LevelController : MonoBehaviour {
 		execAfter ();
 	}
 
-	public void ShowTile (Tile tile, SegmentFlow segment, int tileIdx, float timeOffset, Action execAfter, bool rockDelay = false) {
+	public void ShowTile (Tile tile, SegmentFlow segment = null, int tileIdx = 0, float postDelay = 0f, Action del = null, bool rockDelay = false) {
 		if (tile != null && tile.Transform != null) {
 			//JP-220
-			StartCoroutine (ShowRocksByTile (tile, segment, tileIdx, timeOffset, execAfter, rockDelay));
+			StartCoroutine (ShowRocksByTile (tile, segment, tileIdx, postDelay, del, rockDelay));
 		}
 	}
 
@@ -575,7 +575,7 @@ public class LevelController : MonoBehaviour {
 		}
 	}
 
-	public void DidActivateTile (Tile current, Tile previous) {
+	public void DidActivateTile (Tile current, Tile previous = null) {
 		if (previous != null) {
 			//darken path
 			StartCoroutine (SetTileHighlightAnimated (previous, 0.0f, 0.468f));

@@ -307,6 +307,12 @@ public class PlayerController : MonoBehaviour
         }
     }
     
+    public void ActivateSkinPrefab(int index)
+    {
+        if (index >= 0 && index < skinPrefabs.Count)
+            ActivateSkinByName(skinPrefabs[index].name);
+    }
+
     public void OnEnterAlternativePath(Tile[] path)
     {
     }

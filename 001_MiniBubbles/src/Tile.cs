@@ -235,7 +235,7 @@ public class Tile
 		SetPlayerDirection(player, directionVector);
 	}
 
-	public void RecalculateState(Tile previousTile)
+	public void RecalculateState(Tile previousTile = null)
 	{
 		// Puts the tile back at truePosition before rebuilding the area, because the area is
 		// measured from the current transform position.
@@ -613,7 +613,7 @@ public class Tile
 	/// Checks pos against every place this tile occupies or will pass through: true position,
 	/// current offset position and the via point while one is pending.
 	/// </summary>
-	public bool CheckOffsetPosIntersect(Vector3 pos, int type, bool checkTruePosition, bool allowTouch = true)
+	public bool CheckOffsetPosIntersect(Vector3 pos, int type, bool checkTruePosition = false, bool allowTouch = true)
 	{
 		bool hasIsectWithCorner = false, b = false;
 
