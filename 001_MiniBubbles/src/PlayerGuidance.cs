@@ -66,6 +66,16 @@ public class PlayerGuidance {
 		get { return current != null ? current.GetTile (position) : null; }
 	}
 
+	private Tile NextTile {
+		get {
+			Tile next = current != null ? current.GetTile (position + 1) : null;
+			if (next == null && current != null && current.Next != null) {
+				next = current.Next.GetTile (0);
+			}
+			return next;
+		}
+	}
+
 	/// <summary>
 	/// Destroys the old tiles, then builds the chain from the plan's start, places the player on
 	/// its first tile and shows the tiles, animated or at once.
@@ -213,12 +223,13 @@ public class PlayerGuidance {
 	}
 
 	/// <summary>
-	/// Turns at a corner once the player has passed the tile's centre, if it has not turned there
-	/// yet.
+	/// Turns on the tile where the path turns (Utils.IsTurn with the next tile) once the player
+	/// has passed the tile's centre, if it has not turned there yet.
 	/// </summary>
 	public bool TryAutoPlayTurn () {
 		Tile t = CurrentTile;
-		if (t != null && player != null && t.Direction != t.Destination
+		Tile next = NextTile;
+		if (t != null && next != null && player != null && Utils.IsTurn (t, next)
 			&& player.CurrentDirection != t.Destination && t.CanAutoTurn (player)) {
 			autoTurned = t.ChangeDirection (player);
 			return autoTurned;
@@ -259,11 +270,7 @@ public class PlayerGuidance {
 			}
 			return;
 		}
-		Tile next = current.GetTile (position + 1);
-		if (next == null && current.Next != null) {
-			next = current.Next.GetTile (0);
-		}
-		position = current.PrepareSaveMe (position, next, f);
+		position = current.PrepareSaveMe (position, NextTile, f);
 		if (player != null) {
 			current.PlacePlayerOnTile (position, player);
 			player.AlignCamera ();

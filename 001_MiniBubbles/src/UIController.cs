@@ -323,6 +323,32 @@ public class UIController : MonoBehaviour
     }
 
 	/// <summary>
+	/// Renders the main camera, with its effect T on and the canvas drawn through the camera, into
+	/// fxTexture; the effect and the canvas mode are then put back.
+	/// </summary>
+	public RenderTexture GetFXSnapshot<T>() where T : MonoBehaviour
+	{
+		Camera cam = Camera.main;
+		if (fxTexture == null || fxTexture.width != Screen.width || fxTexture.height != Screen.height) {
+			fxTexture = new RenderTexture(Screen.width, Screen.height, 24);
+		}
+		T fx = cam.GetComponent<T>();
+		bool fxEnabled = fx != null && fx.enabled;
+		if (fx != null) {
+			fx.enabled = true;
+		}
+		bool useCameraOrig = ToggleCanvasRenderMode(true);
+		cam.targetTexture = fxTexture;
+		cam.Render();
+		cam.targetTexture = null;
+		ToggleCanvasRenderMode(useCameraOrig);
+		if (fx != null) {
+			fx.enabled = fxEnabled;
+		}
+		return fxTexture;
+	}
+
+	/// <summary>
 	/// Returns whether the canvas was in camera mode before the switch, so a caller can restore the
 	/// old mode.
 	/// </summary>
