@@ -6,45 +6,52 @@ namespace Example {
     // A screen: "visible" true enters "Active", false enters "Inactive", where ScreenAnimHelper
     // turns the screen off.
     public static RuntimeAnimatorController Screen() {
-      RuntimeAnimatorController c = new RuntimeAnimatorController("Screen");
-      c.AddState("Inactive", new ScreenAnimHelper());
-      c.AddState("Active");
-      c.OnBool("visible", true, "Active");
-      c.OnBool("visible", false, "Inactive");
+      RuntimeAnimatorController c = Controller("Screen", "Start");
+      c.AddTransition("visible", true, "Active");
+      c.AddTransition("visible", false, "Inactive");
+      c.AddStateMachineBehaviour<ScreenAnimHelper>();
       return c;
     }
 
-    // The game-over buttons come in when "visible" is set.
+    // The game-over buttons come in when "visible" is set; their clip made them interactable.
     public static RuntimeAnimatorController Buttons() {
-      RuntimeAnimatorController c = new RuntimeAnimatorController("Buttons");
-      c.AddState("Hidden");
-      c.AddState("Shown");
-      c.OnBool("visible", true, "Shown");
-      c.OnBool("visible", false, "Hidden");
+      RuntimeAnimatorController c = Controller("Buttons", "Hidden");
+      c.AddTransition("visible", true, "Shown");
+      c.AddStateMachineBehaviour<ButtonsShown>();
       return c;
     }
 
+    // In place of the buttons' clip, which animated their canvas group.
+    public class ButtonsShown : StateMachineBehaviour {
+      public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
+        if (stateInfo.IsName("Shown")) {
+          animator.GetComponent<CanvasGroup>().interactable = true;
+        }
+      }
+    }
+
+    // The gift button plays "Idle" and "Gift Anim" by name.
     public static RuntimeAnimatorController Gift() {
-      RuntimeAnimatorController c = new RuntimeAnimatorController("Gift");
-      c.AddState("Idle");
-      c.AddState("Gift Anim");
-      return c;
+      return Controller("Gift", "Idle");
     }
 
     public static RuntimeAnimatorController Star() {
-      RuntimeAnimatorController c = new RuntimeAnimatorController("Star");
-      c.AddState("Idle");
-      c.AddState("Star Pickup");
-      c.OnTrigger("Picked", "Star Pickup");
+      RuntimeAnimatorController c = Controller("Star", "Idle");
+      c.AddTransition("Picked", true, "Star Pickup");
       return c;
     }
 
     public static RuntimeAnimatorController Bubble() {
-      RuntimeAnimatorController c = new RuntimeAnimatorController("Bubble");
-      c.AddState("Idle");
-      c.AddState("Moving");
-      c.OnBool("isMoving", true, "Moving");
-      c.OnBool("isMoving", false, "Idle");
+      RuntimeAnimatorController c = Controller("Bubble", "Idle");
+      c.AddTransition("isMoving", true, "Moving");
+      c.AddTransition("isMoving", false, "Idle");
+      return c;
+    }
+
+    static RuntimeAnimatorController Controller(string name, string defaultState) {
+      RuntimeAnimatorController c = new RuntimeAnimatorController();
+      c.name = name;
+      c.defaultState = defaultState;
       return c;
     }
   }

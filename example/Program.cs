@@ -62,10 +62,14 @@ namespace Example {
     static bool Run(string[] w) {
       switch (w[0]) {
         case "wait":
-          EngineHost.Advance(Float(w, 1));
+          if (Float(w, 1) > 0) {
+            EngineHost.Advance(Float(w, 1));
+          }
           return true;
         case "tap":
+          // As the engine sees a touch: the touch, the mouse it simulates, and Fire1.
           EngineHost.SetTouch(TouchPhase.Began, new Vector2(Screen.width / 2f, Screen.height / 2f));
+          EngineHost.SetMouseDown(0);
           EngineHost.SetButton("Fire1");
           EngineHost.Step(1);
           return true;
@@ -117,33 +121,28 @@ namespace Example {
       EngineHost.Step(1);
     }
 
-    // Clicks the active, interactable button of that name, the current screen's first. The mouse
-    // is released over it in that frame, as when the pointer clicks.
+    // Clicks the active, interactable button of that name, the current screen's first: the
+    // pointer is pressed and released over it in the next frame.
     static void Click(string name) {
       Button b = FindButton(name);
       if (b == null) {
         throw new ArgumentException("click: no active, interactable button named " + name);
       }
-      EngineHost.SetMouseUp(0);
-      EngineHost.Step(1);
-      if (b && b.gameObject.activeInHierarchy) {
-        Invoke(b);
-      }
+      Click(b.gameObject);
     }
 
-    static void Invoke(Button b) {
-      try {
-        b.onClick.Invoke();
-      } catch (Exception e) {
-        Console.Error.WriteLine(e.InnerException ?? e);
-      }
+    static void Click(GameObject target) {
+      EngineHost.SetClick(target);
+      EngineHost.SetMouseDown(0);
+      EngineHost.SetMouseUp(0);
+      EngineHost.Step(1);
     }
 
     static Button FindButton(string name) {
       Button found = null;
       UIScreen current = CurrentScreen();
       foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>()) {
-        if (b.name != name || !b.gameObject.activeInHierarchy || !b.interactable) {
+        if (b.name != name || !b.IsActive() || !b.IsInteractable()) {
           continue;
         }
         if (current != null && b.transform.IsChildOf(current.transform)) {
@@ -162,14 +161,11 @@ namespace Example {
       if (grid == null || !grid.gameObject.activeInHierarchy || !grid.IsCellInRange(row, column)) {
         throw new ArgumentException("bubble: no bubble grid, or no cell at " + row + " " + column);
       }
-      CanvasGroup g = grid.GetComponent<CanvasGroup>();
       MiniBubbles.Bubble bubble = grid.GetBubble(row, column);
-      if ((g != null && !g.interactable) || bubble == null || !bubble.ButtonComponent.interactable) {
+      if (bubble == null || !bubble.ButtonComponent.IsActive() || !bubble.ButtonComponent.IsInteractable()) {
         throw new ArgumentException("bubble: the bubble at " + row + " " + column + " takes no click now");
       }
-      EngineHost.SetMouseUp(0);
-      EngineHost.Step(1);
-      Invoke(bubble.ButtonComponent);
+      Click(bubble.gameObject);
     }
 
     static UIScreen CurrentScreen() {
@@ -240,7 +236,8 @@ namespace Example {
       Console.WriteLine("  orientation " + scene.mainCamera.screenOrientation + " (" + Screen.width + "x" + Screen.height + ")");
     }
 
-    // In place of the missing renderer: the player's tile and the next ten tiles of its path.
+    // In place of the missing renderer: the player's tile and the next ten tiles of its path. A
+    // corner is a tile where the path turns, so a tap there turns the player.
     static void Look() {
       PlayerGuidance pg = LevelController.Instance != null ? LevelController.Instance.GetPlayer(0) : null;
       if (pg == null || pg.Player == null || pg.OldestSegment == null) {
@@ -269,7 +266,7 @@ namespace Example {
       for (int i = Math.Max(at, 0); i < path.Count && i <= at + 10; i++) {
         Tile t = path[i];
         Console.WriteLine("  " + (i == at ? "player " : "tile+" + (i - at) + " ") + Pos(t.TruePosition)
-          + (t.Direction != t.Destination ? " corner" : "") + (t.HasStar ? " star" : ""));
+          + (i + 1 < path.Count && Utils.IsTurn(t, path[i + 1]) ? " corner" : "") + (t.HasStar ? " star" : ""));
       }
     }
   }

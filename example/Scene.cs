@@ -95,11 +95,12 @@ namespace Example {
 
       GameObject music = Child("MusicController", go.transform);
       MusicController mc = Add<MusicController>(music);
-      mc.mixer = new AudioMixer("Music", "Master");
+      mc.mixer = new AudioMixer { name = "Music" };
       mc.musicClips = new[] { Clip("Loop Intro"), Clip("Loop A"), Clip("Loop B"), Clip("Loop C") };
-      mc.snapshots.menuSnap = new AudioMixerSnapshot("Menu");
-      mc.snapshots.inGameSnap = new AudioMixerSnapshot("InGame");
-      mc.snapshots.gameOverSnap = new AudioMixerSnapshot("GameOver");
+      mc.snapshots.mixer = mc.mixer;
+      mc.snapshots.menuSnap = new AudioMixerSnapshot { name = "Menu" };
+      mc.snapshots.inGameSnap = new AudioMixerSnapshot { name = "InGame" };
+      mc.snapshots.gameOverSnap = new AudioMixerSnapshot { name = "GameOver" };
       mc.loopType = MusicController.QLoopType.Straight;
       game.musicController = mc;
 
