@@ -126,6 +126,11 @@ namespace Example {
     static void Click(string name) {
       Button b = FindButton(name);
       if (b == null) {
+        // A screen just shown builds some buttons in its first frame.
+        EngineHost.Step(1);
+        b = FindButton(name);
+      }
+      if (b == null) {
         throw new ArgumentException("click: no active, interactable button named " + name);
       }
       Click(b.gameObject);
@@ -142,7 +147,7 @@ namespace Example {
       Button found = null;
       UIScreen current = CurrentScreen();
       foreach (Button b in UnityEngine.Object.FindObjectsOfType<Button>()) {
-        if (b.name != name || !b.IsActive() || !b.IsInteractable()) {
+        if ((b.name != name && b.name != name + "(Clone)") || !b.IsActive() || !b.IsInteractable()) {
           continue;
         }
         if (current != null && b.transform.IsChildOf(current.transform)) {
@@ -227,8 +232,12 @@ namespace Example {
         foreach (Text t in screen.GetComponentsInChildren<Text>()) {
           Console.WriteLine("  label " + t.name + " " + Quote(t.text));
         }
-        foreach (Button b in screen.GetComponentsInChildren<Button>()) {
-          Console.WriteLine("  button " + b.name + (b.interactable ? "" : " (not interactable)"));
+        // Buttons of one name in a row (the bubbles) are shown once, with their count.
+        Button[] buttons = screen.GetComponentsInChildren<Button>();
+        for (int i = 0, n; i < buttons.Length; i += n) {
+          for (n = 1; i + n < buttons.Length && buttons[i + n].name == buttons[i].name; n++) {
+          }
+          Console.WriteLine("  button " + buttons[i].name + (n > 1 ? " x" + n : "") + (buttons[i].IsInteractable() ? "" : " (not interactable)"));
         }
       }
       GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;

@@ -506,7 +506,7 @@ namespace Example {
       CreditsHelper ch = Add<CreditsHelper>(s);
       GameObject content = UI("Content", s.transform);
       ch.contentWrapper = content.GetComponent<RectTransform>();
-      ch.contentWrapper.anchoredPosition = new Vector2(0f, -2400f);
+      ch.contentWrapper.anchoredPosition = new Vector2(0f, -1600f);
       Label("CreditsText", content.transform, "CREDITS");
       ch.versionLabel = Label("Version", content.transform, "");
 
