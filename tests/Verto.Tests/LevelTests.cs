@@ -94,7 +94,7 @@ public class LevelTests
 			level = lc.AddComponent<LevelController>();
 			level.quadX_3D = tile;
 			level.stars = new[] { Add("star").transform };
-			level.rocks = new[] { Add("rock").transform };
+			level.rocks = new[] { Add("rock0").transform, Add("rock1").transform, Add("rock2").transform };
 			level.rockPSs = new ParticleSystem[0];
 			level.levelDesign = Design(0, 0);
 			lc.SetActive(true);
@@ -116,6 +116,9 @@ public class LevelTests
 
 		public void Dispose()
 		{
+			runner.enabled = false;
+			player.Pause();
+			EngineHost.Advance(0.5f);
 			level.DetachPlayer(0);
 			UnityEngine.Object.Destroy(root);
 			EngineHost.Step();
