@@ -16,7 +16,8 @@ namespace Example {
     public static int Main(string[] args) {
       CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
       CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-      string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Verto");
+      string user = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+      string data = Path.Combine(user != "" ? user : Path.GetTempPath(), "Verto");
       for (int i = 0; i < args.Length; i++) {
         if (args[i] == "--data" && i + 1 < args.Length) {
           data = args[++i];
@@ -242,7 +243,8 @@ namespace Example {
       }
       GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
       Console.WriteLine("  selected " + (selected != null ? selected.name : "none"));
-      Console.WriteLine("  orientation " + scene.mainCamera.screenOrientation + " (" + Screen.width + "x" + Screen.height + ")");
+      Console.WriteLine("  orientation " + scene.mainCamera.screenOrientation + " (" + Screen.width + "x" + Screen.height
+        + ", camera size " + scene.mainCamera.mainCamera.orthographicSize.ToString("0.00", CultureInfo.InvariantCulture) + ")");
     }
 
     // In place of the missing renderer: the player's tile and the next ten tiles of its path. A
