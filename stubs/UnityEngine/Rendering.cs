@@ -38,8 +38,15 @@ namespace UnityEngine {
   }
 
   public class Shader : Object {
+    static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+
+    // One shader for each name, as the engine's shaders are assets.
     public static Shader Find(string name) {
-      return new Shader { name = name };
+      Shader s;
+      if (!shaders.TryGetValue(name, out s)) {
+        shaders[name] = s = new Shader { name = name };
+      }
+      return s;
     }
   }
 
