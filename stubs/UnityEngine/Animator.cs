@@ -31,10 +31,6 @@ namespace UnityEngine {
   public struct AnimatorStateInfo {
     internal string stateName;
 
-    public int shortNameHash {
-      get { return Animator.StringToHash(stateName); }
-    }
-
     public bool IsName(string name) {
       return name == stateName;
     }
@@ -43,9 +39,6 @@ namespace UnityEngine {
   public abstract class StateMachineBehaviour : ScriptableObject {
     public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
     }
-
-    public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
-    }
   }
 
   public class Animator : Behaviour {
@@ -53,7 +46,6 @@ namespace UnityEngine {
     [System.NonSerialized] Dictionary<string, object> parameters = new Dictionary<string, object>();
     [System.NonSerialized] HashSet<string> triggers = new HashSet<string>();
     public RuntimeAnimatorController runtimeAnimatorController;
-    public float speed = 1;
     [System.NonSerialized] string state;
 
     public static int StringToHash(string name) {
@@ -73,39 +65,16 @@ namespace UnityEngine {
 
     public void SetBool(string name, bool value) { parameters[name] = value; }
     public void SetBool(int id, bool value) { SetBool(Name(id), value); }
-    public void SetFloat(string name, float value) { parameters[name] = value; }
-    public void SetFloat(int id, float value) { SetFloat(Name(id), value); }
-    public void SetInteger(string name, int value) { parameters[name] = value; }
-    public void SetInteger(int id, int value) { SetInteger(Name(id), value); }
     public void SetTrigger(string name) { triggers.Add(name); }
     public void SetTrigger(int id) { SetTrigger(Name(id)); }
-    public void ResetTrigger(string name) { triggers.Remove(name); }
-    public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool) v; }
-    public bool GetBool(int id) { return GetBool(Name(id)); }
-    public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) ? (float) v : 0; }
-    public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int) v : 0; }
-
-    public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
-      return new AnimatorStateInfo { stateName = state };
-    }
-
-    public T GetBehaviour<T>() where T : StateMachineBehaviour {
-      return runtimeAnimatorController == null ? null : (T) runtimeAnimatorController.behaviours.Find(b => b is T);
-    }
 
     public void Play(string stateName, int layer = -1, float normalizedTime = 0) {
       Enter(stateName);
     }
 
     void Enter(string next) {
-      AnimatorStateInfo info = new AnimatorStateInfo { stateName = state };
-      if (runtimeAnimatorController != null && state != null) {
-        foreach (StateMachineBehaviour b in runtimeAnimatorController.behaviours.ToArray()) {
-          b.OnStateExit(this, info, 0);
-        }
-      }
       state = next;
-      info.stateName = next;
+      AnimatorStateInfo info = new AnimatorStateInfo { stateName = next };
       if (runtimeAnimatorController != null) {
         foreach (StateMachineBehaviour b in runtimeAnimatorController.behaviours.ToArray()) {
           try {

@@ -15,40 +15,20 @@ namespace UnityEngine {
     public static DeviceType deviceType { get; internal set; } = DeviceType.Desktop;
   }
 
-  public enum LogType { Error, Assert, Warning, Log, Exception }
-
   public static class Application {
     public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
     public static string persistentDataPath { get; internal set; } = System.IO.Path.GetTempPath();
     public static int targetFrameRate = -1;
-    public static bool isPlaying = true;
-    public static string version = "1.0";
-
-    public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-    public static event LogCallback logMessageReceived;
 
     public static void Quit() {
       EngineHost.QuitRequested = true;
     }
-
-    public static void OpenURL(string url) {
-    }
-
-    internal static void Log(string condition, string stackTrace, LogType type) {
-      if (logMessageReceived != null) {
-        logMessageReceived(condition, stackTrace, type);
-      } else {
-        Console.Error.WriteLine(type + ": " + condition + (type == LogType.Exception ? "\n" + stackTrace : ""));
-      }
-    }
   }
 
+  // The engine's log: the standard error stream.
   public static class Debug {
-    public static void Log(object message) { Application.Log("" + message, "", LogType.Log); }
-    public static void LogWarning(object message) { Application.Log("" + message, "", LogType.Warning); }
-    public static void LogError(object message) { Application.Log("" + message, "", LogType.Error); }
-    public static void LogException(Exception e) { Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception); }
+    public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+    public static void LogException(Exception e) { Console.Error.WriteLine(e); }
   }
 
   public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
@@ -59,7 +39,7 @@ namespace UnityEngine {
   }
 
   public struct Resolution {
-    public int width, height, refreshRate;
+    public int width, height;
   }
 
   public static class Screen {
@@ -76,16 +56,8 @@ namespace UnityEngine {
       set { requested = value; }
     }
 
-    public static Resolution currentResolution {
-      get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
-    }
-
     public static Resolution[] resolutions {
-      get { return new[] { currentResolution }; }
-    }
-
-    public static float dpi {
-      get { return 160; }
+      get { return new[] { new Resolution { width = width, height = height } }; }
     }
 
     public static void SetResolution(int w, int h, bool full) {
@@ -100,9 +72,7 @@ namespace UnityEngine {
   [AttributeUsage(AttributeTargets.Field)]
   public class HideInInspector : Attribute { }
   public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-  public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
   public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-  public class TextAreaAttribute : Attribute { }
   public class CreateAssetMenuAttribute : Attribute { public string fileName, menuName; public int order; }
 
   /// Plain stand-in for the device's Java side: it takes static calls and answers nothing.
@@ -154,19 +124,18 @@ namespace UnityEngine {
     public static bool QuitRequested { get; internal set; }
 
     // Input for the next frame only: a key or mouse button pressed or released, a button of the
-    // input manager, an axis, a touch, the mouse position, and a click on a UI object (in place
-    // of the renderer's raycast, the host names the object under the pointer).
+    // input manager, an axis, a touch, and a click on a UI object (in place of the renderer's
+    // raycast, the host names the object under the pointer).
     public static void SetKey(KeyCode key) { Input.next.down.Add(key); }
     public static void SetKeyUp(KeyCode key) { Input.next.up.Add(key); }
     public static void SetMouseDown(int button) { SetKey(KeyCode.Mouse0 + button); }
     public static void SetMouseUp(int button) { SetKeyUp(KeyCode.Mouse0 + button); }
     public static void SetButton(string name) { Input.next.buttons.Add(name); }
     public static void SetAxis(string name, float value) { Input.next.axes[name] = value; }
-    public static void SetMousePosition(Vector3 position) { Input.mousePosition = position; }
     public static void SetClick(GameObject target) { Input.next.clicks.Add(target); }
 
     public static void SetTouch(TouchPhase phase, Vector2 position) {
-      Input.next.touches.Add(new Touch { fingerId = Input.next.touches.Count, phase = phase, position = position, tapCount = 1 });
+      Input.next.touches.Add(new Touch { phase = phase, position = position });
     }
 
     // The message that the engine sends to every active script when the application is paused

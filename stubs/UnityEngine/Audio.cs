@@ -21,7 +21,7 @@ namespace UnityEngine {
   public class AudioSource : Behaviour {
     public AudioClip clip;
     public bool mute, loop, playOnAwake = true, bypassEffects;
-    public float volume = 1, pitch = 1, spatialBlend;
+    public float spatialBlend;
     public Audio.AudioMixerGroup outputAudioMixerGroup;
     double start = -1, end = double.MaxValue;
 
@@ -64,21 +64,6 @@ namespace UnityEngine {
     public void SetScheduledEndTime(double time) {
       end = time;
     }
-
-    public void Stop() {
-      start = -1;
-    }
-
-    public void Pause() {
-    }
-
-    public void PlayOneShot(AudioClip clip, float volumeScale = 1) {
-    }
-  }
-
-  public class AudioListener : Behaviour {
-    public static float volume = 1;
-    public static bool pause;
   }
 }
 
@@ -87,12 +72,9 @@ namespace UnityEngine.Audio {
   }
 
   public class AudioMixerSnapshot : Object {
-    public void TransitionTo(float timeToReach) {
-    }
   }
 
   public class AudioMixer : Object {
-    readonly System.Collections.Generic.Dictionary<string, float> values = new System.Collections.Generic.Dictionary<string, float>();
     public AudioMixerGroup[] groups = { new AudioMixerGroup { name = "Master" } };
 
     public AudioMixerGroup[] FindMatchingGroups(string subPath) {
@@ -100,12 +82,7 @@ namespace UnityEngine.Audio {
     }
 
     public bool SetFloat(string name, float value) {
-      values[name] = value;
       return true;
-    }
-
-    public bool GetFloat(string name, out float value) {
-      return values.TryGetValue(name, out value);
     }
 
     public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach) {

@@ -11,9 +11,6 @@ namespace UnityEngine {
     public static float time { get; internal set; }
     public static float deltaTime { get; internal set; } = 1f / 60;
     public static float unscaledDeltaTime { get { return deltaTime; } }
-    public static float unscaledTime { get { return time; } }
-    public static float fixedDeltaTime { get { return deltaTime; } }
-    public static float realtimeSinceStartup { get { return time; } }
     public static int frameCount { get; internal set; }
   }
 

@@ -19,19 +19,13 @@ namespace UnityEngine.EventSystems {
   public class BaseEventData {
     public BaseEventData(EventSystem eventSystem) {
     }
-
-    public GameObject selectedObject {
-      get { return EventSystem.current ? EventSystem.current.currentSelectedGameObject : null; }
-    }
   }
 
   public class PointerEventData : BaseEventData {
     public enum InputButton { Left, Right, Middle }
 
     public InputButton button;
-    public Vector2 position;
     public GameObject pointerPress;
-    public int clickCount = 1;
 
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) {
     }
@@ -39,7 +33,6 @@ namespace UnityEngine.EventSystems {
 
   public class AxisEventData : BaseEventData {
     public MoveDirection moveDir;
-    public Vector2 moveVector;
 
     public AxisEventData(EventSystem eventSystem) : base(eventSystem) {
     }
@@ -63,8 +56,6 @@ namespace UnityEngine.EventSystems {
     [SerializeField] GameObject m_FirstSelected;
     GameObject selected;
     bool selecting;
-
-    public bool sendNavigationEvents = true;
 
     public static EventSystem current {
       get { return systems.Count > 0 ? systems[0] : null; }
@@ -123,10 +114,6 @@ namespace UnityEngine.EventSystems {
       }
     }
 
-    public bool IsPointerOverGameObject() {
-      return false;
-    }
-
     // Calls the handlers on the object's active components; an exception is logged.
     internal static bool Execute<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler {
       if (go == null || !go.activeInHierarchy) {
@@ -168,7 +155,7 @@ namespace UnityEngine.EventSystems {
         if (!target || !target.activeInHierarchy) {
           continue;
         }
-        PointerEventData e = new PointerEventData(es) { position = Input.mousePosition };
+        PointerEventData e = new PointerEventData(es);
         GameObject down = Handler<IPointerDownHandler>(target) ?? Handler<IPointerClickHandler>(target);
         e.pointerPress = down;
         Execute<IPointerDownHandler>(down, h => h.OnPointerDown(e));
@@ -178,15 +165,15 @@ namespace UnityEngine.EventSystems {
         Execute<IPointerUpHandler>(down, h => h.OnPointerUp(e));
         Execute<IPointerClickHandler>(down, h => h.OnPointerClick(e));
       }
-      if (es == null || !es.sendNavigationEvents || es.selected == null) {
+      if (es == null || es.selected == null) {
         return;
       }
       if (Input.GetButtonDown("Submit")) {
         Execute<ISubmitHandler>(es.selected, h => h.OnSubmit(new BaseEventData(es)));
       }
-      Vector2 move = new Vector2(Input.GetAxisRaw("Horizontal"), Input.GetAxisRaw("Vertical"));
+      Vector2 move = new Vector2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical"));
       if (move != Vector2.zero) {
-        AxisEventData a = new AxisEventData(es) { moveVector = move };
+        AxisEventData a = new AxisEventData(es);
         a.moveDir = Math.Abs(move.x) > Math.Abs(move.y) ? (move.x > 0 ? MoveDirection.Right : MoveDirection.Left) : (move.y > 0 ? MoveDirection.Up : MoveDirection.Down);
         Execute<IMoveHandler>(es.selected, h => h.OnMove(a));
       }

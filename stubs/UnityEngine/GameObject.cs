@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-  public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
   public class GameObject : Object {
     internal readonly List<Component> components = new List<Component>();
     bool active = true;
@@ -104,10 +102,6 @@ namespace UnityEngine {
       return (T) (object) GetComponent(typeof(T));
     }
 
-    public Component GetComponent(string type) {
-      return components.Find(c => c.GetType().Name == type && !c.destroyed);
-    }
-
     public T[] GetComponents<T>() {
       List<T> l = new List<T>();
       Collect(l, false);
@@ -153,49 +147,14 @@ namespace UnityEngine {
       return default(T);
     }
 
-    public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
+    public void SendMessage(string methodName, object value = null) {
       Engine.SendMessage(this, methodName, value);
     }
 
-    public void SendMessage(string methodName, SendMessageOptions options) {
-      Engine.SendMessage(this, methodName, null);
-    }
-
-    public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
+    public void SendMessageUpwards(string methodName, object value = null) {
       for (Transform t = transform; t != null; t = t.parent) {
         Engine.SendMessage(t.gameObject, methodName, value);
       }
-    }
-
-    public void SendMessageUpwards(string methodName, SendMessageOptions options) {
-      SendMessageUpwards(methodName, null, options);
-    }
-
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      foreach (Transform t in GetComponentsInChildren<Transform>()) {
-        Engine.SendMessage(t.gameObject, methodName, value);
-      }
-    }
-
-    public static GameObject Find(string name) {
-      foreach (GameObject g in Engine.gameObjects) {
-        if (g.name == name && g.activeInHierarchy) {
-          return g;
-        }
-      }
-      return null;
-    }
-
-    public static GameObject FindWithTag(string tag) {
-      return Engine.gameObjects.Find(g => g.tag == tag && g.activeInHierarchy);
-    }
-
-    public static GameObject FindGameObjectWithTag(string tag) {
-      return FindWithTag(tag);
-    }
-
-    public static GameObject[] FindGameObjectsWithTag(string tag) {
-      return Engine.gameObjects.FindAll(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
   }
 
@@ -206,15 +165,6 @@ namespace UnityEngine {
 
     public Transform transform {
       get { return gameObject.transform; }
-    }
-
-    public string tag {
-      get { return gameObject.tag; }
-      set { gameObject.tag = value; }
-    }
-
-    public bool CompareTag(string t) {
-      return gameObject.tag == t;
     }
 
     public Component GetComponent(Type t) {
@@ -241,16 +191,12 @@ namespace UnityEngine {
       return gameObject.GetComponentInParent<T>();
     }
 
-    public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      gameObject.SendMessage(methodName, value, options);
+    public void SendMessage(string methodName, object value = null) {
+      gameObject.SendMessage(methodName, value);
     }
 
-    public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      gameObject.SendMessageUpwards(methodName, value, options);
-    }
-
-    public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-      gameObject.BroadcastMessage(methodName, value, options);
+    public void SendMessageUpwards(string methodName, object value = null) {
+      gameObject.SendMessageUpwards(methodName, value);
     }
   }
 

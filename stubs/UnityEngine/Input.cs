@@ -7,11 +7,8 @@ namespace UnityEngine {
   public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
   public struct Touch {
-    public int fingerId { get; set; }
     public Vector2 position { get; set; }
-    public Vector2 deltaPosition { get; set; }
     public TouchPhase phase { get; set; }
-    public int tapCount { get; set; }
   }
 
   public enum KeyCode {
@@ -45,7 +42,6 @@ namespace UnityEngine {
       { "Jump", new[] { KeyCode.Space, KeyCode.JoystickButton3 } },
     };
 
-    public static Vector3 mousePosition { get; internal set; }
     public static bool touchSupported { get; internal set; }
 
     internal static void BeginFrame() {
@@ -61,15 +57,10 @@ namespace UnityEngine {
     public static bool GetKeyUp(KeyCode k) { return now.up.Contains(k); }
     public static bool GetKey(KeyCode k) { return now.down.Contains(k); }
     public static bool GetMouseButtonDown(int b) { return GetKeyDown(KeyCode.Mouse0 + b); }
-    public static bool GetMouseButtonUp(int b) { return GetKeyUp(KeyCode.Mouse0 + b); }
     public static bool GetMouseButton(int b) { return GetKey(KeyCode.Mouse0 + b); }
 
     public static bool anyKeyDown {
       get { return now.down.Count > 0 || now.buttons.Count > 0; }
-    }
-
-    public static bool anyKey {
-      get { return anyKeyDown; }
     }
 
     static bool Mapped(string name, HashSet<KeyCode> keys) {
@@ -88,14 +79,6 @@ namespace UnityEngine {
       return now.buttons.Contains(name) || Mapped(name, now.down);
     }
 
-    public static bool GetButtonUp(string name) {
-      return Mapped(name, now.up);
-    }
-
-    public static bool GetButton(string name) {
-      return GetButtonDown(name);
-    }
-
     public static float GetAxis(string name) {
       float v;
       if (now.axes.TryGetValue(name, out v)) {
@@ -108,10 +91,6 @@ namespace UnityEngine {
         return Key(KeyCode.UpArrow, KeyCode.W) - Key(KeyCode.DownArrow, KeyCode.S);
       }
       return 0;
-    }
-
-    public static float GetAxisRaw(string name) {
-      return GetAxis(name);
     }
 
     static float Key(KeyCode a, KeyCode b) {

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
   public class MonoBehaviour : Behaviour {
-    public bool useGUILayout = true;
-
     public Coroutine StartCoroutine(IEnumerator routine) {
       if (!gameObject.activeInHierarchy) {
         Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
@@ -16,21 +14,8 @@ namespace UnityEngine {
       return Coroutines.Start(this, routine);
     }
 
-    public Coroutine StartCoroutine(string methodName, object value = null) {
-      IEnumerator r = (IEnumerator) Engine.FindMethod(GetType(), methodName).Invoke(this, value == null ? null : new[] { value });
-      return gameObject.activeInHierarchy ? Coroutines.Start(this, r, methodName) : StartCoroutine(r);
-    }
-
     public void StopCoroutine(IEnumerator routine) {
       Coroutines.Stop(this, c => c.stack.Count > 0 && c.stack.ToArray()[c.stack.Count - 1] == routine);
-    }
-
-    public void StopCoroutine(Coroutine routine) {
-      Coroutines.Stop(this, c => c == routine);
-    }
-
-    public void StopCoroutine(string methodName) {
-      Coroutines.Stop(this, c => c.method == methodName);
     }
 
     public void StopAllCoroutines() {
@@ -38,27 +23,7 @@ namespace UnityEngine {
     }
 
     public void Invoke(string methodName, float time) {
-      Invokes.Add(this, methodName, time, -1);
-    }
-
-    public void InvokeRepeating(string methodName, float time, float repeatRate) {
-      Invokes.Add(this, methodName, time, repeatRate);
-    }
-
-    public void CancelInvoke() {
-      Invokes.CancelAll(this);
-    }
-
-    public void CancelInvoke(string methodName) {
-      Invokes.Cancel(this, methodName);
-    }
-
-    public bool IsInvoking(string methodName) {
-      return Invokes.IsInvoking(this, methodName);
-    }
-
-    public static void print(object message) {
-      Debug.Log(message);
+      Invokes.Add(this, methodName, time);
     }
   }
 
@@ -75,7 +40,6 @@ namespace UnityEngine {
 
   public sealed class Coroutine : YieldInstruction {
     internal MonoBehaviour owner;
-    internal string method;
     internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
     internal object waitFor;
     internal float resumeAt;
@@ -86,8 +50,8 @@ namespace UnityEngine {
   internal static class Coroutines {
     static readonly List<Coroutine> running = new List<Coroutine>();
 
-    internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method = null) {
-      Coroutine c = new Coroutine { owner = owner, method = method };
+    internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine) {
+      Coroutine c = new Coroutine { owner = owner };
       c.stack.Push(routine);
       running.Add(c);
       Step(c);
@@ -165,13 +129,13 @@ namespace UnityEngine {
     class Call {
       internal MonoBehaviour owner;
       internal string method;
-      internal float at, repeat;
+      internal float at;
     }
 
     static readonly List<Call> calls = new List<Call>();
 
-    internal static void Add(MonoBehaviour owner, string method, float time, float repeat) {
-      calls.Add(new Call { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+    internal static void Add(MonoBehaviour owner, string method, float time) {
+      calls.Add(new Call { owner = owner, method = method, at = Time.time + time });
     }
 
     internal static void Run() {
@@ -179,26 +143,14 @@ namespace UnityEngine {
         if (!c.owner) {
           calls.Remove(c);
         } else if (Time.time + 0.0001f >= c.at && calls.Contains(c)) {
-          if (c.repeat > 0) {
-            c.at += c.repeat;
-          } else {
-            calls.Remove(c);
-          }
+          calls.Remove(c);
           Engine.Send(c.owner, c.method);
         }
       }
     }
 
-    internal static void Cancel(MonoBehaviour owner, string method) {
-      calls.RemoveAll(c => c.owner == (object) owner && c.method == method);
-    }
-
     internal static void CancelAll(Component owner) {
       calls.RemoveAll(c => c.owner == (object) owner);
-    }
-
-    internal static bool IsInvoking(MonoBehaviour owner, string method) {
-      return calls.Exists(c => c.owner == (object) owner && c.method == method);
     }
   }
 }

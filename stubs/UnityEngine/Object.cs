@@ -49,14 +49,6 @@ namespace UnityEngine {
       return base.GetHashCode();
     }
 
-    public override string ToString() {
-      return name + " (" + GetType().FullName + ")";
-    }
-
-    public int GetInstanceID() {
-      return base.GetHashCode();
-    }
-
     static bool Found(Object o, Type t) {
       if (!o || !t.IsInstanceOfType(o)) {
         return false;
@@ -93,12 +85,6 @@ namespace UnityEngine {
     public static void Destroy(Object o, float t = 0) {
       if (o) {
         Engine.ScheduleDestroy(o, t);
-      }
-    }
-
-    public static void DestroyImmediate(Object o) {
-      if (o) {
-        Engine.DestroyNow(o);
       }
     }
 

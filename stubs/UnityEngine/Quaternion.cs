@@ -69,7 +69,6 @@ namespace UnityEngine {
         }
         return new Vector3(Deg(ax), Deg(ay), Deg(az));
       }
-      set { this = Euler(value); }
     }
 
     static float Deg(double r) {
@@ -93,71 +92,9 @@ namespace UnityEngine {
     }
 
     public static Quaternion Lerp(Quaternion a, Quaternion b, float t) {
-      return LerpUnclamped(a, b, Mathf.Clamp01(t));
-    }
-
-    public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t) {
+      t = Mathf.Clamp01(t);
       float s = Dot(a, b) < 0 ? -1 : 1;
       return Normalize(new Quaternion(a.x + (s * b.x - a.x) * t, a.y + (s * b.y - a.y) * t, a.z + (s * b.z - a.z) * t, a.w + (s * b.w - a.w) * t));
-    }
-
-    public static Quaternion Slerp(Quaternion a, Quaternion b, float t) {
-      t = Mathf.Clamp01(t);
-      float d = Dot(a, b), s = 1;
-      if (d < 0) {
-        d = -d;
-        s = -1;
-      }
-      if (d > 0.9995f) {
-        return LerpUnclamped(a, b, t);
-      }
-      double th = Math.Acos(d), sn = Math.Sin(th);
-      float ka = (float) (Math.Sin((1 - t) * th) / sn), kb = (float) (Math.Sin(t * th) / sn) * s;
-      return new Quaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb);
-    }
-
-    public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta) {
-      float angle = Angle(from, to);
-      return angle == 0 ? to : Slerp(from, to, Math.Min(1, maxDegreesDelta / angle));
-    }
-
-    public static Quaternion LookRotation(Vector3 forward) {
-      return LookRotation(forward, Vector3.up);
-    }
-
-    public static Quaternion LookRotation(Vector3 forward, Vector3 up) {
-      Vector3 f = forward.normalized;
-      if (f == Vector3.zero) {
-        return identity;
-      }
-      Vector3 r = Vector3.Cross(up, f).normalized;
-      if (r == Vector3.zero) {
-        r = Vector3.Cross(Vector3.forward, f).normalized;
-      }
-      Vector3 u = Vector3.Cross(f, r);
-      float m00 = r.x, m01 = u.x, m02 = f.x, m10 = r.y, m11 = u.y, m12 = f.y, m20 = r.z, m21 = u.z, m22 = f.z;
-      float tr = m00 + m11 + m22;
-      if (tr > 0) {
-        float s = (float) Math.Sqrt(tr + 1) * 2;
-        return new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, s / 4);
-      } else if (m00 > m11 && m00 > m22) {
-        float s = (float) Math.Sqrt(1 + m00 - m11 - m22) * 2;
-        return new Quaternion(s / 4, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
-      } else if (m11 > m22) {
-        float s = (float) Math.Sqrt(1 + m11 - m00 - m22) * 2;
-        return new Quaternion((m01 + m10) / s, s / 4, (m12 + m21) / s, (m02 - m20) / s);
-      }
-      float s2 = (float) Math.Sqrt(1 + m22 - m00 - m11) * 2;
-      return new Quaternion((m02 + m20) / s2, (m12 + m21) / s2, s2 / 4, (m10 - m01) / s2);
-    }
-
-    public static Quaternion FromToRotation(Vector3 from, Vector3 to) {
-      Vector3 axis = Vector3.Cross(from, to);
-      float angle = Vector3.Angle(from, to);
-      if (axis.sqrMagnitude < 1e-12f) {
-        axis = Math.Abs(from.x) < 0.9f ? Vector3.Cross(from, Vector3.right) : Vector3.Cross(from, Vector3.up);
-      }
-      return AngleAxis(angle, axis);
     }
   }
 }

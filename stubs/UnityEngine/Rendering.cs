@@ -4,24 +4,17 @@
 using System.Collections.Generic;
 
 namespace UnityEngine {
-  public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
   public class Camera : Behaviour {
     public float orthographicSize = 5;
     public bool orthographic;
-    public float fieldOfView = 60;
-    public Color backgroundColor;
-    public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
     public RenderTexture targetTexture;
-    public float depth;
-    public int cullingMask = -1;
     public Rect rect = new Rect(0, 0, 1, 1);
 
     // The first enabled camera tagged "MainCamera".
     public static Camera main {
       get {
         foreach (Camera c in FindObjectsOfType<Camera>()) {
-          if (c.enabled && c.CompareTag("MainCamera")) {
+          if (c.enabled && c.gameObject.CompareTag("MainCamera")) {
             return c;
           }
         }
@@ -62,26 +55,14 @@ namespace UnityEngine {
   }
 
   public class RenderTexture : Texture {
-    public static RenderTexture active;
-
     public RenderTexture(int width, int height, int depth) {
       this.width = width;
       this.height = height;
     }
-
-    public bool Create() {
-      return true;
-    }
-
-    public void Release() {
-    }
   }
 
   public class Material : Object {
-    readonly Dictionary<string, object> values = new Dictionary<string, object>();
     public Shader shader;
-    public Color color = Color.white;
-    public Texture mainTexture;
     public Vector2 mainTextureOffset;
 
     public Material(Shader shader) {
@@ -91,22 +72,16 @@ namespace UnityEngine {
 
     public Material(Material source) {
       shader = source.shader;
-      color = source.color;
-      mainTexture = source.mainTexture;
       mainTextureOffset = source.mainTextureOffset;
       name = source.name;
-      foreach (KeyValuePair<string, object> p in source.values) {
-        values[p.Key] = p.Value;
-      }
     }
 
-    public bool HasProperty(string name) { return values.ContainsKey(name); }
-    public void SetFloat(string name, float value) { values[name] = value; }
-    public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) ? (float) v : 0; }
-    public void SetColor(string name, Color value) { values[name] = value; }
-    public Color GetColor(string name) { object v; return values.TryGetValue(name, out v) ? (Color) v : Color.clear; }
-    public void SetTexture(string name, Texture value) { values[name] = value; }
-    public Texture GetTexture(string name) { object v; return values.TryGetValue(name, out v) ? (Texture) v : null; }
+    // The shader's properties are not kept: nothing reads them back.
+    public void SetFloat(string name, float value) {
+    }
+
+    public void SetColor(string name, Color value) {
+    }
   }
 
   public class Renderer : Component {
@@ -136,14 +111,6 @@ namespace UnityEngine {
   public class Mesh : Object {
     public Vector3[] vertices = new Vector3[0];
     public Color[] colors = new Color[0];
-    public int[] triangles = new int[0];
-    public Vector2[] uv = new Vector2[0];
-
-    public void RecalculateNormals() {
-    }
-
-    public void RecalculateBounds() {
-    }
   }
 
   public class MeshFilter : Component {
@@ -162,27 +129,12 @@ namespace UnityEngine {
       isPlaying = true;
     }
 
-    public void Stop() {
-      isPlaying = false;
-    }
-
-    public void Emit(int count) {
-    }
   }
 
   public class Rigidbody : Component {
     public Vector3 velocity;
     public bool isKinematic;
     public bool useGravity = true;
-
-    public Vector3 position {
-      get { return transform.position; }
-      set { transform.position = value; }
-    }
-
-    public void MovePosition(Vector3 p) {
-      transform.position = p;
-    }
   }
 
   public struct Keyframe {
@@ -197,7 +149,7 @@ namespace UnityEngine {
   public class AnimationCurve {
     public Keyframe[] keys;
 
-    public AnimationCurve(params Keyframe[] keys) {
+    AnimationCurve(params Keyframe[] keys) {
       this.keys = keys;
     }
 

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-  public enum Space { World, Self }
-
   public class Transform : Component, IEnumerable {
     internal Transform parentTransform;
     internal readonly List<Transform> children = new List<Transform>();
@@ -57,25 +55,8 @@ namespace UnityEngine {
       set { rotation = Quaternion.Euler(value); }
     }
 
-    public Vector3 localEulerAngles {
-      get { return localRotation.eulerAngles; }
-      set { localRotation = Quaternion.Euler(value); }
-    }
-
     public Vector3 lossyScale {
       get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
-    }
-
-    public Vector3 forward {
-      get { return rotation * Vector3.forward; }
-    }
-
-    public Vector3 right {
-      get { return rotation * Vector3.right; }
-    }
-
-    public Vector3 up {
-      get { return rotation * Vector3.up; }
     }
 
     public void SetParent(Transform p) {
@@ -120,56 +101,12 @@ namespace UnityEngine {
       return rotation * d;
     }
 
-    public Vector3 InverseTransformDirection(Vector3 d) {
-      return Quaternion.Inverse(rotation) * d;
-    }
-
-    public Vector3 TransformVector(Vector3 v) {
-      return TransformPoint(v) - TransformPoint(Vector3.zero);
-    }
-
     public Vector3 InverseTransformVector(Vector3 v) {
       return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
     }
 
-    public void Translate(Vector3 v, Space relativeTo = Space.Self) {
-      position += relativeTo == Space.Self ? TransformDirection(v) : v;
-    }
-
-    public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) {
-      Quaternion q = Quaternion.Euler(eulers);
-      if (relativeTo == Space.Self) {
-        localRotation = localRotation * q;
-      } else {
-        rotation = q * rotation;
-      }
-    }
-
-    public void LookAt(Vector3 worldPosition) {
-      rotation = Quaternion.LookRotation(worldPosition - position);
-    }
-
     public Transform GetChild(int index) {
       return children[index];
-    }
-
-    public int GetSiblingIndex() {
-      return parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-    }
-
-    public void SetSiblingIndex(int index) {
-      if (parentTransform != null) {
-        parentTransform.children.Remove(this);
-        parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-      }
-    }
-
-    public void SetAsFirstSibling() {
-      SetSiblingIndex(0);
-    }
-
-    public void SetAsLastSibling() {
-      SetSiblingIndex(int.MaxValue);
     }
 
     // A path of child names separated by '/'.
@@ -197,12 +134,6 @@ namespace UnityEngine {
       return false;
     }
 
-    public void DetachChildren() {
-      foreach (Transform c in children.ToArray()) {
-        c.SetParent(null);
-      }
-    }
-
     public IEnumerator GetEnumerator() {
       return children.ToArray().GetEnumerator();
     }
@@ -225,30 +156,8 @@ namespace UnityEngine {
       set { localPosition = value; }
     }
 
-    public Vector2 offsetMin {
-      get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-    }
-
-    public Vector2 offsetMax {
-      get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
-    }
-
     public Rect rect {
       get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); }
     }
-
-    public void SetSizeWithCurrentAnchors(Axis axis, float size) {
-      sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
-    }
-
-    public void GetWorldCorners(Vector3[] corners) {
-      Rect r = rect;
-      corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-      corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-      corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-      corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
-    }
-
-    public enum Axis { Horizontal, Vertical }
   }
 }

@@ -13,15 +13,11 @@ namespace UnityEngine {
   public class Canvas : Behaviour {
     public RenderMode renderMode;
     public Camera worldCamera;
-    public float planeDistance = 100;
-    public float scaleFactor = 1;
-    public int sortingOrder;
   }
 
   public class CanvasGroup : Behaviour {
     public float alpha = 1;
     public bool interactable = true;
-    public bool blocksRaycasts = true;
     public bool ignoreParentGroups;
   }
 
@@ -39,15 +35,6 @@ namespace UnityEngine.UI {
   public class Graphic : UIBehaviour {
     public Color color = Color.white;
     public Material material;
-    public bool raycastTarget = true;
-
-    public RectTransform rectTransform {
-      get { return transform as RectTransform; }
-    }
-
-    public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
-      color = targetColor;
-    }
   }
 
   public class MaskableGraphic : Graphic {
@@ -68,30 +55,19 @@ namespace UnityEngine.UI {
   }
 
   public class Image : MaskableGraphic {
-    public enum Type { Simple, Sliced, Tiled, Filled }
-
     public Sprite sprite;
-    public Sprite overrideSprite;
-    public Type type;
-    public float fillAmount = 1;
-    public bool preserveAspect;
   }
 
   public class RawImage : MaskableGraphic {
     public Texture texture;
-    public Rect uvRect = new Rect(0, 0, 1, 1);
   }
 
   public struct ColorBlock {
-    public Color normalColor, highlightedColor, pressedColor, disabledColor;
-    public float colorMultiplier, fadeDuration;
+    public Color normalColor, highlightedColor, disabledColor;
 
     public static ColorBlock defaultColorBlock {
       get {
-        return new ColorBlock {
-          normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-          disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1, fadeDuration = 0.1f
-        };
+        return new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
       }
     }
   }
@@ -115,18 +91,9 @@ namespace UnityEngine.UI {
     public Navigation navigation = Navigation.defaultNavigation;
     public Graphic targetGraphic;
 
-    public static List<Selectable> allSelectables {
-      get { return selectables; }
-    }
-
     public bool interactable {
       get { return m_Interactable; }
       set { m_Interactable = value; }
-    }
-
-    public Image image {
-      get { return targetGraphic as Image; }
-      set { targetGraphic = value; }
     }
 
     protected virtual void Awake() {
@@ -190,7 +157,7 @@ namespace UnityEngine.UI {
       }
     }
 
-    public Selectable FindSelectable(Vector3 dir) {
+    Selectable FindSelectable(Vector3 dir) {
       Navigation n = navigation;
       if (n.mode == Navigation.Mode.Explicit) {
         return dir.x < 0 ? n.selectOnLeft : dir.x > 0 ? n.selectOnRight : dir.y > 0 ? n.selectOnUp : n.selectOnDown;
@@ -243,53 +210,10 @@ namespace UnityEngine.UI {
     }
   }
 
-  public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler {
-    [Serializable]
-    public class ToggleEvent : UnityEvent<bool> {
-    }
-
-    public ToggleEvent onValueChanged = new ToggleEvent();
-    [SerializeField] bool m_IsOn;
-
-    public bool isOn {
-      get { return m_IsOn; }
-      set {
-        if (value != m_IsOn) {
-          m_IsOn = value;
-          onValueChanged.Invoke(value);
-        }
-      }
-    }
-
-    public virtual void OnPointerClick(PointerEventData eventData) {
-      OnSubmit(eventData);
-    }
-
-    public virtual void OnSubmit(BaseEventData eventData) {
-      if (IsActive() && IsInteractable()) {
-        isOn = !isOn;
-      }
-    }
-  }
-
   public class ScrollRect : UIBehaviour {
     public RectTransform content;
-    public RectTransform viewport;
-    public bool horizontal = true;
-    public bool vertical = true;
-    public Vector2 velocity;
 
-    // 0 is the bottom (or left) end and 1 the top (or right), as the content's position.
+    // 0 is the bottom end and 1 the top, as the content's position.
     public float verticalNormalizedPosition = 1;
-    public float horizontalNormalizedPosition;
-
-    public Vector2 normalizedPosition {
-      get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-      set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
-    }
-
-    public void StopMovement() {
-      velocity = Vector2.zero;
-    }
   }
 }

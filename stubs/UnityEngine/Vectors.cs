@@ -11,20 +11,10 @@ namespace UnityEngine {
     }
 
     public static Vector2 zero { get { return new Vector2(0, 0); } }
-    public static Vector2 one { get { return new Vector2(1, 1); } }
     public static Vector2 up { get { return new Vector2(0, 1); } }
-    public static Vector2 down { get { return new Vector2(0, -1); } }
-    public static Vector2 left { get { return new Vector2(-1, 0); } }
-    public static Vector2 right { get { return new Vector2(1, 0); } }
-
-    public float this[int i] {
-      get { return i == 0 ? x : y; }
-      set { if (i == 0) { x = value; } else { y = value; } }
-    }
 
     public float sqrMagnitude { get { return x * x + y * y; } }
     public float magnitude { get { return (float) Math.Sqrt(sqrMagnitude); } }
-    public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
     public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
     public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
@@ -40,16 +30,6 @@ namespace UnityEngine {
     public override bool Equals(object o) { return o is Vector2 && this == (Vector2) o; }
     public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
     public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
-
-    public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
-    public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
-    public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) { return a + (b - a) * t; }
-
-    public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta) {
-      return Vector3.MoveTowards(current, target, maxDistanceDelta);
-    }
   }
 
   public struct Vector3 {
@@ -73,18 +53,9 @@ namespace UnityEngine {
     public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
     public static Vector3 back { get { return new Vector3(0, 0, -1); } }
 
-    public float this[int i] {
-      get { return i == 0 ? x : i == 1 ? y : z; }
-      set { if (i == 0) { x = value; } else if (i == 1) { y = value; } else { z = value; } }
-    }
-
     public float sqrMagnitude { get { return x * x + y * y + z * z; } }
     public float magnitude { get { return (float) Math.Sqrt(sqrMagnitude); } }
     public Vector3 normalized { get { return Normalize(this); } }
-
-    public void Normalize() {
-      this = Normalize(this);
-    }
 
     public void Set(float x, float y, float z) {
       this = new Vector3(x, y, z);
@@ -105,21 +76,11 @@ namespace UnityEngine {
 
     public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1e-5f ? v / m : zero; }
     public static float Magnitude(Vector3 v) { return v.magnitude; }
-    public static float SqrMagnitude(Vector3 v) { return v.sqrMagnitude; }
     public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
     public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
     public static Vector3 Cross(Vector3 a, Vector3 b) { return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
     public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-    public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
-    public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
-    public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
-    public static Vector3 Project(Vector3 v, Vector3 n) { float d = Dot(n, n); return d < 1e-10f ? zero : n * (Dot(v, n) / d); }
-
-    public static float Angle(Vector3 from, Vector3 to) {
-      float d = (float) Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-      return d < 1e-15f ? 0 : (float) Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
-    }
+    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
 
     public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
       Vector3 d = target - current;
@@ -128,17 +89,6 @@ namespace UnityEngine {
         return target;
       }
       return current + d / m * maxDistanceDelta;
-    }
-  }
-
-  public struct Vector4 {
-    public float x, y, z, w;
-
-    public Vector4(float x, float y, float z, float w) {
-      this.x = x;
-      this.y = y;
-      this.z = z;
-      this.w = w;
     }
   }
 }
