@@ -58,6 +58,7 @@ public class MiniGameTests {
     foreach (string f in new[] { "redSprite", "greenSprite", "blueSprite", "yellowSprite", "magentaSprite" }) {
       Set(asset, f, new Sprite { name = f });
     }
+    // Loaded as the engine loads an asset: its fields first, then OnEnable.
     asset = Object.Instantiate(asset);
     GameObject bubble = UI("Bubble", templates.transform, typeof(Bubble));
     Set(bubble.GetComponent<Bubble>(), "spritesByColor", asset);
