@@ -229,13 +229,13 @@ namespace UnityEngine {
           Send(c, "Start");
         }
       }
+      Pass("FixedUpdate");
       foreach (Component c in Live()) {
         Rigidbody r = c as Rigidbody;
         if (r != null && !r.isKinematic) {
           r.transform.position += r.velocity * Time.deltaTime;
         }
       }
-      Pass("FixedUpdate");
       EventSystems.EventSystem.Process();
       Pass("Update");
       Invokes.Run();
