@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using MiniBubbles;
 using NativeComm.storage;
@@ -17,7 +16,6 @@ public class MiniGameTests {
     public GridController grid;
     public Text score;
     public Button tryAgain;
-    public CreditsHelper credits;
     public RectTransform content;
     public CanvasGroup group;
     public Bubble At(int r, int c) { return grid.GetBubble(r, c); }
@@ -82,9 +80,9 @@ public class MiniGameTests {
     Set(ui, "gameOverPopup", s.popup);
     Set(ui, "tryAgainButton", s.tryAgain);
     if (withCredits) {
-      s.credits = s.root.AddComponent<CreditsHelper>();
-      s.credits.contentWrapper = s.content;
-      s.credits.bubblesScoreLabel = s.score;
+      CreditsHelper credits = s.root.AddComponent<CreditsHelper>();
+      credits.contentWrapper = s.content;
+      credits.bubblesScoreLabel = s.score;
     }
     s.root.SetActive(true);
     EngineHost.Step(1);
