@@ -48,12 +48,11 @@ namespace UnityEngine {
     public static bool fullScreen;
     public static int sleepTimeout = SleepTimeout.SystemSetting;
     public static bool autorotateToPortrait = true, autorotateToPortraitUpsideDown = true, autorotateToLandscapeLeft = true, autorotateToLandscapeRight = true;
-    static ScreenOrientation requested = ScreenOrientation.AutoRotation;
 
-    // The orientation follows the screen's size; setting it is a request that the host may follow.
+    // The orientation follows the screen's size; a requested orientation changes nothing here.
     public static ScreenOrientation orientation {
       get { return width > height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait; }
-      set { requested = value; }
+      set { }
     }
 
     public static Resolution[] resolutions {
