@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Reflection;
 using MiniBubbles;
 using NativeComm.storage;
@@ -17,7 +16,6 @@ public class MiniGameTests {
     public GridController grid;
     public Text score;
     public Button tryAgain;
-    public CreditsHelper credits;
     public RectTransform content;
     public CanvasGroup group;
     public Bubble At(int r, int c) { return grid.GetBubble(r, c); }
@@ -58,6 +56,7 @@ public class MiniGameTests {
     foreach (string f in new[] { "redSprite", "greenSprite", "blueSprite", "yellowSprite", "magentaSprite" }) {
       Set(asset, f, new Sprite { name = f });
     }
+    // Loaded as the engine loads an asset: its fields first, then OnEnable.
     asset = Object.Instantiate(asset);
     GameObject bubble = UI("Bubble", templates.transform, typeof(Bubble));
     Set(bubble.GetComponent<Bubble>(), "spritesByColor", asset);
@@ -81,9 +80,9 @@ public class MiniGameTests {
     Set(ui, "gameOverPopup", s.popup);
     Set(ui, "tryAgainButton", s.tryAgain);
     if (withCredits) {
-      s.credits = s.root.AddComponent<CreditsHelper>();
-      s.credits.contentWrapper = s.content;
-      s.credits.bubblesScoreLabel = s.score;
+      CreditsHelper credits = s.root.AddComponent<CreditsHelper>();
+      credits.contentWrapper = s.content;
+      credits.bubblesScoreLabel = s.score;
     }
     s.root.SetActive(true);
     EngineHost.Step(1);
