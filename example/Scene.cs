@@ -533,7 +533,6 @@ namespace Example {
       Set(grid, "bubblePrefab", BubbleTemplate());
       Set(grid, "bubbleBackgroundPrefab", BubbleBackgroundTemplate());
       MiniBubbles.AnimationController anim = Add<MiniBubbles.AnimationController>(mini);
-      Set(anim, "speedEaseCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
       MiniBubbles.UIController mui = Add<MiniBubbles.UIController>(mini);
       Set(mui, "scoreLabel", ch.bubblesScoreLabel);
       Set(mui, "gameOverPopup", popup);

@@ -149,14 +149,6 @@ namespace UnityEngine {
   public class AnimationCurve {
     public Keyframe[] keys;
 
-    AnimationCurve(params Keyframe[] keys) {
-      this.keys = keys;
-    }
-
-    public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-      return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-    }
-
     public float Evaluate(float time) {
       if (keys == null || keys.Length == 0) {
         return 0;
