@@ -525,7 +525,7 @@ public class GameController : MonoBehaviour {
         musicController.advance = false;
     }
 
-    float tTime;
+    float tTime = float.NegativeInfinity;
     public void OnBackDuringGamePlay() {
         if (GetPlayer().playerState != PlayerController.playerStates.Active) {
             return;
