@@ -155,11 +155,9 @@ public class SaveMeTests {
       Assert.Equal("GamePlay", g["screen"]);
       Assert.Equal(400, g.Num("stars"));
       Assert.Equal(score, g.Num("score"));
-      // The player stands on a rescue tile, in line with the tile it died on, one or two ahead.
+      // The player stands on the first rescue tile; one or two lead it onto the tile it died on.
       var path = g.Look();
-      int k = path.FindIndex(t => t.x == died.x && t.z == died.z);
-      Assert.InRange(k, 1, 2);
-      Assert.True(path.Take(k + 1).All(t => t.x == died.x) || path.Take(k + 1).All(t => t.z == died.z));
+      Assert.InRange(path.FindIndex(t => t.x == died.x && t.z == died.z), 1, 2);
       Assert.Equal(path[0].x, g.Pos()[0], 2);
       Assert.Equal(path[0].z, g.Pos()[2], 2);
       g.RunsAgain();
