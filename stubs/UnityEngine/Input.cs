@@ -40,7 +40,7 @@ namespace UnityEngine {
     static readonly Dictionary<string, KeyCode[]> buttonKeys = new Dictionary<string, KeyCode[]> {
       { "Fire1", new[] { KeyCode.LeftControl, KeyCode.Mouse0, KeyCode.JoystickButton0 } },
       { "Fire2", new[] { KeyCode.LeftAlt, KeyCode.Mouse1, KeyCode.JoystickButton1 } },
-      { "Submit", new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.JoystickButton0 } },
+      { "Submit", new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Space, KeyCode.JoystickButton0 } },
       { "Cancel", new[] { KeyCode.Escape, KeyCode.JoystickButton1 } },
       { "Jump", new[] { KeyCode.Space, KeyCode.JoystickButton3 } },
     };
