@@ -446,6 +446,7 @@ namespace Example {
       si.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       si.txtReadyP2 = Label("P2Ready", s.transform, "READY");
       Btn("HomeButton", s.transform, ui.TappedHomeMain);
+      First(s, si.btnP1, si.btnP2);
     }
 
     void MultiplayerGameOver(Transform canvas) {
@@ -458,6 +459,7 @@ namespace Example {
       m.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       m.txtReadyP2 = Label("P2Ready", s.transform, "READY");
       Btn("HomeButton", s.transform, ui.TappedHomeMain);
+      First(s, m.btnP1, m.btnP2);
     }
 
     void Options(Transform canvas) {
