@@ -17,6 +17,11 @@ public class PlayerCamera : MonoBehaviour {
 		playerCamera = GetComponent<Camera> ();
 	}
 
+	// A new camera takes its part of the screen once its player is in the game's list.
+	void Start () {
+		UpdateCamera ();
+	}
+
 	/// <summary>
 	/// Puts the camera behind its player at once.
 	/// </summary>
