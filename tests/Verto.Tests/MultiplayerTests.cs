@@ -24,6 +24,9 @@ public class MultiplayerTests {
 			// other tests'.
 			kept = achievements.GetValue(VCore.get());
 			achievements.SetValue(VCore.get(), new AchievementsManager(VCore.get(), new AchievementsDataBase(), new NativeComm.storage.Storage("mp" + Guid.NewGuid().ToString("N"))));
+			// No run left going and no saved game to restore by another test.
+			try { VCore.get().onGameOver(false); } catch (Exception) { }
+			VCore.get().saveGameState(null);
 			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) before.Add(t.root);
 			scene = Example.Scene.Build();
 			try {
