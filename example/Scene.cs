@@ -84,15 +84,8 @@ namespace Example {
       };
       game.colorController = cc;
 
-      GameObject sound = Child("SoundController", go.transform);
-      SoundController sc = Add<SoundController>(sound);
-      sc.starSource = Add<AudioSource>(Child("Star", sound.transform));
-      sc.bestSource = Add<AudioSource>(Child("Best", sound.transform));
-      sc.deathSource = Add<AudioSource>(Child("Death", sound.transform));
-      sc.buttonAccept = Add<AudioSource>(Child("ButtonAccept", sound.transform));
-      sc.buttonCancel = Add<AudioSource>(Child("ButtonCancel", sound.transform));
-      game.soundController = sc;
-
+      // The music's sources exist before SoundController's Start sets their mute from the
+      // saved sound setting.
       GameObject music = Child("MusicController", go.transform);
       MusicController mc = Add<MusicController>(music);
       mc.mixer = new AudioMixer { name = "Music" };
@@ -103,6 +96,15 @@ namespace Example {
       mc.snapshots.gameOverSnap = new AudioMixerSnapshot { name = "GameOver" };
       mc.loopType = MusicController.QLoopType.Straight;
       game.musicController = mc;
+
+      GameObject sound = Child("SoundController", go.transform);
+      SoundController sc = Add<SoundController>(sound);
+      sc.starSource = Add<AudioSource>(Child("Star", sound.transform));
+      sc.bestSource = Add<AudioSource>(Child("Best", sound.transform));
+      sc.deathSource = Add<AudioSource>(Child("Death", sound.transform));
+      sc.buttonAccept = Add<AudioSource>(Child("ButtonAccept", sound.transform));
+      sc.buttonCancel = Add<AudioSource>(Child("ButtonCancel", sound.transform));
+      game.soundController = sc;
 
       BuildLevel(Child("LevelController", go.transform));
       game.playerPFB = PlayerTemplate();
