@@ -38,7 +38,14 @@ namespace UnityEngine {
 namespace UnityEngine.UI {
   public class Graphic : UIBehaviour {
     public Color color = Color.white;
-    public Material material;
+    Material m_Material;
+    static Material defaultMaterial;
+
+    // As the engine's: the default UI material while none is set.
+    public Material material {
+      get { return m_Material ?? (defaultMaterial = defaultMaterial ?? new Material(Shader.Find("UI/Default"))); }
+      set { m_Material = value; }
+    }
     public bool raycastTarget = true;
 
     public RectTransform rectTransform {
