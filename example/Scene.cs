@@ -117,7 +117,7 @@ namespace Example {
       s.tilesA = main;
       s.tilesB = Color.Lerp(main, Color.white, 0.3f);
       s.tilesC = Color.Lerp(main, Color.black, 0.3f);
-      s.uiElements = Color.white;
+      s.uiElements = Color.Lerp(main, Color.white, 0.8f);
       s.BgGradientA = main;
       s.BgGradientB = light;
       return s;
@@ -377,6 +377,8 @@ namespace Example {
 
     void PauseMenu(Transform canvas) {
       GameObject s = Screen(canvas, GameScreens.PauseMenu);
+      Colored(s.transform, "Background", UIColorManager.UiTypes.Background);
+      Colored(s.transform, "Header", UIColorManager.UiTypes.Header);
       Label("Title", s.transform, "PAUSED");
       s.GetComponent<UIScreen>().fxImage = Add<RawImage>(UI("Blur", s.transform));
       Button cont = Btn("ContinueButton", s.transform, ui.TappedContinue);
@@ -647,6 +649,13 @@ namespace Example {
         game.bestScoreController = b;
       }
       return t;
+    }
+
+    // An image that takes the current colour set's header or background colour when it is shown.
+    static void Colored(Transform parent, string name, UIColorManager.UiTypes type) {
+      GameObject go = UI(name, parent);
+      Add<Image>(go);
+      Add<UIColorManager>(go).uiType = type;
     }
 
     static void Orientation(UIOrientationController oc, RectTransform r, Vector3 portrait, Vector3 landscape) {
