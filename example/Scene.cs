@@ -449,7 +449,7 @@ namespace Example {
       si.btnP2 = Btn("P2Button", s.transform, si.SelectInputP2);
       si.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       si.txtReadyP2 = Label("P2Ready", s.transform, "READY");
-      Btn("HomeButton", s.transform, ui.TappedHomeMain);
+      First(s, si.btnP1, si.btnP2, Btn("HomeButton", s.transform, ui.TappedHomeMain));
     }
 
     void MultiplayerGameOver(Transform canvas) {
@@ -461,7 +461,7 @@ namespace Example {
       m.btnP2 = Btn("P2Rematch", s.transform, m.RematchP2);
       m.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       m.txtReadyP2 = Label("P2Ready", s.transform, "READY");
-      Btn("HomeButton", s.transform, ui.TappedHomeMain);
+      First(s, m.btnP1, m.btnP2, Btn("HomeButton", s.transform, ui.TappedHomeMain));
     }
 
     void Options(Transform canvas) {
@@ -495,13 +495,13 @@ namespace Example {
       Btn("ShareButton", other.transform, ui.TappedShare);
       o.OtherButtons = other.transform;
 
-      Btn("CloseButton", s.transform, ui.TappedClose);
+      First(s, Btn("CloseButton", s.transform, ui.TappedClose));
     }
 
     void MoreGames(Transform canvas) {
       GameObject s = Screen(canvas, GameScreens.MoreGames);
       Label("Title", s.transform, "MORE GAMES");
-      Btn("MoreGameButton", s.transform, ui.TappedCobraRunGame);
+      First(s, Btn("MoreGameButton", s.transform, ui.TappedCobraRunGame));
       Btn("CloseButton", s.transform, ui.TappedClose);
     }
 
@@ -545,7 +545,7 @@ namespace Example {
       Set(mui, "leaderboardsButton", miniBoard);
       Add<MiniBubbles.BubblesMiniGame>(mini);
 
-      Btn("CloseButton", s.transform, ui.TappedClose);
+      First(s, Btn("CloseButton", s.transform, ui.TappedClose));
     }
 
     GameObject BubbleTemplate() {
