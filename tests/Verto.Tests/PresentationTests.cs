@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+using Verto;
+using Xunit;
+
+// J17-J21: music loops and colour sets, orientation, keys and gamepad, the fullscreen listener
+// and the blurred snapshot, autoplay. Through the start as a child process where its status line
+// and `show` tell it; the rest in-process on the start's scene (Example.Scene), which each test
+// builds and takes down again.
+public class PresentationTests {
+	sealed class Game : IDisposable {
+		readonly Process p;
+		string status;
+
+		public Game() {
+			DirectoryInfo bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)), root = bin;
+			while (!File.Exists(Path.Combine(root.FullName, "Verto.csproj"))) {
+				root = root.Parent;
+			}
+			string data = Path.Combine(Path.GetTempPath(), "verto-i10-" + Guid.NewGuid().ToString("N"));
+			ProcessStartInfo si = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+			foreach (string a in new[] { Path.Combine(root.FullName, "example", "bin", bin.Parent.Name, bin.Name, "example.dll"), "--data", data }) {
+				si.ArgumentList.Add(a);
+			}
+			p = Process.Start(si);
+			p.ErrorDataReceived += (s, e) => { };
+			p.BeginErrorReadLine();
+			Read();
+		}
+
+		// The lines up to the next status line.
+		List<string> Read() {
+			List<string> lines = new List<string>();
+			for (string l; (l = p.StandardOutput.ReadLine()) != null; lines.Add(l)) {
+				if (l.StartsWith("screen=")) {
+					status = l;
+					return lines;
+				}
+			}
+			throw new InvalidOperationException("the example ended: " + string.Join("\n", lines));
+		}
+
+		public Game Do(string cmd) {
+			p.StandardInput.WriteLine(cmd);
+			Read();
+			return this;
+		}
+
+		// What `show` or `look` prints after its status line.
+		public List<string> Lines(string cmd) {
+			Do(cmd);
+			p.StandardInput.WriteLine("wait 0");
+			return Read();
+		}
+
+		public string this[string key] {
+			get { return Regex.Match(status, key + "=\"?([^\" ]*)").Groups[1].Value; }
+		}
+
+		public void Dispose() {
+			p.StandardInput.Close();
+			if (!p.WaitForExit(5000)) {
+				p.Kill();
+			}
+		}
+	}
+
+	static float F(string s) {
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	// Runs to the next corner ahead and taps there; gives the time that took.
+	static float TurnAtNextCorner(Game g) {
+		List<string> path = g.Lines("look");
+		string corner = path.Skip(1).First(l => l.Contains(" corner")).Trim().Split(' ')[1];
+		float[] c = Array.ConvertAll(corner.Split(','), F), p = Array.ConvertAll(g["pos"].Split(','), F);
+		float t = (Math.Max(Math.Abs(c[0] - p[0]), Math.Abs(c[2] - p[2])) + 0.1f) / 3.5f;
+		g.Do("wait " + t.ToString(CultureInfo.InvariantCulture)).Do("tap");
+		return t + 1 / 60f;
+	}
+
+	[Fact]
+	public void J17_AfterFiveSecondsOfARunALoopEndMovesToTheNextColourSet() {
+		using (Game g = new Game()) {
+			g.Do("tap").Do("click PlayButton").Do("wait 1");
+			float played = 1;
+			while (g["colors"] == "0" && played < 20) {
+				played += TurnAtNextCorner(g);
+				Assert.Equal("IN_GAME", g["level"]);
+			}
+			// The music's first loop (8 s) ends about 8 s into the run.
+			Assert.Equal("1", g["colors"]);
+			Assert.InRange(played, 7.5f, 9f);
+		}
+	}
+
+	[Fact]
+	public void J18_AspectSwitchesTheOrientationAndTheCameraSize() {
+		using (Game g = new Game()) {
+			g.Do("tap").Do("aspect 600 1000");
+			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Lines("show"));
+			g.Do("aspect 1000 600");
+			Assert.Contains("  orientation LandscapeLeft (1000x600, camera size 3.00)", g.Lines("show"));
+			g.Do("aspect 600 1000");
+			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Lines("show"));
+		}
+	}
+
+	[Fact]
+	public void J19_AKeySelectsTheScreensFirstButton() {
+		using (Game g = new Game()) {
+			g.Do("tap");
+			Assert.Contains("  selected none", g.Lines("show"));
+			g.Do("key DownArrow");
+			Assert.Contains("  selected PlayButton", g.Lines("show"));
+			// The click goes back to pointer mode; the next key selects the new screen's first.
+			g.Do("click OptionsButton").Do("key DownArrow");
+			Assert.Equal("Options", g["screen"]);
+			Assert.Contains("  selected CloseButton", g.Lines("show"));
+			g.Do("key Cancel");
+			Assert.Equal("MainHome", g["screen"]);
+			Assert.Contains("  selected PlayButton", g.Lines("show"));
+		}
+	}
+
+	[Fact]
+	public void J20_NoFullScreenListenerOnOtherAndThePauseMenuShows() {
+		using (Game g = new Game()) {
+			// Run on Other, the listener would have set the windowed 1280x720 at once.
+			Assert.Contains("  orientation Portrait (1080x1920, camera size 5.00)", g.Do("tap").Do("wait 1").Lines("show"));
+			g.Do("click PlayButton").Do("wait 1").Do("pause");
+			Assert.Equal("PauseMenu", g["screen"]);
+			Assert.Equal("GamePlay", g.Do("click ContinueButton")["screen"]);
+		}
+	}
+
+	// The start's scene in this process, on Main Home with sound on and nothing saved.
+	sealed class Start : IDisposable {
+		public readonly Example.Scene s;
+		public readonly List<string> exceptions = new List<string>();
+		readonly HashSet<Transform> before;
+
+		public Start() {
+			NC.Init();
+			VCore c = VCore.get();
+			c.initCore(() => { });
+			Reset(c);
+			EngineHost.SetScreenSize(1080, 1920);
+			before = Roots();
+			Application.logMessageReceived += Log;
+			s = Example.Scene.Build();
+			EngineHost.Step(1);
+		}
+
+		void Log(string message, string stack, LogType type) {
+			if (type == LogType.Exception) {
+				exceptions.Add(message + "\n" + stack);
+			}
+		}
+
+		static HashSet<Transform> Roots() {
+			return new HashSet<Transform>(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null));
+		}
+
+		static void Reset(VCore c) {
+			try {
+				c.onGameOver(false);
+			} catch (Exception) {
+			}
+			c.onGameStart();
+			c.onGameOver(false);
+			c.saveGameState(null);
+			c.getPublicStorage().set("firstLaunch", false);
+			c.getPublicStorage().set("MusicStatus", false);
+			c.getPublicStorage().commit();
+		}
+
+		public Button Btn(string name) {
+			return UnityEngine.Object.FindObjectsOfType<Button>().First(b => b.name.Replace("(Clone)", "") == name && b.IsActive());
+		}
+
+		public void Click(string name) {
+			EngineHost.SetClick(Btn(name).gameObject);
+			EngineHost.SetMouseDown(0);
+			EngineHost.Step(1);
+		}
+
+		public void Key(KeyCode k) {
+			EngineHost.SetKey(k);
+			EngineHost.Step(1);
+		}
+
+		public string Screen { get { return s.ui.GetCurrentScreen().screenId.ToString(); } }
+		public GameObject Selected { get { return EventSystem.current.currentSelectedGameObject; } }
+
+		public void Dispose() {
+			Application.logMessageReceived -= Log;
+			List<Transform> gone = Roots().Where(t => !before.Contains(t)).ToList();
+			gone.Add(s.game.playerPFB.root);
+			for (int i = 0; i < 2; i++) {
+				if (s.game.GetPlayer(i) != null) {
+					gone.Add(s.game.GetPlayer(i).transform);
+				}
+			}
+			foreach (Transform t in gone) {
+				UnityEngine.Object.DestroyImmediate(t.gameObject);
+			}
+			VCore c = VCore.get();
+			c.setInAppCallback(null);
+			c.setScoreAndStarsUpdatedCB(null, null);
+			c.setActivityCallback(null);
+			c.setGamesLoginStatusCB(null);
+			Reset(c);
+			Application.targetFrameRate = -1;
+			UnityEngine.Screen.fullScreen = false;
+			EngineHost.SetScreenSize(1080, 1920);
+		}
+	}
+
+	[Fact]
+	public void J21_AutoplayTurnsAtEachCornerByItself() {
+		using (Start st = new Start()) {
+			st.s.game.autoPlay = true;
+			st.Click("PlayButton");
+			EngineHost.Advance(12);
+			Assert.Equal(PlayerController.playerStates.Active, st.s.game.GetPlayer(0).playerState);
+			Assert.Equal(LevelController.LevelState.IN_GAME, LevelController.Instance.State);
+			Assert.True(VCore.get().getCurrentScore() >= 12);
+		}
+	}
+
+	[Fact]
+	public void MusicAndColoursMoveOnAtALoopEndOnlyAfterFiveSecondsOfPlayAndTheUITakesTheSetsColours() {
+		using (Start st = new Start()) {
+			MusicController mc = st.s.game.musicController;
+			AudioSource[] loops = mc.GetComponents<AudioSource>();
+			Assert.Equal(4, loops.Length);
+			Assert.All(loops, l => Assert.True(l.loop && !l.mute && l.outputAudioMixerGroup.name == "Master"));
+			Assert.True(loops[0].isPlaying);
+			Assert.False(loops[1].isPlaying);
+
+			// A run from 5 s: the loop end at 8 s comes too soon, the one at 16 s moves on.
+			EngineHost.Advance(5 - loops[0].time);
+			st.s.game.autoPlay = true;
+			st.Click("PlayButton");
+			EngineHost.Advance(10);
+			Assert.Equal(0, LevelController.Instance.GetColorIndex());
+			Assert.True(loops[0].isPlaying);
+			EngineHost.Advance(2);
+			Assert.Equal(1, LevelController.Instance.GetColorIndex());
+			Assert.False(loops[0].isPlaying);
+			Assert.True(loops[1].isPlaying);
+			ColorController.ColorSet set = st.s.game.colorController.palette[1];
+			EngineHost.Advance(2);
+			Assert.Equal(set.tilesA, st.s.game.colorController.tileMaterial.GetColor("_ColorA"));
+
+			// The Pause menu's header and background take set 1 when it shows.
+			EngineHost.SendApplicationPause(true);
+			EngineHost.Step(1);
+			Assert.Equal("PauseMenu", st.Screen);
+			Transform menu = st.s.ui.GetCurrentScreen().transform;
+			Color header = set.uiElements;
+			header.a = st.s.game.colorController.HeaderAlpha;
+			Assert.Equal(header, menu.Find("Header").GetComponent<Image>().color);
+			Assert.Equal(set.BgGradientA, menu.Find("Background").GetComponent<Image>().color);
+			Assert.Empty(st.exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheOptionsSoundButtonMutesTheMusicToo() {
+		using (Start st = new Start()) {
+			AudioSource[] loops = st.s.game.musicController.GetComponents<AudioSource>();
+			st.Click("OptionsButton");
+			EngineHost.Step(1);
+			st.Click("SoundButton");
+			Assert.All(loops, l => Assert.True(l.mute));
+			Assert.True(st.s.game.muteMusic);
+			st.Click("SoundButton");
+			Assert.All(loops, l => Assert.False(l.mute));
+			Assert.False(st.s.game.muteMusic);
+		}
+	}
+
+	[Fact]
+	public void AnAspectChangeUsesTheLayoutsValuesAndScalesTheGradient() {
+		using (Start st = new Start()) {
+			RectTransform prompt = (RectTransform) st.s.ui.transform.Find("MainHome/TapToPlay");
+			Material bg = st.s.game.colorController.backgroundMaterial;
+			Assert.Equal(-300f, prompt.anchoredPosition3D.y);
+			EngineHost.SetScreenSize(1000, 600);
+			EngineHost.Step(1);
+			Assert.Equal(-200f, prompt.anchoredPosition3D.y);
+			Assert.Equal(1.5f, bg.GetFloat("_GradientScale"));
+			EngineHost.SetScreenSize(600, 1000);
+			EngineHost.Step(1);
+			Assert.Equal(-300f, prompt.anchoredPosition3D.y);
+			Assert.Equal(1f, bg.GetFloat("_GradientScale"));
+		}
+	}
+
+	[Fact]
+	public void KeyModeHighlightsFallsBackToAnAlternativeOrTheFirstAndScrollsToTheSelection() {
+		using (Start st = new Start()) {
+			// With the first button hidden, the first active alternative is selected.
+			st.Btn("PlayButton").gameObject.SetActive(false);
+			st.Key(KeyCode.DownArrow);
+			Assert.Equal("StoreTrailsButton", st.Selected.name);
+			Assert.Equal(st.s.ui.buttonHighlightedColor, st.Btn("OptionsButton").colors.highlightedColor);
+			st.s.ui.transform.Find("MainHome/PlayButton").gameObject.SetActive(true);
+
+			// The scroll view follows the selection: a row lower down scrolls further.
+			st.Key(KeyCode.Return);
+			Assert.Equal("StoreTrails", st.Screen);
+			ScrollRect scroll = UnityEngine.Object.FindObjectOfType<ScrollRect>();
+			EventSystem.current.SetSelectedGameObject(st.Btn("Buy_gold").gameObject);
+			EngineHost.Advance(1);
+			Assert.InRange(scroll.verticalNormalizedPosition, 0.55f, 0.6f);
+			EventSystem.current.SetSelectedGameObject(st.Btn("Buy_blue").gameObject);
+			EngineHost.Advance(1);
+			Assert.InRange(scroll.verticalNormalizedPosition, 0.9f, 0.93f);
+
+			// A hidden selection goes back to the screen's first button.
+			st.Btn("Buy_blue").gameObject.SetActive(false);
+			EngineHost.Step(1);
+			Assert.Equal("CloseButton", st.Selected.name);
+
+			// The mouse goes back to pointer mode and white highlights.
+			EngineHost.SetMouseDown(0);
+			EngineHost.Step(1);
+			Assert.False(st.s.ui.keysInput);
+			Assert.Equal(Color.white, st.Btn("CloseButton").colors.highlightedColor);
+		}
+	}
+
+	[Fact]
+	public void EachToggleOfThePauseMenuTakesABlurredSnapshotAndTheFullScreenListenerSetsTheResolution() {
+		using (Start st = new Start()) {
+			st.Click("PlayButton");
+			EngineHost.Advance(1);
+			EngineHost.SendApplicationPause(true);
+			EngineHost.Step(1);
+			UIScreen pause = st.s.ui.GetCurrentScreen();
+			Assert.Equal(GameScreens.PauseMenu, pause.screenId);
+			RenderTexture shot = (RenderTexture) pause.fxImage.texture;
+			Assert.Equal(1080, shot.width);
+			Assert.True(pause.fxImage.enabled);
+			// The effect and the canvas mode are put back after the snapshot.
+			Assert.False(Camera.main.GetComponent<BlurOptimized>().enabled);
+			Assert.Equal(RenderMode.ScreenSpaceOverlay, st.s.ui.GetComponent<Canvas>().renderMode);
+			EngineHost.SetScreenSize(1920, 1080);
+			st.Click("ContinueButton");
+			Assert.Equal(1920, ((RenderTexture) pause.fxImage.texture).width);
+
+			// Desktop only, started here by name: fullscreen takes the last resolution, windowed
+			// with fewer than three 1280x720.
+			UnityEngine.Screen.fullScreen = true;
+			st.s.game.StartCoroutine("FullScreenListener");
+			Assert.Equal(1920, UnityEngine.Screen.width);
+			UnityEngine.Screen.fullScreen = false;
+			EngineHost.Advance(0.3f);
+			Assert.Equal(1280, UnityEngine.Screen.width);
+			Assert.Equal(720, UnityEngine.Screen.height);
+		}
+	}
+}
