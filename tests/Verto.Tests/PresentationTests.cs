@@ -361,12 +361,14 @@ public class PresentationTests {
 			st.Click("ContinueButton");
 			Assert.Equal(1920, ((RenderTexture) pause.fxImage.texture).width);
 
-			// Desktop only, started here by name: fullscreen takes the last resolution, windowed
-			// with fewer than three 1280x720.
+			// Desktop only, started here by name: fullscreen takes the last resolution; a change
+			// is seen at the next poll (0.25 s), and windowed with fewer than three is 1280x720.
 			UnityEngine.Screen.fullScreen = true;
 			st.s.game.StartCoroutine("FullScreenListener");
 			Assert.Equal(1920, UnityEngine.Screen.width);
 			UnityEngine.Screen.fullScreen = false;
+			EngineHost.Step(1);
+			Assert.Equal(1920, UnityEngine.Screen.width);
 			EngineHost.Advance(0.3f);
 			Assert.Equal(1280, UnityEngine.Screen.width);
 			Assert.Equal(720, UnityEngine.Screen.height);
