@@ -84,15 +84,8 @@ namespace Example {
       };
       game.colorController = cc;
 
-      GameObject sound = Child("SoundController", go.transform);
-      SoundController sc = Add<SoundController>(sound);
-      sc.starSource = Add<AudioSource>(Child("Star", sound.transform));
-      sc.bestSource = Add<AudioSource>(Child("Best", sound.transform));
-      sc.deathSource = Add<AudioSource>(Child("Death", sound.transform));
-      sc.buttonAccept = Add<AudioSource>(Child("ButtonAccept", sound.transform));
-      sc.buttonCancel = Add<AudioSource>(Child("ButtonCancel", sound.transform));
-      game.soundController = sc;
-
+      // The music's sources exist before SoundController's Start sets their mute from the
+      // saved sound setting.
       GameObject music = Child("MusicController", go.transform);
       MusicController mc = Add<MusicController>(music);
       mc.mixer = new AudioMixer { name = "Music" };
@@ -103,6 +96,15 @@ namespace Example {
       mc.snapshots.gameOverSnap = new AudioMixerSnapshot { name = "GameOver" };
       mc.loopType = MusicController.QLoopType.Straight;
       game.musicController = mc;
+
+      GameObject sound = Child("SoundController", go.transform);
+      SoundController sc = Add<SoundController>(sound);
+      sc.starSource = Add<AudioSource>(Child("Star", sound.transform));
+      sc.bestSource = Add<AudioSource>(Child("Best", sound.transform));
+      sc.deathSource = Add<AudioSource>(Child("Death", sound.transform));
+      sc.buttonAccept = Add<AudioSource>(Child("ButtonAccept", sound.transform));
+      sc.buttonCancel = Add<AudioSource>(Child("ButtonCancel", sound.transform));
+      game.soundController = sc;
 
       BuildLevel(Child("LevelController", go.transform));
       game.playerPFB = PlayerTemplate();
@@ -115,7 +117,7 @@ namespace Example {
       s.tilesA = main;
       s.tilesB = Color.Lerp(main, Color.white, 0.3f);
       s.tilesC = Color.Lerp(main, Color.black, 0.3f);
-      s.uiElements = Color.white;
+      s.uiElements = Color.Lerp(main, Color.white, 0.8f);
       s.BgGradientA = main;
       s.BgGradientB = light;
       return s;
@@ -375,6 +377,8 @@ namespace Example {
 
     void PauseMenu(Transform canvas) {
       GameObject s = Screen(canvas, GameScreens.PauseMenu);
+      Colored(s.transform, "Background", UIColorManager.UiTypes.Background);
+      Colored(s.transform, "Header", UIColorManager.UiTypes.Header);
       Label("Title", s.transform, "PAUSED");
       s.GetComponent<UIScreen>().fxImage = Add<RawImage>(UI("Blur", s.transform));
       Button cont = Btn("ContinueButton", s.transform, ui.TappedContinue);
@@ -445,8 +449,7 @@ namespace Example {
       si.btnP2 = Btn("P2Button", s.transform, si.SelectInputP2);
       si.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       si.txtReadyP2 = Label("P2Ready", s.transform, "READY");
-      Btn("HomeButton", s.transform, ui.TappedHomeMain);
-      First(s, si.btnP1, si.btnP2);
+      First(s, si.btnP1, si.btnP2, Btn("HomeButton", s.transform, ui.TappedHomeMain));
     }
 
     void MultiplayerGameOver(Transform canvas) {
@@ -458,8 +461,7 @@ namespace Example {
       m.btnP2 = Btn("P2Rematch", s.transform, m.RematchP2);
       m.txtReadyP1 = Label("P1Ready", s.transform, "READY");
       m.txtReadyP2 = Label("P2Ready", s.transform, "READY");
-      Btn("HomeButton", s.transform, ui.TappedHomeMain);
-      First(s, m.btnP1, m.btnP2);
+      First(s, m.btnP1, m.btnP2, Btn("HomeButton", s.transform, ui.TappedHomeMain));
     }
 
     void Options(Transform canvas) {
@@ -493,13 +495,13 @@ namespace Example {
       Btn("ShareButton", other.transform, ui.TappedShare);
       o.OtherButtons = other.transform;
 
-      Btn("CloseButton", s.transform, ui.TappedClose);
+      First(s, Btn("CloseButton", s.transform, ui.TappedClose));
     }
 
     void MoreGames(Transform canvas) {
       GameObject s = Screen(canvas, GameScreens.MoreGames);
       Label("Title", s.transform, "MORE GAMES");
-      Btn("MoreGameButton", s.transform, ui.TappedCobraRunGame);
+      First(s, Btn("MoreGameButton", s.transform, ui.TappedCobraRunGame));
       Btn("CloseButton", s.transform, ui.TappedClose);
     }
 
@@ -542,7 +544,7 @@ namespace Example {
       Set(mui, "leaderboardsButton", miniBoard);
       Add<MiniBubbles.BubblesMiniGame>(mini);
 
-      Btn("CloseButton", s.transform, ui.TappedClose);
+      First(s, Btn("CloseButton", s.transform, ui.TappedClose));
     }
 
     GameObject BubbleTemplate() {
@@ -646,6 +648,13 @@ namespace Example {
         game.bestScoreController = b;
       }
       return t;
+    }
+
+    // An image that takes the current colour set's header or background colour when it is shown.
+    static void Colored(Transform parent, string name, UIColorManager.UiTypes type) {
+      GameObject go = UI(name, parent);
+      Add<Image>(go);
+      Add<UIColorManager>(go).uiType = type;
     }
 
     static void Orientation(UIOrientationController oc, RectTransform r, Vector3 portrait, Vector3 landscape) {

@@ -23,12 +23,30 @@ namespace UnityEngine {
     public static void Quit() {
       EngineHost.QuitRequested = true;
     }
+
+    public delegate void LogCallback(string condition, string stackTrace, LogType type);
+    public static event LogCallback logMessageReceived;
+
+    internal static void Log(string condition, string stackTrace, LogType type) {
+      if (logMessageReceived != null) {
+        logMessageReceived(condition, stackTrace, type);
+      }
+    }
   }
 
-  // The engine's log: the standard error stream.
+  public enum LogType { Error, Exception }
+
+  // The engine's log: the standard error stream, and Application.logMessageReceived.
   public static class Debug {
-    public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-    public static void LogException(Exception e) { Console.Error.WriteLine(e); }
+    public static void LogError(object message) {
+      Console.Error.WriteLine("Error: " + message);
+      Application.Log("" + message, "", LogType.Error);
+    }
+
+    public static void LogException(Exception e) {
+      Console.Error.WriteLine(e);
+      Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception);
+    }
   }
 
   public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }

@@ -74,14 +74,16 @@ namespace UnityEngine {
       shader = source.shader;
       mainTextureOffset = source.mainTextureOffset;
       name = source.name;
+      values = new System.Collections.Generic.Dictionary<string, object>(source.values);
     }
 
-    // The shader's properties are not kept: nothing reads them back.
-    public void SetFloat(string name, float value) {
-    }
+    readonly System.Collections.Generic.Dictionary<string, object> values = new System.Collections.Generic.Dictionary<string, object>();
 
-    public void SetColor(string name, Color value) {
-    }
+    // The shader's properties are kept, as the renderer would read them.
+    public void SetFloat(string name, float value) { values[name] = value; }
+    public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) ? (float) v : 0; }
+    public void SetColor(string name, Color value) { values[name] = value; }
+    public Color GetColor(string name) { object v; return values.TryGetValue(name, out v) ? (Color) v : new Color(); }
   }
 
   public class Renderer : Component {
