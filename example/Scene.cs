@@ -345,7 +345,12 @@ namespace Example {
       Button removeAds = Btn("RemoveAdsButton", s.transform, ui.TappedRemoveAds);
       Button starsBtn = Btn("StoreStarsButton", s.transform, ui.TappedStoreStars);
       Btn("OptionsButton", s.transform, ui.TappedOptions);
-      Btn("LeaderboardsButton", s.transform, ui.TappedLeaderboards);
+      // The leaderboards where the platform has game services, else the share button.
+      UIGooglePlayServicesButtonsController gs = Add<UIGooglePlayServicesButtonsController>(s);
+      gs.playServicesButton = Btn("LeaderboardsButton", s.transform, ui.TappedLeaderboards).transform;
+      gs.alternativeButton = Btn("ShareButton", s.transform, ui.TappedShare).transform;
+      gs.playServicesButton.gameObject.SetActive(false);
+      gs.alternativeButton.gameObject.SetActive(false);
       Btn("MenuButton", s.transform, ui.TappedToggleSubmenuDrawer);
 
       MainHomeHelper h = Add<MainHomeHelper>(s);
@@ -486,8 +491,9 @@ namespace Example {
       Button sound = Btn("SoundButton", other.transform, null);
       UISoundButton sb = Add<UISoundButton>(sound.gameObject);
       sound.onClick.AddListener(sb.SoundOnOff);
-      sb.iconOn = UI("SoundOn", sound.transform).transform;
-      sb.iconOff = UI("SoundOff", sound.transform).transform;
+      // The icons' art is a label each, so `show` tells which one is on.
+      sb.iconOn = Label("SoundOn", sound.transform, "SOUND ON").transform;
+      sb.iconOff = Label("SoundOff", sound.transform, "SOUND OFF").transform;
       Btn("ShareButton", other.transform, ui.TappedShare);
       o.OtherButtons = other.transform;
 

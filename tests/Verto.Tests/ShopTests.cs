@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using NativeComm;
+using NativeComm.components;
+using NativeComm.core;
+using NativeComm.NativeBehaviour;
+using NativeComm.storage;
+using UnityEngine;
+using UnityEngine.UI;
+using Verto;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// J7-J12, J14 and J15: the shop, gifts, ads, options, share and game services. What a user sees
+// runs the start as a child process; what the native side pushes (purchases, ads) is injected
+// through CoreNativeBehaviour.onNativeMessage on the start's scene, in-process.
+public class ShopTests {
+  // ------------------------------------------------------------ the start as a child process
+  sealed class Start : IDisposable {
+    readonly Process p;
+    public Dictionary<string, string> S;
+    public List<string> Lines;
+
+    public Start(string data) {
+      DirectoryInfo bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)), root = bin;
+      while (!File.Exists(Path.Combine(root.FullName, "Verto.csproj"))) root = root.Parent;
+      ProcessStartInfo si = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+      foreach (string a in new[] { Path.Combine(root.FullName, "example", "bin", bin.Parent.Name, bin.Name, "example.dll"), "--data", data }) si.ArgumentList.Add(a);
+      p = Process.Start(si);
+      p.ErrorDataReceived += (s, e) => { };
+      p.BeginErrorReadLine();
+      Read();
+    }
+
+    void Read() {
+      Lines = new List<string>();
+      for (string l; (l = p.StandardOutput.ReadLine()) != null;) {
+        if (l.StartsWith("screen=")) {
+          S = Regex.Matches(l, "(\\w+)=(\"[^\"]*\"|\\S+)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'));
+          return;
+        }
+        Lines.Add(l.Trim());
+      }
+      throw new InvalidOperationException("the start ended");
+    }
+
+    public Start Do(params string[] cmds) {
+      foreach (string c in cmds) {
+        p.StandardInput.WriteLine(c);
+        Read();
+      }
+      return this;
+    }
+
+    // The current screen's labels and buttons, as `show` prints them.
+    public List<string> Show() {
+      Do("show");
+      p.StandardInput.WriteLine("wait 0");
+      Read();
+      return Lines;
+    }
+
+    public string this[string key] { get { return S[key]; } }
+
+    public void Dispose() {
+      p.StandardInput.Close();
+      if (!p.WaitForExit(5000)) p.Kill();
+    }
+  }
+
+  // A fresh data folder, with stars written beforehand as VCore keeps them.
+  static string Data(int stars = 0) {
+    string d = Path.Combine(Path.GetTempPath(), "verto-shop-" + Guid.NewGuid().ToString("N"));
+    Directory.CreateDirectory(d);
+    if (stars > 0) {
+      string old = Application.persistentDataPath;
+      EngineHost.SetPersistentDataPath(d);
+      new EncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY", false).set("stars", stars).commit();
+      NC.Eventually(() => new EncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY", false).get("stars", 0) == stars);
+      EngineHost.SetPersistentDataPath(old);
+    }
+    return d;
+  }
+
+  [Fact]
+  public void J7_SkinsShowTheirStateAreBoughtWithStarsSelectedFreeAndKept() {
+    string data = Data(300);
+    using (Start g = new Start(data)) {
+      List<string> store = g.Do("tap", "click StoreTrailsButton", "wait 0.1").Show();
+      Assert.Contains("button Current_default", store);
+      Assert.Contains("button Buy_blue", store);
+      Assert.Equal(new[] { "\"250\"", "\"500\"", "\"1000\"" }, store.Where(l => l.StartsWith("label Price")).Select(l => l.Split(' ')[2]));
+      g.Do("click Buy_blue");
+      Assert.Equal("MainHome", g["screen"]);
+      Assert.Equal("50", g["stars"]);
+      store = g.Do("click StoreTrailsButton").Show();
+      Assert.Contains("button Current_blue", store);
+      Assert.Contains("button Select_default", store);
+      g.Do("click Select_default", "click StoreTrailsButton", "click Select_blue");
+      Assert.Equal("50", g["stars"]);
+      g.Do("click StoreTrailsButton", "click Buy_red");
+      Assert.Equal("StoreStars", g["screen"]);
+      Assert.Equal("50", g["stars"]);
+    }
+    using (Start g = new Start(data)) {
+      List<string> store = g.Do("click StoreTrailsButton", "wait 0.1").Show();
+      Assert.Contains("button Current_blue", store);
+      Assert.Contains("button Buy_red", store);
+    }
+  }
+
+  [Fact]
+  public void J8_StarsStoreShowsTheStorePricesAndABuyWaitsForTheStore() {
+    using (Start g = new Start(Data(10))) {
+      List<string> store = g.Do("tap", "click StoreTrailsButton", "click Buy_blue").Show();
+      Assert.Equal("StoreStars", g["screen"]);
+      Assert.Contains("label StoreStatus \"\"", store);
+      Assert.Equal(new[] { "100", "200", "300", "800" }, store.Where(l => l.StartsWith("label Price")).Select(l => l.Split('"')[1].Split(' ')[0]));
+      store = g.Do("click Buy700").Show();
+      Assert.Contains("label StoreStatus \"Loading ...\"", store);
+      Assert.DoesNotContain("button Buy700", store);
+      Assert.Equal("10", g.Do("wait 2")["stars"]); // Other sells nothing
+    }
+  }
+
+  [Fact]
+  public void J9_RemoveAdsLoadsItsProductAndRestoreWaitsForTheStore() {
+    using (Start g = new Start(Data())) {
+      List<string> home = g.Do("tap").Show();
+      Assert.Contains("button RemoveAdsButton", home);
+      Assert.DoesNotContain("button StoreStarsButton", home);
+      List<string> screen = g.Do("click RemoveAdsButton").Show();
+      Assert.Contains("label Price \"99.99 <size=30>Evra</size>\"", screen);
+      Assert.Contains("button RestoreButton", screen);
+      screen = g.Do("click RestoreButton").Show();
+      Assert.Contains("label StoreStatus \"Loading ...\"", screen);
+    }
+  }
+
+  [Fact]
+  public void J10_TheFirstGameOverGivesAGiftCreditedOnce() {
+    using (Start g = new Start(Data())) {
+      List<string> over = g.Do("tap", "click PlayButton", "wait 8").Show();
+      Assert.Equal("GameOver", g["screen"]);
+      int gift = int.Parse(over.Single(l => l.StartsWith("label GiftStars")).Split('"')[1].TrimStart('+'));
+      Assert.InRange(gift, 30, 69);
+      Assert.Equal(gift.ToString(), g.Do("click GiftButton")["stars"]);
+      Assert.Contains("button GiftButton (not interactable)", g.Show());
+      Assert.Equal(gift.ToString(), g.Do("click GiftButton", "wait 1")["stars"]);
+    }
+  }
+
+  [Fact]
+  public void J12_SoundIsKeptAboutOpensCreditsAndBackReturnsToOptions() {
+    string data = Data();
+    using (Start g = new Start(data)) {
+      List<string> options = g.Do("tap", "click OptionsButton", "wait 0.1").Show();
+      Assert.Contains("label SoundOn \"SOUND ON\"", options);
+      Assert.DoesNotContain(options, l => l.Contains("Leaderboards") || l.Contains("Achievements") || l.Contains("LogIn") || l.Contains("MoreGames"));
+      options = g.Do("click SoundButton").Show();
+      Assert.Contains("label SoundOff \"SOUND OFF\"", options);
+      Assert.DoesNotContain("label SoundOn \"SOUND ON\"", options);
+      List<string> credits = g.Do("click AboutButton", "wait 6").Show();
+      Assert.Equal("Credits", g["screen"]);
+      Assert.Contains("button Bubble(Clone) x25", credits);
+      Assert.Equal("Options", g.Do("key Cancel")["screen"]);
+      g.Do("click AboutButton", "click CloseButton");
+      Assert.Equal("Options", g["screen"]);
+    }
+    using (Start g = new Start(data)) {
+      List<string> options = g.Do("click OptionsButton", "wait 0.1").Show();
+      Assert.Contains("label SoundOff \"SOUND OFF\"", options);
+      Assert.Contains("label SoundOn \"SOUND ON\"", g.Do("click SoundButton").Show());
+    }
+  }
+
+  // ------------------------------------------------------------ the start's scene in-process
+  // Records what the components send and hands it on to the process's bridge (Other).
+  sealed class Tap : NComm {
+    public readonly List<object[]> sent = new List<object[]>();
+    readonly NComm other = NC.Init();
+    static readonly FieldInfo comm = typeof(BaseComp).GetField("nComm", BindingFlags.NonPublic | BindingFlags.Instance);
+    protected override void initListener() { }
+    public override void send(int component, int command, int reqId, int arg1, int arg2, Dictionary<string, object> data) {
+      sent.Add(new object[] { component, command, reqId, arg1, arg2, data });
+      other.send(component, command, reqId, arg1, arg2, data);
+    }
+    public void Set(bool on) {
+      for (int id = 1; id <= 5; id++) comm.SetValue(other.getComponent(id), on ? this : other);
+    }
+    public List<object[]> Of(int component, int command) { return sent.Where(m => (int) m[0] == component && (int) m[1] == command).ToList(); }
+  }
+
+  static T Field<T>(object o, string name, Type t = null) {
+    return (T) (t ?? o.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
+  }
+  static void SetField(object o, string name, object v, Type t = null) {
+    (t ?? o.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(o, v);
+  }
+
+  sealed class Live : IDisposable {
+    public readonly Example.Scene scene;
+    public readonly VCore core = VCore.get();
+    public readonly Tap tap = new Tap();
+    readonly CoreNativeBehaviour native;
+    readonly bool ads;
+
+    public Live() {
+      // No run going, nothing saved, ads on.
+      try { core.onGameOver(false); } catch (Exception) { }
+      core.onGameStart();
+      core.onGameOver(false);
+      core.saveGameState(null);
+      ads = Field<bool>(core, "hasAds");
+      SetField(core, "hasAds", true);
+      tap.Set(true);
+      scene = Example.Scene.Build();
+      EngineHost.Step(2);
+      if (Screen() == GameScreens.HowToPlay) scene.ui.TappedHowToPlayOK();
+      native = new GameObject("native").AddComponent<CoreNativeBehaviour>();
+      native.setNComm(NComm.getInstance());
+      EngineHost.Step(1);
+    }
+
+    public GameScreens Screen() { return scene.ui.GetCurrentScreen().screenId; }
+
+    // A message from the native side, as it arrives.
+    public void Push(int co, int c, int a1, string d = "null") {
+      native.onNativeMessage("{\"co\":" + co + ",\"c\":" + c + ",\"r\":0,\"a1\":" + a1 + ",\"a2\":0,\"d\":" + d + "}");
+    }
+
+    public void Transaction(string id, int state) {
+      Push(2, 1, 0, "{\"s\":" + state + ",\"i\":\"" + id + "\",\"c\":\"t1\"}");
+    }
+
+    public Button Button(string name) {
+      return Object.FindObjectsOfType<Button>().Where(b => (b.name == name || b.name == name + "(Clone)") && b.IsActive() && b.IsInteractable())
+        .OrderBy(b => b.transform.IsChildOf(scene.ui.GetCurrentScreen().transform) ? 0 : 1).FirstOrDefault();
+    }
+
+    public void Click(string name) {
+      Button b = Button(name);
+      Assert.True(b != null, "no button " + name);
+      EngineHost.SetClick(b.gameObject);
+      EngineHost.SetMouseDown(0);
+      EngineHost.SetMouseUp(0);
+      EngineHost.Step(2);
+    }
+
+    public T On<T>(GameScreens id) where T : Component { return scene.ui.FindScreenById(id).GetComponentInChildren<T>(true); }
+
+    public void Dispose() {
+      tap.Set(false);
+      foreach (GameObject go in Field<List<GameObject>>(scene, "roots")) Object.Destroy(go);
+      Object.Destroy(Field<Transform>(scene, "templates").gameObject);
+      Object.Destroy(native.gameObject);
+      EngineHost.Step(1);
+      core.setInAppCallback(null);
+      core.setScoreAndStarsUpdatedCB(null, null);
+      core.setGamesLoginStatusCB(null);
+      SetField(core, "hasAds", ads);
+    }
+  }
+
+  [Fact]
+  public void J8_APurchaseReportedByTheStoreCreditsItsPackAndAFailedOneSaysSo() {
+    using (Live l = new Live()) {
+      l.scene.ui.TappedStoreTrails();
+      l.scene.ui.TappedStoreStars();
+      EngineHost.Step(2);
+      int stars = l.core.getStarsCount();
+      l.Click("Buy700");
+      Assert.Equal(VCore.INAPP_STARS_700, l.tap.Of(2, 2).Single()[5] is Dictionary<string, object> d ? d["i"] : null);
+      Assert.Equal("Loading ...", l.On<UIStoreStarsController>(GameScreens.StoreStars).storeStatus.text);
+      Assert.Equal(stars, l.core.getStarsCount()); // no transaction, no stars
+
+      l.Transaction(VCore.INAPP_STARS_700, 2);
+      Assert.Equal(GameScreens.StoreStars, l.Screen());
+      Assert.StartsWith("Could not make purchase.", l.On<UIStoreStarsController>(GameScreens.StoreStars).storeStatus.text);
+      Assert.Equal(stars, l.core.getStarsCount());
+
+      l.Transaction(VCore.INAPP_STARS_700, 1);
+      EngineHost.Step(30);
+      Assert.Equal(stars + 700, l.core.getStarsCount());
+      Assert.Equal(GameScreens.StoreTrails, l.Screen());
+      Assert.Equal((stars + 700).ToString(), l.scene.game.starLabels.First(t => t.gameObject.activeInHierarchy).text);
+      Assert.Equal(2, l.tap.Of(2, 5).Count); // each transaction finished
+    }
+  }
+
+  [Fact]
+  public void J9_ACompletedNoAdsPurchaseTurnsAdsOffAndGrants1000Stars() {
+    using (Live l = new Live()) {
+      l.Click("RemoveAdsButton");
+      Assert.Equal(GameScreens.RemoveAds, l.Screen());
+      l.Click("RestoreButton");
+      var restore = (List<object>) ((Dictionary<string, object>) l.tap.Of(2, 3).Single()[5])["l"];
+      Assert.Equal(4, restore.Count);
+      int stars = l.core.getStarsCount();
+      l.Transaction(VCore.INAPP_NO_ADS, 1);
+      EngineHost.Step(30);
+      Assert.False(l.core.willShowAds());
+      Assert.Equal(stars + 1000, l.core.getStarsCount());
+      Assert.Equal(GameScreens.MainHome, l.Screen());
+      Assert.NotNull(l.Button("StoreStarsButton"));
+      Assert.Null(l.Button("RemoveAdsButton"));
+      Assert.NotEmpty(l.tap.Of(5, 2)); // the banner hidden
+    }
+  }
+
+  [Fact]
+  public void J11_BannersFollowTheScreensAndGameOverWaitsForTheInterstitial() {
+    using (Live l = new Live()) {
+      l.tap.sent.Clear();
+      l.Click("OptionsButton");
+      l.Click("CloseButton");
+      Assert.Equal(new[] { 2, 1 }, l.tap.sent.Where(m => (int) m[0] == 5).Select(m => (int) m[1]));
+
+      l.Click("PlayButton");
+      EngineHost.Advance(0.5f);
+      l.Push(5, 1, 1); // an interstitial has loaded
+      l.tap.sent.Clear();
+      for (int i = 0; i < 600 && l.scene.game.GetPlayer(0).playerState == PlayerController.playerStates.Active; i++) EngineHost.Step(1);
+      EngineHost.Advance(3f);
+      Assert.Equal(GameScreens.GameOver, l.Screen());
+      Assert.Single(l.tap.Of(5, 4)); // shown
+      Assert.NotEmpty(l.tap.Of(5, 1)); // Game Over asks for the banner
+      UIGiftController gift = l.On<UIGiftController>(GameScreens.GameOver);
+      EngineHost.Advance(2f);
+      Assert.False(gift.buttonsAnimator.GetBool("visible"));
+      Assert.False(gift.giftButton.gameObject.activeSelf);
+      l.Push(5, 2, 0); // the ad closed
+      EngineHost.Advance(1.2f);
+      Assert.True(gift.buttonsAnimator.GetBool("visible"));
+    }
+  }
+}
