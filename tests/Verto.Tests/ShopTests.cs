@@ -183,12 +183,13 @@ public class ShopTests {
   // Records what the components send and hands it on to the process's bridge (Other).
   sealed class Tap : NComm {
     public readonly List<object[]> sent = new List<object[]>();
+    public Func<int, int, bool> hold = (co, c) => false; // the native side does not answer these yet
     readonly NComm other = NC.Init();
     static readonly FieldInfo comm = typeof(BaseComp).GetField("nComm", BindingFlags.NonPublic | BindingFlags.Instance);
     protected override void initListener() { }
     public override void send(int component, int command, int reqId, int arg1, int arg2, Dictionary<string, object> data) {
       sent.Add(new object[] { component, command, reqId, arg1, arg2, data });
-      other.send(component, command, reqId, arg1, arg2, data);
+      if (!hold(component, command)) other.send(component, command, reqId, arg1, arg2, data);
     }
     public void Set(bool on) {
       for (int id = 1; id <= 5; id++) comm.SetValue(other.getComponent(id), on ? this : other);
@@ -205,10 +206,11 @@ public class ShopTests {
 
   sealed class Live : IDisposable {
     public readonly Example.Scene scene;
+    public readonly Tap tap = new Tap(); // first: the process's NComm over the tests' data folder
     public readonly VCore core = VCore.get();
-    public readonly Tap tap = new Tap();
     readonly CoreNativeBehaviour native;
     readonly bool ads;
+    readonly Dictionary<string, object> saved, kept; // VCore's storage, put back afterwards
 
     public Live() {
       // No run going, nothing saved, ads on.
@@ -217,8 +219,13 @@ public class ShopTests {
       core.onGameOver(false);
       core.saveGameState(null);
       ads = Field<bool>(core, "hasAds");
+      saved = Field<Dictionary<string, object>>(Field<Storage>(core, "storage"), "data", typeof(Storage));
+      kept = new Dictionary<string, object>(saved);
       SetField(core, "hasAds", true);
       tap.Set(true);
+      // The mini-game is one per scene: one left by another test goes first.
+      if (MiniBubbles.BubblesMiniGame.Instance != null) Object.Destroy(MiniBubbles.BubblesMiniGame.Instance.transform.root.gameObject);
+      EngineHost.Step(1);
       scene = Example.Scene.Build();
       EngineHost.Step(2);
       if (Screen() == GameScreens.HowToPlay) scene.ui.TappedHowToPlayOK();
@@ -230,8 +237,8 @@ public class ShopTests {
     public GameScreens Screen() { return scene.ui.GetCurrentScreen().screenId; }
 
     // A message from the native side, as it arrives.
-    public void Push(int co, int c, int a1, string d = "null") {
-      native.onNativeMessage("{\"co\":" + co + ",\"c\":" + c + ",\"r\":0,\"a1\":" + a1 + ",\"a2\":0,\"d\":" + d + "}");
+    public void Push(int co, int c, int a1, string d = "null", int r = 0) {
+      native.onNativeMessage("{\"co\":" + co + ",\"c\":" + c + ",\"r\":" + r + ",\"a1\":" + a1 + ",\"a2\":0,\"d\":" + d + "}");
     }
 
     public void Transaction(string id, int state) {
@@ -264,15 +271,26 @@ public class ShopTests {
       core.setScoreAndStarsUpdatedCB(null, null);
       core.setGamesLoginStatusCB(null);
       SetField(core, "hasAds", ads);
+      saved.Clear();
+      foreach (var kv in kept) saved[kv.Key] = kv.Value;
     }
   }
 
   [Fact]
   public void J8_APurchaseReportedByTheStoreCreditsItsPackAndAFailedOneSaysSo() {
     using (Live l = new Live()) {
+      l.tap.hold = (co, c) => co == 2 && c == 9;
       l.scene.ui.TappedStoreTrails();
       l.scene.ui.TappedStoreStars();
       EngineHost.Step(2);
+      UIStoreStarsController store = l.On<UIStoreStarsController>(GameScreens.StoreStars);
+      Assert.Equal("Loading ...", store.storeStatus.text);
+      Assert.False(store.scrollRect.gameObject.activeSelf);
+      string[] packs = { VCore.INAPP_STARS_200, VCore.INAPP_STARS_700, VCore.INAPP_STARS_1600, VCore.INAPP_STARS_3000 };
+      l.Push(2, 6, 1, "{\"l\":[" + string.Join(",", packs.Select((id, i) => "{\"i\":\"" + id + "\",\"p\":\"" + (i + 1) + ",99 €\",\"t\":\"t\",\"d\":\"d\"}")) + "]}", (int) l.tap.Of(2, 9).Single()[2]);
+      EngineHost.Step(1);
+      Assert.Equal("", store.storeStatus.text);
+      Assert.Equal(new[] { "1,99 ", "2,99 ", "3,99 ", "4,99 " }, store.buttons.Select(b => b.price.GetComponent<Text>().text.Split('<')[0]));
       int stars = l.core.getStarsCount();
       l.Click("Buy700");
       Assert.Equal(VCore.INAPP_STARS_700, l.tap.Of(2, 2).Single()[5] is Dictionary<string, object> d ? d["i"] : null);
@@ -338,5 +356,190 @@ public class ShopTests {
       EngineHost.Advance(1.2f);
       Assert.True(gift.buttonsAnimator.GetBool("visible"));
     }
+  }
+
+  // ------------------------------------------------------------ a platform with a store and game services
+  // A VCore of its own on the Android bridge, whose Java side (the engine's stand-in) keeps each
+  // message, over a fresh data folder. The process's NComm, platform and folder are put back.
+  sealed class Droid {
+    public readonly VCore core;
+    public readonly NComm bridge;
+    readonly AndroidJavaClass java;
+
+    public Droid(int gamesVariant) {
+      NComm other = NC.Init();
+      string path = Application.persistentDataPath;
+      RuntimePlatform platform = Application.platform;
+      SetField(null, "instance", null, typeof(NComm));
+      EngineHost.SetPlatform(RuntimePlatform.Android);
+      EngineHost.SetPersistentDataPath(Data());
+      try {
+        core = (VCore) Activator.CreateInstance(typeof(VCore), true);
+      } finally {
+        bridge = NComm.getInstance();
+        SetField(null, "instance", other, typeof(NComm));
+        EngineHost.SetPlatform(platform);
+        EngineHost.SetPersistentDataPath(path);
+      }
+      java = Field<AndroidJavaClass>(bridge, "aNative");
+      core.initCore(() => { });
+      Answer(2, 7, 4, 1); // the store's API is there
+      Answer(4, 4, 5, 0); // a phone
+      Answer(4, 3, 4, 0, gamesVariant); // the store's and the games' variants
+    }
+
+    // The messages sent to the Java side: component, command, request, arg1, arg2, data.
+    public List<object[]> Sent(int co, int c) {
+      return java.calls.Select(x => (object[]) x[1]).Where(a => (int) a[0] == co && (int) a[1] == c).ToList();
+    }
+    public Dictionary<string, object> Json(object[] m) { return (Dictionary<string, object>) fastJSON.JSON.Instance.Parse((string) m[5]); }
+
+    public void Answer(int co, int c, int reply, int a1, int a2 = 0) {
+      bridge.onNativeMessage(co, reply, (int) Sent(co, c).Last()[2], a1, a2, null);
+    }
+
+    public void Login(bool ok) {
+      bridge.onNativeMessage(1, 1, 0, ok ? 1 : 3, 0, ok ? NC.D("i", "u1", "n", "U") : null);
+      if (ok) Answer(1, 19, 20, 1); // achievements loaded
+    }
+
+    // VCore.get() gives this core while `a` runs.
+    public void AsTheCore(Action a) {
+      VCore real = VCore.get();
+      SetField(null, "instance", core, typeof(VCore));
+      try { a(); } finally { SetField(null, "instance", real, typeof(VCore)); }
+    }
+  }
+
+  [Fact]
+  public void J14_ShareSendsTheScoreTextWithTheStoresMarketInfo() {
+    Droid a = new Droid(0);
+    a.Login(true);
+    a.core.onGameStart();
+    for (int i = 0; i < 3; i++) a.core.incrementScore();
+    a.core.onGameOver(true);
+    a.core.share(false);
+    Assert.Empty(a.Sent(3, 1)); // the share achievement goes first; the share follows its answer
+    a.Answer(1, 20, 23, 1);
+    Dictionary<string, object> d = a.Json(a.Sent(3, 1).Single());
+    Assert.Matches("\\b3\\b.*Cosmo Run", (string) d["ti"]);
+    Assert.Equal((long) MarketInfo.STORE_PLAY, d["mt"]);
+    Assert.Equal("com.gallenia.verto", d["mp"]);
+    using (Live l = new Live()) {
+      a.AsTheCore(() => {
+        l.Click("OptionsButton");
+        l.Click("ShareButton");
+      });
+    }
+    Assert.Equal("Test your ability of survival in Cosmo Run!", a.Json(a.Sent(3, 1).Last())["ti"]);
+  }
+
+  [Fact]
+  public void J12_OptionsShowTheGamesButtonsAsThePlatformHasThem() {
+    Droid a = new Droid(1);
+    a.Login(false);
+    Assert.Single(a.Sent(1, 2)); // one sign-in prompt at the first failed login
+    using (Live l = new Live()) {
+      Func<string, Button> any = n => Object.FindObjectsOfType<Button>().Single(b => b.name == n + "(Clone)");
+      a.AsTheCore(() => {
+        l.Click("OptionsButton");
+        Assert.NotNull(l.Button("LogInButton"));
+        Assert.Null(l.Button("LogOutButton"));
+        Assert.False(any("LeaderboardsButton").IsInteractable());
+        Assert.False(any("AchievementsButton").IsInteractable());
+        l.Click("MoreGamesButton");
+        l.Click("MoreGameButton");
+        Assert.Equal((long) MarketInfo.STORE_PLAY, a.Json(a.Sent(2, 6).Single())["mt"]);
+        EngineHost.SetButton("Cancel");
+        EngineHost.Step(2);
+        Assert.Equal(GameScreens.Options, l.Screen());
+        l.Click("LogInButton");
+        Assert.Equal(2, a.Sent(1, 2).Count);
+        a.Login(true);
+        Assert.Null(l.Button("LogInButton"));
+        l.Click("LeaderboardsButton");
+        l.Click("AchievementsButton");
+        l.Click("LogOutButton");
+      });
+    }
+    Assert.Equal("LEADERBOARD_ID_MAIN", a.Json(a.Sent(1, 18).Single())["l"]);
+    Assert.Single(a.Sent(1, 22));
+    Assert.Single(a.Sent(1, 24));
+  }
+
+  [Fact]
+  public void J15_LoginScoresLeaderboardsAndAchievementsReachTheNativeSide() {
+    Droid a = new Droid(0);
+    Assert.Single(a.Sent(1, 1)); // the login at start
+    a.core.onGameStart();
+    a.core.incrementScore();
+    a.core.onGameOver(true);
+    Assert.Empty(a.Sent(1, 16)); // not logged in: nothing submitted, nothing reported
+    Assert.Empty(a.Sent(1, 20));
+    a.Login(true);
+    Assert.True(a.core.isLoggedInGameServices());
+    Assert.Single(a.Sent(1, 23)); // the service's achievements are checked
+    a.core.onGameStart();
+    for (int i = 0; i < 25; i++) a.core.incrementScore();
+    a.core.onGameOver(true);
+    object[] score = a.Sent(1, 16).Single();
+    Assert.Equal(25, score[3]);
+    Assert.Equal("LEADERBOARD_ID_MAIN", a.Json(score)["l"]);
+    Assert.Equal(new[] { "ACHIEVEMENT_ID_FIRST_GAME", "ACHIEVEMENT_ID_SCORE_25" }, a.Sent(1, 20).Select(m => (string) a.Json(m)["a"]).OrderBy(x => x));
+    using (Live l = new Live()) {
+      a.AsTheCore(() => {
+        l.Click("OptionsButton");
+        l.Click("AboutButton");
+        EngineHost.Advance(6f);
+        int stars = a.core.getStarsCount();
+        MiniBubbles.EventsController.TriggerOnScoreChanged(AchievementsManager.MINI_GAME_SCORE);
+        MiniBubbles.EventsController.TriggerOnGameOver(AchievementsManager.MINI_GAME_SCORE);
+        Assert.Equal(stars + 250, a.core.getStarsCount());
+        l.Click("CloseButton");
+      });
+    }
+    Assert.Equal("LEADERBOARD_ID_MINIGAME", a.Json(a.Sent(1, 16).Last())["l"]);
+    Assert.Contains(a.Sent(1, 20), m => (string) a.Json(m)["a"] == "ACHIEVEMENT_ID_CREDITS");
+  }
+
+  [Fact]
+  public void J7_TheChosenSkinIsThePlayers() {
+    using (Live l = new Live()) {
+      l.Click("StoreTrailsButton");
+      l.Transaction(VCore.INAPP_STARS_3000, 1);
+      l.Click("StoreTrailsButton");
+      l.Click(l.Button("Buy_gold") != null ? "Buy_gold" : "Select_gold");
+      Assert.Equal("gold", l.core.getCurrentSkin());
+      Assert.Equal(new[] { "gold" }, l.scene.game.GetPlayer(0).skinPrefabs.Where(t => t.gameObject.activeSelf).Select(t => t.name));
+      l.Click("StoreTrailsButton");
+      l.Click("Select_default");
+      Assert.True(l.scene.game.GetPlayer(0).skinPrefabs.Single(t => t.gameObject.activeSelf).name == "default");
+    }
+  }
+
+  [Fact]
+  public void InterstitialsLoadFromTheFourthGameOnAndNeverWithoutAds() {
+    Droid a = new Droid(0);
+    for (int i = 0; i < 5; i++) {
+      if (i < 3) Assert.Empty(a.Sent(5, 3));
+      a.core.onGameStart();
+      a.core.onGameOver(true);
+      a.core.onGameOverScreenVisible(() => { });
+    }
+    Assert.NotEmpty(a.Sent(5, 3));
+    a.core.setInAppCallback(null);
+    a.bridge.onNativeMessage(2, 1, 0, 0, 0, NC.D("s", 1L, "i", VCore.INAPP_NO_ADS, "c", "t"));
+    a.bridge.onNativeMessage(5, 1, 0, 1, 0, null);
+    Assert.False(a.core.willShowInterstitial());
+    int n = a.Sent(5, 3).Count;
+    for (int i = 0; i < 5; i++) {
+      a.core.onGameStart();
+      a.core.onGameOver(true);
+      bool shown = false;
+      a.core.onGameOverScreenVisible(() => shown = true);
+      Assert.True(shown);
+    }
+    Assert.Equal(n, a.Sent(5, 3).Count);
+    Assert.Empty(a.Sent(5, 4));
   }
 }
