@@ -159,7 +159,10 @@ public class ShopTests {
   public void J12_SoundIsKeptAboutOpensCreditsAndBackReturnsToOptions() {
     string data = Data();
     using (Start g = new Start(data)) {
-      List<string> options = g.Do("tap", "click OptionsButton", "wait 0.1").Show();
+      List<string> home = g.Do("tap", "wait 0.1").Show(); // no game services here: share in place of leaderboards
+      Assert.Contains("button ShareButton", home);
+      Assert.DoesNotContain("button LeaderboardsButton", home);
+      List<string> options = g.Do("click OptionsButton", "wait 0.1").Show();
       Assert.Contains("label SoundOn \"SOUND ON\"", options);
       Assert.DoesNotContain(options, l => l.Contains("Leaderboards") || l.Contains("Achievements") || l.Contains("LogIn") || l.Contains("MoreGames"));
       options = g.Do("click SoundButton").Show();
