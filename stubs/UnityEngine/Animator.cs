@@ -64,6 +64,7 @@ namespace UnityEngine {
     }
 
     public void SetBool(string name, bool value) { parameters[name] = value; }
+    public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool) v; }
     public void SetBool(int id, bool value) { SetBool(Name(id), value); }
     public void SetTrigger(string name) { triggers.Add(name); }
     public void SetTrigger(int id) { SetTrigger(Name(id)); }
