@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -87,7 +86,7 @@ public class LevelTests
 
 			ColorController colors = Add("colors").AddComponent<ColorController>();
 			colors.tileMaterial = new Material(Shader.Find("tile"));
-			typeof(ColorController).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, colors);
+			Refl.SetField(null, "instance", colors, typeof(ColorController));
 
 			GameObject lc = Add("level");
 			lc.SetActive(false);

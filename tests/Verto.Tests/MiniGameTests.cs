@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using System.Reflection;
 using MiniBubbles;
-using NativeComm.storage;
 using UnityEngine;
 using UnityEngine.UI;
 using Verto;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Refl;
 
 // J13: the credits' bubble mini-game, in a scene built as the start builds it and driven through
 // bubble clicks and frames.
@@ -19,16 +18,7 @@ public class MiniGameTests {
     public RectTransform content;
     public CanvasGroup group;
     public Bubble At(int r, int c) { return grid.GetBubble(r, c); }
-    public BubbleBackground Cell(int r, int c) { return Get<BubbleBackground[]>(grid, "bubbleBackgrounds")[r * grid.Columns + c]; }
-  }
-
-  static T Get<T>(object o, string f) {
-    return (T) o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
-  }
-
-  // Sets a script's serialized field, as the scene's data does.
-  static void Set(object o, string f, object v) {
-    o.GetType().GetField(f, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, v);
+    public BubbleBackground Cell(int r, int c) { return Field<BubbleBackground[]>(grid, "bubbleBackgrounds")[r * grid.Columns + c]; }
   }
 
   static GameObject UI(string name, Transform parent, params System.Type[] types) {
@@ -54,12 +44,12 @@ public class MiniGameTests {
     templates.SetActive(false);
     BubbleSpritesByColor asset = ScriptableObject.CreateInstance<BubbleSpritesByColor>();
     foreach (string f in new[] { "redSprite", "greenSprite", "blueSprite", "yellowSprite", "magentaSprite" }) {
-      Set(asset, f, new Sprite { name = f });
+      SetField(asset, f, new Sprite { name = f });
     }
     // Loaded as the engine loads an asset: its fields first, then OnEnable.
     asset = Object.Instantiate(asset);
     GameObject bubble = UI("Bubble", templates.transform, typeof(Bubble));
-    Set(bubble.GetComponent<Bubble>(), "spritesByColor", asset);
+    SetField(bubble.GetComponent<Bubble>(), "spritesByColor", asset);
     GameObject background = UI("BubbleBackground", templates.transform, typeof(Image), typeof(Button), typeof(BubbleBackground));
     s.content = (RectTransform) UI("Content", s.root.transform).transform;
     s.content.anchoredPosition = new Vector2(0, -1500);
@@ -72,13 +62,13 @@ public class MiniGameTests {
     s.tryAgain = UI("TryAgain", s.popup.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
     s.popup.SetActive(false);
     s.grid = game.GetComponent<GridController>();
-    Set(s.grid, "bubblesHolder", holder);
-    Set(s.grid, "bubblePrefab", bubble);
-    Set(s.grid, "bubbleBackgroundPrefab", background);
+    SetField(s.grid, "bubblesHolder", holder);
+    SetField(s.grid, "bubblePrefab", bubble);
+    SetField(s.grid, "bubbleBackgroundPrefab", background);
     MiniBubbles.UIController ui = game.GetComponent<MiniBubbles.UIController>();
-    Set(ui, "scoreLabel", s.score);
-    Set(ui, "gameOverPopup", s.popup);
-    Set(ui, "tryAgainButton", s.tryAgain);
+    SetField(ui, "scoreLabel", s.score);
+    SetField(ui, "gameOverPopup", s.popup);
+    SetField(ui, "tryAgainButton", s.tryAgain);
     if (withCredits) {
       CreditsHelper credits = s.root.AddComponent<CreditsHelper>();
       credits.contentWrapper = s.content;
@@ -205,10 +195,7 @@ public class MiniGameTests {
     Assert.True(s.At(0, 0) != null && s.At(0, 0).Color == BubbleColor.Red);
 
     // VCore's mini-game achievement (250 stars, once) is kept apart from the other tests'.
-    FieldInfo f = typeof(VCore).GetField("achievementsManager", BindingFlags.Instance | BindingFlags.NonPublic);
-    object kept = f.GetValue(VCore.get());
-    f.SetValue(VCore.get(), new AchievementsManager(VCore.get(), new AchievementsDataBase(), new Storage("mg" + System.Guid.NewGuid().ToString("N"))));
-    try {
+    using (new OwnAchievements()) {
       int stars = VCore.get().getStarsCount();
       for (int i = 0; i < 3600 && !s.score.gameObject.activeSelf; i++) {
         Assert.False(s.group.interactable);
@@ -220,8 +207,6 @@ public class MiniGameTests {
       Assert.Equal(stars, VCore.get().getStarsCount());
       EventsController.TriggerOnScoreChanged(AchievementsManager.MINI_GAME_SCORE);
       Assert.Equal(stars + 250, VCore.get().getStarsCount());
-    } finally {
-      f.SetValue(VCore.get(), kept);
     }
   }
 }

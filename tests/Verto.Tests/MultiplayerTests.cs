@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Verto;
@@ -12,23 +11,18 @@ using Xunit;
 // button's handler (UIController.TappedMultiplayer). Player 1 plays with the mouse, player 2 with
 // the keyboard (Space, which is also Submit on the selected button).
 public class MultiplayerTests {
-	sealed class Game : IDisposable {
-		static readonly FieldInfo achievements = typeof(VCore).GetField("achievementsManager", BindingFlags.NonPublic | BindingFlags.Instance);
-		readonly HashSet<Transform> before = new HashSet<Transform>();
-		readonly object kept;
-		public readonly Example.Scene scene;
+	sealed class Game : StartScene {
+		readonly OwnAchievements achievements;
 
 		public Game(bool starsInMultiplayer = false) {
 			NC.Init();
 			// VCore's achievements (the multiplayer one is reported once) are kept apart from the
 			// other tests'.
-			kept = achievements.GetValue(VCore.get());
-			achievements.SetValue(VCore.get(), new AchievementsManager(VCore.get(), new AchievementsDataBase(), new NativeComm.storage.Storage("mp" + Guid.NewGuid().ToString("N"))));
+			achievements = new OwnAchievements();
 			// No run left going and no saved game to restore by another test.
 			try { VCore.get().onGameOver(false); } catch (Exception) { }
 			VCore.get().saveGameState(null);
-			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()) before.Add(t.root);
-			scene = Example.Scene.Build();
+			Build();
 			try {
 				LevelController.Instance.starsInMultiplayer = starsInMultiplayer;
 				EngineHost.Advance(1);
@@ -46,17 +40,10 @@ public class MultiplayerTests {
 
 		// The scene goes, and VCore is left as the other tests expect it: no callbacks into the
 		// scene, not in multiplayer.
-		public void Dispose() {
-			foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
-				if (!before.Contains(t.root)) UnityEngine.Object.Destroy(t.root.gameObject);
-			UnityEngine.Object.Destroy(scene.game.playerPFB.root.gameObject);
-			EngineHost.Step(1);
-			VCore c = VCore.get();
-			c.setScoreAndStarsUpdatedCB(null, null);
-			c.setInAppCallback(null);
-			c.setActivityCallback(null);
-			typeof(VCore).GetField("inMultiplayer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, false);
-			achievements.SetValue(c, kept);
+		public override void Dispose() {
+			base.Dispose();
+			Refl.SetField(VCore.get(), "inMultiplayer", false);
+			achievements.Dispose();
 		}
 
 		public string Screen {

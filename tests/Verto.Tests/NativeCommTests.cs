@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using fastJSON;
 using NativeComm;
@@ -35,7 +34,7 @@ static class NC {
   }
   public static T Comp<T>(int id) where T : BaseComp { return (T) Init().getComponent(id); }
   public static int LastReq(BaseComp c) {
-    return (int) typeof(BaseComp).GetField("requestCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+    return Refl.Field<int>(c, "requestCount", typeof(BaseComp));
   }
   public static Dictionary<string, object> D(params object[] kv) {
     var d = new Dictionary<string, object>();
@@ -66,7 +65,7 @@ public class NativeCommTests {
     Func<string, NComm> make = n => (NComm) Activator.CreateInstance(typeof(NComm).Assembly.GetType("NativeComm." + n), true);
     NComm android = make("Android");
     ((Misc) android.getComponent(4)).showToast("hi");
-    var java = (AndroidJavaClass) android.GetType().GetField("aNative", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(android);
+    var java = Refl.Field<AndroidJavaClass>(android, "aNative");
     Assert.Equal("com.gallenia.anative.ANative", java.className);
     Assert.Equal("onMessage", java.calls[0][0]);
     Assert.Equal(new object[] { 4, 5, 0, 0, 0, "{\"t\":\"hi\"}" }, (object[]) java.calls[0][1]);

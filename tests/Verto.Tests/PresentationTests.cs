@@ -1,10 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -17,84 +12,13 @@ using Xunit;
 // and `show` tell it; the rest in-process on the start's scene (Example.Scene), which each test
 // builds and takes down again.
 public class PresentationTests {
-	sealed class Game : IDisposable {
-		readonly Process p;
-		string status;
-
-		public Game() {
-			DirectoryInfo bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)), root = bin;
-			while (!File.Exists(Path.Combine(root.FullName, "Verto.csproj"))) {
-				root = root.Parent;
-			}
-			string data = Path.Combine(Path.GetTempPath(), "verto-i10-" + Guid.NewGuid().ToString("N"));
-			ProcessStartInfo si = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-			foreach (string a in new[] { Path.Combine(root.FullName, "example", "bin", bin.Parent.Name, bin.Name, "example.dll"), "--data", data }) {
-				si.ArgumentList.Add(a);
-			}
-			p = Process.Start(si);
-			p.ErrorDataReceived += (s, e) => { };
-			p.BeginErrorReadLine();
-			Read();
-		}
-
-		// The lines up to the next status line.
-		List<string> Read() {
-			List<string> lines = new List<string>();
-			for (string l; (l = p.StandardOutput.ReadLine()) != null; lines.Add(l)) {
-				if (l.StartsWith("screen=")) {
-					status = l;
-					return lines;
-				}
-			}
-			throw new InvalidOperationException("the example ended: " + string.Join("\n", lines));
-		}
-
-		public Game Do(string cmd) {
-			p.StandardInput.WriteLine(cmd);
-			Read();
-			return this;
-		}
-
-		// What `show` or `look` prints after its status line.
-		public List<string> Lines(string cmd) {
-			Do(cmd);
-			p.StandardInput.WriteLine("wait 0");
-			return Read();
-		}
-
-		public string this[string key] {
-			get { return Regex.Match(status, key + "=\"?([^\" ]*)").Groups[1].Value; }
-		}
-
-		public void Dispose() {
-			p.StandardInput.Close();
-			if (!p.WaitForExit(5000)) {
-				p.Kill();
-			}
-		}
-	}
-
-	static float F(string s) {
-		return float.Parse(s, CultureInfo.InvariantCulture);
-	}
-
-	// Runs to the next corner ahead and taps there; gives the time that took.
-	static float TurnAtNextCorner(Game g) {
-		List<string> path = g.Lines("look");
-		string corner = path.Skip(1).First(l => l.Contains(" corner")).Trim().Split(' ')[1];
-		float[] c = Array.ConvertAll(corner.Split(','), F), p = Array.ConvertAll(g["pos"].Split(','), F);
-		float t = (Math.Max(Math.Abs(c[0] - p[0]), Math.Abs(c[2] - p[2])) + 0.1f) / 3.5f;
-		g.Do("wait " + t.ToString(CultureInfo.InvariantCulture)).Do("tap");
-		return t + 1 / 60f;
-	}
-
 	[Fact]
 	public void J17_AfterFiveSecondsOfARunALoopEndMovesToTheNextColourSet() {
-		using (Game g = new Game()) {
+		using (var g = new ExampleProcess(ExampleData.Fresh())) {
 			g.Do("tap").Do("click PlayButton").Do("wait 1");
 			float played = 1;
 			while (g["colors"] == "0" && played < 20) {
-				played += TurnAtNextCorner(g);
+				played += g.Turn().wait + 1 / 60f; // the tap takes a frame
 				Assert.Equal("IN_GAME", g["level"]);
 			}
 			// The music's first loop (8 s) ends about 8 s into the run.
@@ -105,38 +29,38 @@ public class PresentationTests {
 
 	[Fact]
 	public void J18_AspectSwitchesTheOrientationAndTheCameraSize() {
-		using (Game g = new Game()) {
+		using (var g = new ExampleProcess(ExampleData.Fresh())) {
 			g.Do("tap").Do("aspect 600 1000");
-			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Lines("show"));
+			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Out("show"));
 			g.Do("aspect 1000 600");
-			Assert.Contains("  orientation LandscapeLeft (1000x600, camera size 3.00)", g.Lines("show"));
+			Assert.Contains("  orientation LandscapeLeft (1000x600, camera size 3.00)", g.Out("show"));
 			g.Do("aspect 600 1000");
-			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Lines("show"));
+			Assert.Contains("  orientation Portrait (600x1000, camera size 5.00)", g.Out("show"));
 		}
 	}
 
 	[Fact]
 	public void J19_AKeySelectsTheScreensFirstButton() {
-		using (Game g = new Game()) {
+		using (var g = new ExampleProcess(ExampleData.Fresh())) {
 			g.Do("tap");
-			Assert.Contains("  selected none", g.Lines("show"));
+			Assert.Contains("  selected none", g.Out("show"));
 			g.Do("key DownArrow");
-			Assert.Contains("  selected PlayButton", g.Lines("show"));
+			Assert.Contains("  selected PlayButton", g.Out("show"));
 			// The click goes back to pointer mode; the next key selects the new screen's first.
 			g.Do("click OptionsButton").Do("key DownArrow");
 			Assert.Equal("Options", g["screen"]);
-			Assert.Contains("  selected CloseButton", g.Lines("show"));
+			Assert.Contains("  selected CloseButton", g.Out("show"));
 			g.Do("key Cancel");
 			Assert.Equal("MainHome", g["screen"]);
-			Assert.Contains("  selected PlayButton", g.Lines("show"));
+			Assert.Contains("  selected PlayButton", g.Out("show"));
 		}
 	}
 
 	[Fact]
 	public void J20_NoFullScreenListenerOnOtherAndThePauseMenuShows() {
-		using (Game g = new Game()) {
+		using (var g = new ExampleProcess(ExampleData.Fresh())) {
 			// Run on Other, the listener would have set the windowed 1280x720 at once.
-			Assert.Contains("  orientation Portrait (1080x1920, camera size 5.00)", g.Do("tap").Do("wait 1").Lines("show"));
+			Assert.Contains("  orientation Portrait (1080x1920, camera size 5.00)", g.Do("tap").Do("wait 1").Out("show"));
 			g.Do("click PlayButton").Do("wait 1").Do("pause");
 			Assert.Equal("PauseMenu", g["screen"]);
 			Assert.Equal("GamePlay", g.Do("click ContinueButton")["screen"]);
@@ -144,10 +68,8 @@ public class PresentationTests {
 	}
 
 	// The start's scene in this process, on Main Home with sound on and nothing saved.
-	sealed class Start : IDisposable {
-		public readonly Example.Scene s;
+	sealed class Start : StartScene {
 		public readonly List<string> exceptions = new List<string>();
-		readonly HashSet<Transform> before;
 
 		public Start() {
 			NC.Init();
@@ -155,9 +77,8 @@ public class PresentationTests {
 			c.initCore(() => { });
 			Reset(c);
 			EngineHost.SetScreenSize(1080, 1920);
-			before = Roots();
 			Application.logMessageReceived += Log;
-			s = Example.Scene.Build();
+			Build();
 			EngineHost.Step(1);
 		}
 
@@ -167,18 +88,8 @@ public class PresentationTests {
 			}
 		}
 
-		static HashSet<Transform> Roots() {
-			return new HashSet<Transform>(UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null));
-		}
-
 		static void Reset(VCore c) {
-			try {
-				c.onGameOver(false);
-			} catch (Exception) {
-			}
-			c.onGameStart();
-			c.onGameOver(false);
-			c.saveGameState(null);
+			NoRun(c);
 			c.getPublicStorage().set("firstLaunch", false);
 			c.getPublicStorage().set("MusicStatus", false);
 			c.getPublicStorage().commit();
@@ -199,28 +110,13 @@ public class PresentationTests {
 			EngineHost.Step(1);
 		}
 
-		public string Screen { get { return s.ui.GetCurrentScreen().screenId.ToString(); } }
+		public string Screen { get { return scene.ui.GetCurrentScreen().screenId.ToString(); } }
 		public GameObject Selected { get { return EventSystem.current.currentSelectedGameObject; } }
 
-		public void Dispose() {
+		public override void Dispose() {
 			Application.logMessageReceived -= Log;
-			List<Transform> gone = Roots().Where(t => !before.Contains(t)).ToList();
-			gone.Add(s.game.playerPFB.root);
-			for (int i = 0; i < 2; i++) {
-				if (s.game.GetPlayer(i) != null) {
-					gone.Add(s.game.GetPlayer(i).transform);
-				}
-			}
-			foreach (Transform t in gone) {
-				UnityEngine.Object.Destroy(t.gameObject);
-			}
-			EngineHost.Step(1);
-			VCore c = VCore.get();
-			c.setInAppCallback(null);
-			c.setScoreAndStarsUpdatedCB(null, null);
-			c.setActivityCallback(null);
-			c.setGamesLoginStatusCB(null);
-			Reset(c);
+			base.Dispose();
+			Reset(VCore.get());
 			Application.targetFrameRate = -1;
 			UnityEngine.Screen.fullScreen = false;
 			EngineHost.SetScreenSize(1080, 1920);
@@ -230,10 +126,10 @@ public class PresentationTests {
 	[Fact]
 	public void J21_AutoplayTurnsAtEachCornerByItself() {
 		using (Start st = new Start()) {
-			st.s.game.autoPlay = true;
+			st.scene.game.autoPlay = true;
 			st.Click("PlayButton");
 			EngineHost.Advance(12);
-			Assert.Equal(PlayerController.playerStates.Active, st.s.game.GetPlayer(0).playerState);
+			Assert.Equal(PlayerController.playerStates.Active, st.scene.game.GetPlayer(0).playerState);
 			Assert.Equal(LevelController.LevelState.IN_GAME, LevelController.Instance.State);
 			Assert.True(VCore.get().getCurrentScore() >= 12);
 		}
@@ -242,7 +138,7 @@ public class PresentationTests {
 	[Fact]
 	public void MusicAndColoursMoveOnAtALoopEndOnlyAfterFiveSecondsOfPlayAndTheUITakesTheSetsColours() {
 		using (Start st = new Start()) {
-			MusicController mc = st.s.game.musicController;
+			MusicController mc = st.scene.game.musicController;
 			AudioSource[] loops = mc.GetComponents<AudioSource>();
 			Assert.Equal(4, loops.Length);
 			Assert.All(loops, l => Assert.True(l.loop && !l.mute && l.outputAudioMixerGroup.name == "Master"));
@@ -251,7 +147,7 @@ public class PresentationTests {
 
 			// A run from 5 s: the loop end at 8 s comes too soon, the one at 16 s moves on.
 			EngineHost.Advance(5 - loops[0].time);
-			st.s.game.autoPlay = true;
+			st.scene.game.autoPlay = true;
 			st.Click("PlayButton");
 			EngineHost.Advance(10);
 			Assert.Equal(0, LevelController.Instance.GetColorIndex());
@@ -260,17 +156,17 @@ public class PresentationTests {
 			Assert.Equal(1, LevelController.Instance.GetColorIndex());
 			Assert.False(loops[0].isPlaying);
 			Assert.True(loops[1].isPlaying);
-			ColorController.ColorSet set = st.s.game.colorController.palette[1];
+			ColorController.ColorSet set = st.scene.game.colorController.palette[1];
 			EngineHost.Advance(2);
-			Assert.Equal(set.tilesA, st.s.game.colorController.tileMaterial.GetColor("_ColorA"));
+			Assert.Equal(set.tilesA, st.scene.game.colorController.tileMaterial.GetColor("_ColorA"));
 
 			// The Pause menu's header and background take set 1 when it shows.
 			EngineHost.SendApplicationPause(true);
 			EngineHost.Step(1);
 			Assert.Equal("PauseMenu", st.Screen);
-			Transform menu = st.s.ui.GetCurrentScreen().transform;
+			Transform menu = st.scene.ui.GetCurrentScreen().transform;
 			Color header = set.uiElements;
-			header.a = st.s.game.colorController.HeaderAlpha;
+			header.a = st.scene.game.colorController.HeaderAlpha;
 			Assert.Equal(header, menu.Find("Header").GetComponent<Image>().color);
 			Assert.Equal(set.BgGradientA, menu.Find("Background").GetComponent<Image>().color);
 			Assert.Empty(st.exceptions);
@@ -280,23 +176,23 @@ public class PresentationTests {
 	[Fact]
 	public void TheOptionsSoundButtonMutesTheMusicToo() {
 		using (Start st = new Start()) {
-			AudioSource[] loops = st.s.game.musicController.GetComponents<AudioSource>();
+			AudioSource[] loops = st.scene.game.musicController.GetComponents<AudioSource>();
 			st.Click("OptionsButton");
 			EngineHost.Step(1);
 			st.Click("SoundButton");
 			Assert.All(loops, l => Assert.True(l.mute));
-			Assert.True(st.s.game.muteMusic);
+			Assert.True(st.scene.game.muteMusic);
 			st.Click("SoundButton");
 			Assert.All(loops, l => Assert.False(l.mute));
-			Assert.False(st.s.game.muteMusic);
+			Assert.False(st.scene.game.muteMusic);
 		}
 	}
 
 	[Fact]
 	public void AnAspectChangeUsesTheLayoutsValuesAndScalesTheGradient() {
 		using (Start st = new Start()) {
-			RectTransform prompt = (RectTransform) st.s.ui.transform.Find("MainHome/TapToPlay");
-			Material bg = st.s.game.colorController.backgroundMaterial;
+			RectTransform prompt = (RectTransform) st.scene.ui.transform.Find("MainHome/TapToPlay");
+			Material bg = st.scene.game.colorController.backgroundMaterial;
 			Assert.Equal(-300f, prompt.anchoredPosition3D.y);
 			EngineHost.SetScreenSize(1000, 600);
 			EngineHost.Step(1);
@@ -316,8 +212,8 @@ public class PresentationTests {
 			st.Btn("PlayButton").gameObject.SetActive(false);
 			st.Key(KeyCode.DownArrow);
 			Assert.Equal("StoreTrailsButton", st.Selected.name);
-			Assert.Equal(st.s.ui.buttonHighlightedColor, st.Btn("OptionsButton").colors.highlightedColor);
-			st.s.ui.transform.Find("MainHome/PlayButton").gameObject.SetActive(true);
+			Assert.Equal(st.scene.ui.buttonHighlightedColor, st.Btn("OptionsButton").colors.highlightedColor);
+			st.scene.ui.transform.Find("MainHome/PlayButton").gameObject.SetActive(true);
 
 			// The scroll view follows the selection: a row lower down scrolls further.
 			st.Key(KeyCode.Return);
@@ -338,7 +234,7 @@ public class PresentationTests {
 			// The mouse goes back to pointer mode and white highlights.
 			EngineHost.SetMouseDown(0);
 			EngineHost.Step(1);
-			Assert.False(st.s.ui.keysInput);
+			Assert.False(st.scene.ui.keysInput);
 			Assert.Equal(Color.white, st.Btn("CloseButton").colors.highlightedColor);
 		}
 	}
@@ -350,14 +246,14 @@ public class PresentationTests {
 			EngineHost.Advance(1);
 			EngineHost.SendApplicationPause(true);
 			EngineHost.Step(1);
-			UIScreen pause = st.s.ui.GetCurrentScreen();
+			UIScreen pause = st.scene.ui.GetCurrentScreen();
 			Assert.Equal(GameScreens.PauseMenu, pause.screenId);
 			RenderTexture shot = (RenderTexture) pause.fxImage.texture;
 			Assert.Equal(1080, shot.width);
 			Assert.True(pause.fxImage.enabled);
 			// The effect and the canvas mode are put back after the snapshot.
 			Assert.False(Camera.main.GetComponent<BlurOptimized>().enabled);
-			Assert.Equal(RenderMode.ScreenSpaceOverlay, st.s.ui.GetComponent<Canvas>().renderMode);
+			Assert.Equal(RenderMode.ScreenSpaceOverlay, st.scene.ui.GetComponent<Canvas>().renderMode);
 			EngineHost.SetScreenSize(1920, 1080);
 			st.Click("ContinueButton");
 			Assert.Equal(1920, ((RenderTexture) pause.fxImage.texture).width);
@@ -365,7 +261,7 @@ public class PresentationTests {
 			// Desktop only, started here by name: fullscreen takes the last resolution; a change
 			// is seen at the next poll (0.25 s), and windowed with fewer than three is 1280x720.
 			UnityEngine.Screen.fullScreen = true;
-			st.s.game.StartCoroutine((System.Collections.IEnumerator) typeof(GameController).GetMethod("FullScreenListener", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(st.s.game, null));
+			st.scene.game.StartCoroutine((System.Collections.IEnumerator) typeof(GameController).GetMethod("FullScreenListener", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(st.scene.game, null));
 			Assert.Equal(1920, UnityEngine.Screen.width);
 			UnityEngine.Screen.fullScreen = false;
 			EngineHost.Step(1);

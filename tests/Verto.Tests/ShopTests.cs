@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Text.RegularExpressions;
 using NativeComm;
 using NativeComm.components;
 using NativeComm.core;
@@ -15,82 +11,17 @@ using UnityEngine.UI;
 using Verto;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Refl;
 
 // J7-J12, J14 and J15: the shop, gifts, ads, options, share and game services. What a user sees
 // runs the start as a child process; what the native side pushes (purchases, ads) is injected
 // through CoreNativeBehaviour.onNativeMessage on the start's scene, in-process.
 public class ShopTests {
   // ------------------------------------------------------------ the start as a child process
-  sealed class Start : IDisposable {
-    readonly Process p;
-    public Dictionary<string, string> S;
-    public List<string> Lines;
-
-    public Start(string data) {
-      DirectoryInfo bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)), root = bin;
-      while (!File.Exists(Path.Combine(root.FullName, "Verto.csproj"))) root = root.Parent;
-      ProcessStartInfo si = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
-      foreach (string a in new[] { Path.Combine(root.FullName, "example", "bin", bin.Parent.Name, bin.Name, "example.dll"), "--data", data }) si.ArgumentList.Add(a);
-      p = Process.Start(si);
-      p.ErrorDataReceived += (s, e) => { };
-      p.BeginErrorReadLine();
-      Read();
-    }
-
-    void Read() {
-      Lines = new List<string>();
-      for (string l; (l = p.StandardOutput.ReadLine()) != null;) {
-        if (l.StartsWith("screen=")) {
-          S = Regex.Matches(l, "(\\w+)=(\"[^\"]*\"|\\S+)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value.Trim('"'));
-          return;
-        }
-        Lines.Add(l.Trim());
-      }
-      throw new InvalidOperationException("the start ended");
-    }
-
-    public Start Do(params string[] cmds) {
-      foreach (string c in cmds) {
-        p.StandardInput.WriteLine(c);
-        Read();
-      }
-      return this;
-    }
-
-    // The current screen's labels and buttons, as `show` prints them.
-    public List<string> Show() {
-      Do("show");
-      p.StandardInput.WriteLine("wait 0");
-      Read();
-      return Lines;
-    }
-
-    public string this[string key] { get { return S[key]; } }
-
-    public void Dispose() {
-      p.StandardInput.Close();
-      if (!p.WaitForExit(5000)) p.Kill();
-    }
-  }
-
-  // A fresh data folder, with stars written beforehand as VCore keeps them.
-  static string Data(int stars = 0) {
-    string d = Path.Combine(Path.GetTempPath(), "verto-shop-" + Guid.NewGuid().ToString("N"));
-    Directory.CreateDirectory(d);
-    if (stars > 0) {
-      string old = Application.persistentDataPath;
-      EngineHost.SetPersistentDataPath(d);
-      new EncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY", false).set("stars", stars).commit();
-      NC.Eventually(() => new EncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY", false).get("stars", 0) == stars);
-      EngineHost.SetPersistentDataPath(old);
-    }
-    return d;
-  }
-
   [Fact]
   public void J7_SkinsShowTheirStateAreBoughtWithStarsSelectedFreeAndKept() {
-    string data = Data(300);
-    using (Start g = new Start(data)) {
+    string data = ExampleData.Fresh("stars", 300);
+    using (var g = new ExampleProcess(data)) {
       List<string> store = g.Do("tap", "click StoreTrailsButton", "wait 0.1").Show();
       Assert.Contains("button Current_default", store);
       Assert.Contains("button Buy_blue", store);
@@ -107,7 +38,7 @@ public class ShopTests {
       Assert.Equal("StoreStars", g["screen"]);
       Assert.Equal("50", g["stars"]);
     }
-    using (Start g = new Start(data)) {
+    using (var g = new ExampleProcess(data)) {
       List<string> store = g.Do("click StoreTrailsButton", "wait 0.1").Show();
       Assert.Contains("button Current_blue", store);
       Assert.Contains("button Buy_red", store);
@@ -116,7 +47,7 @@ public class ShopTests {
 
   [Fact]
   public void J8_StarsStoreShowsTheStorePricesAndABuyWaitsForTheStore() {
-    using (Start g = new Start(Data(10))) {
+    using (var g = new ExampleProcess(ExampleData.Fresh("stars", 10))) {
       List<string> store = g.Do("tap", "click StoreTrailsButton", "click Buy_blue").Show();
       Assert.Equal("StoreStars", g["screen"]);
       Assert.Contains("label StoreStatus \"\"", store);
@@ -130,7 +61,7 @@ public class ShopTests {
 
   [Fact]
   public void J9_RemoveAdsLoadsItsProductAndRestoreWaitsForTheStore() {
-    using (Start g = new Start(Data())) {
+    using (var g = new ExampleProcess(ExampleData.Fresh())) {
       List<string> home = g.Do("tap").Show();
       Assert.Contains("button RemoveAdsButton", home);
       Assert.DoesNotContain("button StoreStarsButton", home);
@@ -144,7 +75,7 @@ public class ShopTests {
 
   [Fact]
   public void J10_TheFirstGameOverGivesAGiftCreditedOnce() {
-    using (Start g = new Start(Data())) {
+    using (var g = new ExampleProcess(ExampleData.Fresh())) {
       List<string> over = g.Do("tap", "click PlayButton", "wait 8").Show();
       Assert.Equal("GameOver", g["screen"]);
       int gift = int.Parse(over.Single(l => l.StartsWith("label GiftStars")).Split('"')[1].TrimStart('+'));
@@ -157,8 +88,8 @@ public class ShopTests {
 
   [Fact]
   public void J12_SoundIsKeptAboutOpensCreditsAndBackReturnsToOptions() {
-    string data = Data();
-    using (Start g = new Start(data)) {
+    string data = ExampleData.Fresh();
+    using (var g = new ExampleProcess(data)) {
       List<string> home = g.Do("tap", "wait 0.1").Show(); // no game services here: share in place of leaderboards
       Assert.Contains("button ShareButton", home);
       Assert.DoesNotContain("button LeaderboardsButton", home);
@@ -175,7 +106,7 @@ public class ShopTests {
       g.Do("click AboutButton", "click CloseButton");
       Assert.Equal("Options", g["screen"]);
     }
-    using (Start g = new Start(data)) {
+    using (var g = new ExampleProcess(data)) {
       List<string> options = g.Do("click OptionsButton", "wait 0.1").Show();
       Assert.Contains("label SoundOff \"SOUND OFF\"", options);
       Assert.Contains("label SoundOn \"SOUND ON\"", g.Do("click SoundButton").Show());
@@ -184,31 +115,20 @@ public class ShopTests {
 
   // ------------------------------------------------------------ the start's scene in-process
   // Records what the components send and hands it on to the process's bridge (Other).
-  sealed class Tap : NComm {
-    public readonly List<object[]> sent = new List<object[]>();
+  sealed class Tap : RecComm {
     public Func<int, int, bool> hold = (co, c) => false; // the native side does not answer these yet
     readonly NComm other = NC.Init();
-    static readonly FieldInfo comm = typeof(BaseComp).GetField("nComm", BindingFlags.NonPublic | BindingFlags.Instance);
-    protected override void initListener() { }
     public override void send(int component, int command, int reqId, int arg1, int arg2, Dictionary<string, object> data) {
-      sent.Add(new object[] { component, command, reqId, arg1, arg2, data });
+      base.send(component, command, reqId, arg1, arg2, data);
       if (!hold(component, command)) other.send(component, command, reqId, arg1, arg2, data);
     }
     public void Set(bool on) {
-      for (int id = 1; id <= 5; id++) comm.SetValue(other.getComponent(id), on ? this : other);
+      for (int id = 1; id <= 5; id++) SetField(other.getComponent(id), "nComm", on ? this : other, typeof(BaseComp));
     }
     public List<object[]> Of(int component, int command) { return sent.Where(m => (int) m[0] == component && (int) m[1] == command).ToList(); }
   }
 
-  static T Field<T>(object o, string name, Type t = null) {
-    return (T) (t ?? o.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(o);
-  }
-  static void SetField(object o, string name, object v, Type t = null) {
-    (t ?? o.GetType()).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(o, v);
-  }
-
-  sealed class Live : IDisposable {
-    public readonly Example.Scene scene;
+  sealed class Live : StartScene {
     public readonly Tap tap = new Tap(); // first: the process's NComm over the tests' data folder
     public readonly VCore core = VCore.get();
     readonly CoreNativeBehaviour native;
@@ -217,10 +137,7 @@ public class ShopTests {
 
     public Live() {
       // No run going, nothing saved, ads on.
-      try { core.onGameOver(false); } catch (Exception) { }
-      core.onGameStart();
-      core.onGameOver(false);
-      core.saveGameState(null);
+      NoRun(core);
       ads = Field<bool>(core, "hasAds");
       saved = Field<Dictionary<string, object>>(Field<Storage>(core, "storage"), "data", typeof(Storage));
       kept = new Dictionary<string, object>(saved);
@@ -229,7 +146,7 @@ public class ShopTests {
       // The mini-game is one per scene: one left by another test goes first.
       if (MiniBubbles.BubblesMiniGame.Instance != null) Object.Destroy(MiniBubbles.BubblesMiniGame.Instance.transform.root.gameObject);
       EngineHost.Step(1);
-      scene = Example.Scene.Build();
+      Build();
       EngineHost.Step(2);
       if (Screen() == GameScreens.HowToPlay) scene.ui.TappedHowToPlayOK();
       native = new GameObject("native").AddComponent<CoreNativeBehaviour>();
@@ -264,15 +181,9 @@ public class ShopTests {
 
     public T On<T>(GameScreens id) where T : Component { return scene.ui.FindScreenById(id).GetComponentInChildren<T>(true); }
 
-    public void Dispose() {
+    public override void Dispose() {
       tap.Set(false);
-      foreach (GameObject go in Field<List<GameObject>>(scene, "roots")) Object.Destroy(go);
-      Object.Destroy(Field<Transform>(scene, "templates").gameObject);
-      Object.Destroy(native.gameObject);
-      EngineHost.Step(1);
-      core.setInAppCallback(null);
-      core.setScoreAndStarsUpdatedCB(null, null);
-      core.setGamesLoginStatusCB(null);
+      base.Dispose(); // the native object too
       SetField(core, "hasAds", ads);
       saved.Clear();
       foreach (var kv in kept) saved[kv.Key] = kv.Value;
@@ -375,7 +286,7 @@ public class ShopTests {
       RuntimePlatform platform = Application.platform;
       SetField(null, "instance", null, typeof(NComm));
       EngineHost.SetPlatform(RuntimePlatform.Android);
-      EngineHost.SetPersistentDataPath(Data());
+      EngineHost.SetPersistentDataPath(ExampleData.Fresh());
       try {
         core = (VCore) Activator.CreateInstance(typeof(VCore), true);
       } finally {

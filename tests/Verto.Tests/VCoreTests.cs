@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using NativeComm;
 using NativeComm.components;
 using NativeComm.components.gamelib;
@@ -25,12 +24,7 @@ public class VCoreTests {
 
   // No run going, single player, nothing paused or saved.
   static VCore Fresh() {
-    VCore c = Core();
-    try { c.onGameOver(false); } catch (Exception) { }
-    c.onGameStart();
-    c.onGameOver(false);
-    c.saveGameState(null);
-    return c;
+    return StartScene.NoRun(Core());
   }
 
   // A transaction as the native side pushes it.
@@ -39,7 +33,7 @@ public class VCoreTests {
   }
 
   static Storage Private(VCore c) {
-    return (Storage) typeof(VCore).GetField("storage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c);
+    return Refl.Field<Storage>(c, "storage");
   }
 
   [Fact]
@@ -56,7 +50,7 @@ public class VCoreTests {
   [Fact]
   public void ARunMovesScoreAndStarsFlagsANewBestOnceAndKeepsIt() {
     VCore c = Fresh();
-    typeof(VCore).GetField("bestScore", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, 0);
+    Refl.SetField(c, "bestScore", 0);
     Private(c).set("bscore", 0);
     var flags = new List<bool>();
     c.setScoreAndStarsUpdatedCB((s, old, best) => flags.Add(best), s => { });
