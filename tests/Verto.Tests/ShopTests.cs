@@ -190,6 +190,19 @@ public class ShopTests {
     }
   }
 
+  // J6, what the start cannot show: the first back in a run sends the toast to the native side.
+  [Fact]
+  public void J6_TheFirstBackInARunSendsTheToastAndTheRunGoesOn() {
+    using (Live l = new Live()) {
+      l.Click("PlayButton");
+      EngineHost.Advance(0.5f);
+      EngineHost.SetButton("Cancel");
+      EngineHost.Step(1);
+      Assert.Equal("Tap again to quit", (string) ((Dictionary<string, object>) l.tap.Of(4, 5).Single()[5])["t"]);
+      Assert.Equal(PlayerController.playerStates.Active, l.scene.game.GetPlayer().playerState);
+    }
+  }
+
   [Fact]
   public void J8_APurchaseReportedByTheStoreCreditsItsPackAndAFailedOneSaysSo() {
     using (Live l = new Live()) {
