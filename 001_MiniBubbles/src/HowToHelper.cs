@@ -25,12 +25,13 @@ public class HowToHelper : MonoBehaviour {
         }
 	}
 	/// <summary>
-	/// Any tap, click, Fire1 or Cancel press goes back to the home screen.
+	/// Any tap, click or Fire1 press goes back to the home screen; a Cancel press is left to
+	/// UIController.CloseCurrentScreen, which also goes home from here.
 	/// </summary>
 	void Update()
 	{
 		bool tapped = Input.touchCount > 0 && Input.touches[0].phase == TouchPhase.Began;
-		bool fired = Input.GetButtonDown("Fire1") || Input.GetButtonDown("Cancel");
+		bool fired = Input.GetButtonDown("Fire1");
 		bool mouse = Input.GetMouseButtonDown(0);
 		
 		if (tapped || fired || mouse)

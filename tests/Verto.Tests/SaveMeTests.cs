@@ -127,9 +127,11 @@ public class SaveMeTests {
   }
 
   [Fact]
-  public void BackFromGameOverAndPauseGoesHomeFromCreditsToOptionsClosesAnOverlayAndQuitsOnHome() {
+  public void BackFromHowToPlayGameOverAndPauseGoesHomeFromCreditsToOptionsClosesAnOverlayAndQuitsOnHome() {
     using (var g = new ExampleProcess(ExampleData.Fresh())) {
-      g.Do("tap", "click PlayButton", "wait 1", "pause", "key Cancel", "wait 3");
+      // How To Play goes home, and the program runs on.
+      Assert.Equal("MainHome", g.Do("key Cancel", "wait 0")["screen"]);
+      g.Do("click PlayButton", "wait 1", "pause", "key Cancel", "wait 3");
       Assert.Equal("MainHome", g["screen"]);
       g.Do("click PlayButton");
       g.Die();
