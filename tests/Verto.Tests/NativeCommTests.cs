@@ -61,7 +61,7 @@ public class NativeCommTests {
   }
 
   [Fact]
-  public void AndroidSendsThroughTheJavaClassAndWSAThroughItsStub() {
+  public void AndroidSendsThroughTheJavaClassWSAThroughItsStubAndOSXConnectsItsCallback() {
     Func<string, NComm> make = n => (NComm) Activator.CreateInstance(typeof(NComm).Assembly.GetType("NativeComm." + n), true);
     NComm android = make("Android");
     ((Misc) android.getComponent(4)).showToast("hi");
@@ -72,6 +72,8 @@ public class NativeCommTests {
     NComm wsa = make("WSA");
     ((Ads) wsa.getComponent(5)).showAds();
     wsa.onUpdate();
+    // OSX hands its callback on to the native library, which is not here.
+    Assert.IsType<DllNotFoundException>(Assert.ThrowsAny<Exception>(() => make("OSX")).InnerException);
   }
 
   [Fact]

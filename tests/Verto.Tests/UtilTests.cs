@@ -37,5 +37,9 @@ public class UtilTests {
     task.saveFileData(4, "newer");
     task.saveFileData(3, "older");
     Assert.Equal("newer", task.readFileData());
+    // A file removed since is written again.
+    File.Delete(dir + "data");
+    task.saveFileData(5, "again");
+    Assert.Equal("again", task.readFileData());
   }
 }

@@ -79,7 +79,12 @@ namespace NativeComm.storage {
 						return;
 					}
 
-					commitInternal(v, stringData);
+					try {
+						commitInternal(v, stringData);
+					} catch(Exception e) {
+						// A save that fails is logged; the next commit writes the whole storage again.
+						UnityEngine.Debug.LogException(e);
+					}
 				});
 
 			} catch(Exception) {

@@ -55,23 +55,19 @@ namespace WSA.util {
         }
       }
 
-      if(replaceMethod != null) {
+      // Replace needs a file to replace; a missing one is written by the move below, which keeps
+      // the old file until the new one takes its place. A failure reaches the caller, and the new
+      // data stays in the temp file.
+      if(replaceMethod != null && File.Exists( path )) {
         string backupPath = tpath + "_b";
 
         try {
           replaceMethod.Invoke( null, new object[]{tpath, path, backupPath, true} );
-        } catch(Exception) {}
-        finally {
+        } finally {
           File.Delete( backupPath );
         }
       } else {
-        try {
-          File.Delete( path );
-          File.Move( tpath, path );
-        } catch(Exception) {}
-        finally {
-          File.Delete( tpath );
-        }
+        File.Move( tpath, path, true );
       }
     }
   }

@@ -29,7 +29,8 @@ namespace WSA.util {
         messageCB( dict );
       } );
 
-      cbHandle = GCHandle.Alloc (cb, GCHandleType.Pinned);
+      // A delegate cannot be pinned; a normal handle keeps it alive while native code holds it.
+      cbHandle = GCHandle.Alloc (cb, GCHandleType.Normal);
       _uConnectCallback( cb );
     }
 
