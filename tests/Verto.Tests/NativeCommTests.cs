@@ -256,6 +256,8 @@ public class NativeCommTests {
     Assert.Equal(9, st.get("none", 9));
     Assert.Equal(5, st.get<int>("i", 0));
     Assert.Equal("x", st.get<string>("s", null));
+    // An int set directly reads as a long too.
+    Assert.Equal(7L, st.set("n", 7).get("n", 0L));
   }
 
   [Fact]
@@ -266,7 +268,10 @@ public class NativeCommTests {
     NC.Eventually(() => new EncryptedStorage(name, "pass", false).get("secret", (object) null) != null);
     Assert.DoesNotContain("plainvalue", File.ReadAllText(Application.persistentDataPath + "/st_" + name));
     Assert.Equal("plainvalue", new EncryptedStorage(name, "pass", false).get("secret", (object) null));
+    string file = Application.persistentDataPath + "/st_" + name, saved = File.ReadAllText(file);
     Assert.Null(new EncryptedStorage(name, "other", false).get("secret", (object) null));
+    // The file it could not read is kept aside before a commit replaces it.
+    Assert.Equal(saved, File.ReadAllText(file + "_unread"));
   }
 
   [Fact]

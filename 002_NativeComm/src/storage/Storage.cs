@@ -54,8 +54,12 @@ namespace NativeComm.storage {
 		}
 		// Helper
 		public long get(string key, long def) {
-			// A value stored as a boxed int throws here, because unboxing needs the exact type.
-			return (long)get(key, (object) def);
+			// Values set directly may be int, while numbers parsed from JSON come back as long.
+			object o = get(key, (object) def);
+			if (o is int) {
+				return (int)o;
+			}
+			return (long)o;
 		}
 		// Helper
 		public bool get(string key, bool def) {
@@ -116,12 +120,13 @@ namespace NativeComm.storage {
 				}
 
 				if (stringData != null) {
-					// Any read, decrypt or parse failure is swallowed, and the storage then starts
-					// empty.
 					data = (Dictionary<string, object>)JSON.Instance.Parse(stringData);
 				}
 
 			} catch(Exception) {
+				// The storage then starts empty. A file with data that could not be read, decrypted
+				// or parsed is kept aside first, so that the next commit does not lose it.
+				task.keepUnreadFile();
 			}
 
 			if (data == null) {

@@ -70,5 +70,14 @@ namespace WSA.util {
         File.Move( tpath, path, true );
       }
     }
+
+    // Keeps a copy of a file with data that could not be read, before a save replaces it; a new,
+    // empty file has none, and an earlier copy is not overwritten.
+    public void keepUnreadFile() {
+      string keepPath = path + "_unread";
+      if( File.Exists( path ) && new FileInfo( path ).Length > 0 && !File.Exists( keepPath ) ) {
+        File.Copy( path, keepPath );
+      }
+    }
   }
 }
