@@ -143,6 +143,11 @@ static class ExampleData {
 		return In(data, () => new EncryptedStorage(Name, Key, false).get(key, (object) null));
 	}
 
+	// A value the game keeps in its public storage in the folder.
+	public static object Public(string data, string key) {
+		return In(data, () => new Storage("pstor").get(key, (object) null));
+	}
+
 	// `f`, with the engine's data folder set to `dir`, and put back.
 	static T In<T>(string dir, Func<T> f) {
 		string old = Application.persistentDataPath;

@@ -20,6 +20,8 @@ public class StartTests {
 			Assert.Equal("", g["best"]);
 			Assert.Equal("RESET", g["level"]);
 		}
+		// How To Play is marked as seen in the public storage.
+		Assert.Equal(false, ExampleData.Public(data, "firstLaunch"));
 		using (var g = new ExampleProcess(data)) {
 			Assert.Equal("MainHome", g["screen"]);
 		}
