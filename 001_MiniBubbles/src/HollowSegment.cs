@@ -306,8 +306,7 @@ public class HollowSegment
         const int MAX_STEPS = 25;
         for (HollowSegment currentSeg = this; currentSeg != null; currentSeg = currentSeg.prev)
         {
-            // This tests this segment's altTiles on every pass, not currentSeg's.
-            if (HasAltCheckIntersect(pos, type))
+            if (currentSeg.HasAltCheckIntersect(pos, type))
             {
                 return true;
             }

@@ -89,9 +89,9 @@ public class InputHelper : MonoBehaviour
                     return false;
                 }
             case InputTypes.TouchInput:
-                // Unlike detection, any active touch in any phase counts, so this stays true for
-                // every frame a finger is held down.
-                if (Input.touchCount > 0)
+                // As in detection, a touch counts on the frame the finger lifts, so one tap
+                // confirms once.
+                if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended)
                 {
                     return true;
                 }
@@ -100,8 +100,8 @@ public class InputHelper : MonoBehaviour
                     return false;
                 }
             case InputTypes.MouseInput:
-                // Both press and release count, so one click yields true on two separate frames.
-                if (Input.GetKeyDown(KeyCode.Mouse0) || Input.GetKeyUp(KeyCode.Mouse0))
+                // As in detection, the release counts, so one click confirms once.
+                if (Input.GetKeyUp(KeyCode.Mouse0))
                 {
                     return true;
                 }

@@ -64,9 +64,7 @@ public class PlayerController : MonoBehaviour
     public void Resume()
     {
         playerState = playerStates.Active;
-        // Velocity here is the unit direction, not direction times speed; the next FixedUpdate
-        // changes it only while a corner acceleration is running.
-        body.velocity = currentDirection;
+        body.velocity = currentDirection * currentSpeed;
     }
 
     /// <summary>

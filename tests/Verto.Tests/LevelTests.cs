@@ -199,6 +199,24 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void AnOffsetTileAvoidsTheAlternativePathOfAnEarlierSegment()
+	{
+		// The earlier segment's alternative path takes every cell around this segment's one tile,
+		// which must be offset (minPerSeg 1): it stays where it is.
+		List<HollowTile> alt = new List<HollowTile>();
+		for (int x = -1; x <= 1; x++)
+			for (int z = -1; z <= 1; z++)
+				if (x != 0 || z != 0) alt.Add(new HollowTile(2, new Vector3(x, 0, z), Vector3.forward, false));
+		HollowTile tile = new HollowTile(2, Vector3.zero, Vector3.forward, false);
+		HollowSegment seg = new HollowSegment(new List<HollowTile> { tile }, "calmA", 0) {
+			prev = new HollowSegment(new List<HollowTile>(), alt, "spec", -1),
+			anom = new Anomalies { hasAnomalies = true, mixed = true, minPerSeg = 1, maxPerSeg = 1 }
+		};
+		seg.ApplyAnomalies();
+		Assert.Equal(tile.TruePosition, tile.Position);
+	}
+
+	[Fact]
 	public void AutoplayTurnsAtEachCorner()
 	{
 		using (Scene scene = new Scene()) {

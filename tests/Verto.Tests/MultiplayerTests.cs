@@ -97,8 +97,9 @@ public class MultiplayerTests {
 		return path;
 	}
 
-	// Runs player id to the next corner ahead and presses Space just past its centre.
-	static void TurnAtNextCorner(Game g, int id) {
+	// Runs player id to the next corner ahead and presses Space just past its centre, with what
+	// `alsoPress` adds to that frame's input.
+	static void TurnAtNextCorner(Game g, int id, Action alsoPress = null) {
 		List<Tile> path = Path(g.P(id));
 		Vector3 p = g.P(id).Player.transform.position;
 		int at = 0;
@@ -108,7 +109,20 @@ public class MultiplayerTests {
 		while (!Utils.IsTurn(path[k], path[k + 1])) k++;
 		Vector3 d = path[k].TruePosition - p;
 		EngineHost.Advance((Math.Max(Math.Abs(d.x), Math.Abs(d.z)) + 0.1f) / g.P(id).Player.speed);
+		alsoPress?.Invoke();
 		g.Space();
+	}
+
+	// Player 1 presses in the frame that player 2 turns at the next corner, and lets go in the
+	// frames that `release` sets: both then run on the same way.
+	static void TurnBothAtNextCorner(Game g, Action press, params Action[] release) {
+		TurnAtNextCorner(g, 1, press);
+		foreach (Action r in release) {
+			r();
+			EngineHost.Step(1);
+		}
+		Assert.Equal(PlayerController.playerStates.Active, g.State(0));
+		Assert.Equal(g.P(1).Player.CurrentDirection, g.P(0).Player.CurrentDirection);
 	}
 
 	[Fact]
@@ -152,7 +166,14 @@ public class MultiplayerTests {
 			Near(g.At(0), g.At(1));
 			Assert.NotEqual(Vector3.zero, g.At(0));
 
-			// Player 2 turns at its corners; player 1 does not, leaves the path and loses.
+			// One click of player 1's turns it once, at the release, and so does one tap of a
+			// touch player's (as a touch join sets it).
+			TurnBothAtNextCorner(g, () => EngineHost.SetMouseDown(0), () => EngineHost.SetMouseUp(0));
+			g.P(0).playerInputType = InputHelper.InputTypes.TouchInput;
+			TurnBothAtNextCorner(g, () => EngineHost.SetTouch(TouchPhase.Began, Vector2.zero), () => EngineHost.SetTouch(TouchPhase.Ended, Vector2.zero));
+			g.P(0).playerInputType = InputHelper.InputTypes.MouseInput;
+
+			// Player 2 turns at its next corner; player 1 does not, leaves the path and loses.
 			TurnAtNextCorner(g, 1);
 			g.WaitFor(() => LevelController.Instance.State == LevelController.LevelState.STOP, 2);
 			Assert.Equal(PlayerController.playerStates.Unactive, g.State(0));
