@@ -559,9 +559,6 @@ public class LevelBuilder
     private static bool HasIntersection(List<HollowTile> level, int startIdx, Vector3 position, int tileType,
         bool skipLastHollowTile, ref bool proximityAlert, List<HollowTile> obscuringTiles)
     {
-        // Reset on each call. Only the result of the last HasIntersectionWithTile call in the loop
-        // survives.
-        proximityAlert = false;
         if (level != null) {
             int startIndex = startIdx;
 			int end = level.Count;

@@ -108,7 +108,7 @@ public struct TileArea
 				}
 				else if (zdiff < 0 && prevType == Tile.TILE_CONST_AXIS_Z)
 				{
-					z -= OFFSET;
+					z += OFFSET;
 					width += OFFSET;
 				}
 			}

@@ -27,6 +27,7 @@ public class Zone
 
         // Length is drawn from countFrom to countTo inclusive; the 0.99 lets countTo itself be
         // reached. With 3 and 5, 2.99 times a random value in [0,1] gives 3, 4 or 5.
+        var zoneStart = zoneSegments.Count;
         var count = countFrom + (int)(Mathf.Abs(countTo - countFrom + 0.99f) * UnityEngine.Random.value);
         var i = 0;
         var lastId = -1;
@@ -48,7 +49,7 @@ public class Zone
                 if (segments[s].type.ToLower() == lastType.ToLower())
                 {
                     lastId = s;
-                    lastRepeat = 1;
+                    lastRepeat = lastTypeCount;
                     break;
                 }
             }
@@ -142,7 +143,7 @@ public class Zone
 
         // Runs after the loop, so forced child types may overwrite earlier picks from the end of
         // the zone backwards.
-        EnsureMinPlacement(zoneSegments);
+        EnsureMinPlacement(zoneSegments, zoneStart);
 
         // The last entry may be a child type, which the next zone then compares against config
         // types.
@@ -150,7 +151,7 @@ public class Zone
         lastTypeCount = Utils.CountLastType(zoneSegments);
     }
 
-    void EnsureMinPlacement(List<string> zone)
+    void EnsureMinPlacement(List<string> zone, int zoneStart)
     {
         foreach (var s in segments)
         {
@@ -160,7 +161,7 @@ public class Zone
                 {
                     if (s.children[i].min > 0 && s.children[i].min > s.children[i].tempOccurrence)
                     {
-                        ReplaceInZone(zone, s.type, s.children[i].type, s.children[i].min - s.children[i].tempOccurrence);
+                        ReplaceInZone(zone, zoneStart, s.type, s.children[i].type, s.children[i].min - s.children[i].tempOccurrence);
                     }
                 }
             }
@@ -168,12 +169,12 @@ public class Zone
     }
 
     /// <summary>
-    /// Replaces up to count entries equal to target, scanning from the end; fewer are replaced if
-    /// not enough exist.
+    /// Replaces up to count of this zone's entries equal to target, scanning from the end; fewer
+    /// are replaced if not enough exist.
     /// </summary>
-    void ReplaceInZone(List<string> zone, string target, string type, int count)
+    void ReplaceInZone(List<string> zone, int zoneStart, string target, string type, int count)
     {
-        for (var i = zone.Count - 1; i >= 0; i--)
+        for (var i = zone.Count - 1; i >= zoneStart; i--)
         {
             if (count <= 0)
             {

@@ -65,7 +65,7 @@ public class ZoneConfig
                     if (diceTemp <= child.chance && childSelected == null)
                     {
                         child.tempOccurrence++;
-                        if (child.min > 0)
+                        if (child.min > 0 && child.tempOccurrence <= child.min)
                         {
                             minChildPlacement--;
                         }

@@ -143,6 +143,30 @@ public class LevelTests
 	}
 
 	[Fact]
+	public void ARunGoesOnCountingIntoTheNextZoneAndEachChildGetsItsMinimum()
+	{
+		using (Scene scene = new Scene()) {
+			LevelDesign design = scene.Design(0, 0);
+			// calmA may follow itself once (max 1), and the zone before ends with two of it. The
+			// last zone's calmA is calmB by chance each time, but calmC must come once.
+			ZoneConfig calm = new ZoneConfig { type = "calmA", repeat = 100, max = 1 };
+			ZoneConfig children = new ZoneConfig { type = "calmA", repeat = 100, children = new List<ZoneChild> {
+				new ZoneChild { type = "calmB", chance = 100, min = 1 }, new ZoneChild { type = "calmC", min = 1 } } };
+			design.zones = new List<Zone> {
+				new Zone { countFrom = 2, countTo = 2, segments = new List<ZoneConfig> { calm } },
+				new Zone { countFrom = 1, countTo = 1, checkPreviousZone = true, segments = new List<ZoneConfig> { calm, new ZoneConfig { type = "diffA", repeat = 100 } } },
+				new Zone { countFrom = 3, countTo = 3, segments = new List<ZoneConfig> { children } }
+			};
+			LevelFlow flow = new LevelFlow(design);
+			List<string> types = new List<string>();
+			for (HollowSegment s = flow.First; types.Count < 7; s = flow.GetNext(s)) {
+				types.Add(s.type);
+			}
+			Assert.Equal(new[] { "start", "calmA", "calmA", "diffA", "calmB", "calmB", "calmC" }, types);
+		}
+	}
+
+	[Fact]
 	public void ASavedStateIsReadBackFromThePlayersTileAndTextItCannotReadIsRefused()
 	{
 		using (Scene scene = new Scene()) {
@@ -214,6 +238,37 @@ public class LevelTests
 		};
 		seg.ApplyAnomalies();
 		Assert.Equal(tile.TruePosition, tile.Position);
+	}
+
+	[Fact]
+	public void ANewTileAboveAnEarlierOneIsMarkedThoughOlderSegmentsAreCheckedAfterIt()
+	{
+		// The newest segment ends at the origin with a tile half a tile below, beside the new
+		// segment's first three tiles (along z at x 1, as x -1 would overlap it); an older one is far away.
+		using (Scene scene = new Scene()) {
+			HollowSegment older = new HollowSegment(new List<HollowTile> { new HollowTile(2, new Vector3(0, 0, -9), Vector3.forward, false) }, "calmA", 0);
+			HollowSegment newest = new HollowSegment(new List<HollowTile> {
+				new HollowTile(2, new Vector3(0, -0.5f, 1), Vector3.forward, false), new HollowTile(2, Vector3.zero, Vector3.forward, false)
+			}, "calmA", 0) { prev = older };
+			older.next = newest;
+			HollowSegment seg = LevelBuilder.BuildSegment(scene.level.levelDesign, "calmA", newest, newest, null, -1, true);
+			Assert.Equal(new[] { true, true, true, false }, seg.tiles.ConvertAll(t => t.ObscureOtherTile));
+			Assert.Equal(new Vector3(1, 0, 2), seg.tiles[2].TruePosition);
+		}
+	}
+
+	[Fact]
+	public void AnXTileReachesUpToAZTileBeforeItAtHigherZ()
+	{
+		GameObject prev = new GameObject("prev"), tile = new GameObject("tile");
+		prev.transform.position = new Vector3(0.5f, 0, 0.5f);
+		// Its own span on z is -0.5 to 0.5; the join adds 0.2 toward the previous tile.
+		TileArea area = new TileArea(Tile.TILE_CONST_AXIS_X, tile.transform, new Tile(Tile.TILE_CONST_AXIS_Z, prev.transform, Vector3.forward, null, false, 0));
+		Assert.True(area.Contains(new Vector3(0, 0, 0.45f)));
+		Assert.True(area.Contains(new Vector3(0, 0, 0.65f)));
+		Assert.False(area.Contains(new Vector3(0, 0, -0.6f)));
+		UnityEngine.Object.Destroy(prev);
+		UnityEngine.Object.Destroy(tile);
 	}
 
 	[Fact]
