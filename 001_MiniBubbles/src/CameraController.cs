@@ -8,9 +8,11 @@ public class CameraController : MonoBehaviour {
 	public Camera mainCamera;
 	public ScreenOrientation screenOrientation;
 	private float defaultOrthoSize;
+	private Vector3 oldPosition;
 
 	void Awake () {
 		offset = Vector3.zero - transform.position;
+		oldPosition = transform.position;
 
 		backgroundRenderer = GetComponentInChildren<MeshRenderer>();
 		backgroundRenderer.sharedMaterial.mainTextureOffset = Vector2.zero;
@@ -78,8 +80,7 @@ public class CameraController : MonoBehaviour {
 	}
 
 	void LateUpdate() {
-		// Taken this frame, so the delta below is always zero and the offset does not move.
-		Vector3 oldPosition = transform.position;
+		// The move since the last frame scrolls the background.
     Vector3 positionInCameraSpace = transform.InverseTransformVector(transform.position - oldPosition);
 
     Vector3 parallaxDelta = (positionInCameraSpace * parallaxFactor) * 0.1f;
@@ -89,5 +90,6 @@ public class CameraController : MonoBehaviour {
     // renderer using it scrolls too.
     backgroundRenderer.sharedMaterial.mainTextureOffset = new Vector2((oldOffset.x + parallaxDelta.x) % 1f,
                                                                      (oldOffset.y + parallaxDelta.y) % 1f);
+    oldPosition = transform.position;
 	}
 }

@@ -12,7 +12,7 @@ public class ESInputHelper : MonoBehaviour {
     }
 
     /// <summary>
-    /// LateUpdate clears the flags, so they hold only during the frame of the press.
+    /// LateUpdate clears the flags, so they hold only during the frame of the press or release.
     /// </summary>
     void LateUpdate()
     {
@@ -24,6 +24,11 @@ public class ESInputHelper : MonoBehaviour {
         if (Input.GetButtonDown("Fire1") || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began))
         {
             isButtonDown = true;
+        }
+
+        if (Input.GetButtonUp("Fire1") || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended))
+        {
+            isButtonUp = true;
         }
     }
 

@@ -499,7 +499,6 @@ public class GameController : MonoBehaviour {
             if (isOnPath < 0) {
                 break;
             }
-            pg.UpdatePlayerPosition();
             levelController.TryAutoPlayTurnForPlayer(playerId);
             yield return null;
         } while (Time.time - time < 0.8f);

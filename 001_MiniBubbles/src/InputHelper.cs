@@ -40,24 +40,22 @@ public class InputHelper : MonoBehaviour
             return InputTypes.KeyboardInput;
         }
 
-        // JoystickButton0 reads button 0 of any joystick, so it is tested before the numbered
-        // joysticks and takes precedence over them.
-        if (Input.GetKeyDown(KeyCode.JoystickButton0))
+        if (Input.GetKeyDown(KeyCode.Joystick1Button0))
         {
             return InputTypes.Joystick1Input;
         }
 
-        if (Input.GetKeyDown(KeyCode.Joystick1Button0))
+        if (Input.GetKeyDown(KeyCode.Joystick2Button0))
         {
             return InputTypes.Joystick2Input;
         }
 
-        if (Input.GetKeyDown(KeyCode.Joystick2Button0))
+        if (Input.GetKeyDown(KeyCode.Joystick3Button0))
         {
             return InputTypes.Joystick3Input;
         }
 
-        if (Input.GetKeyDown(KeyCode.Joystick3Button0))
+        if (Input.GetKeyDown(KeyCode.Joystick4Button0))
         {
             return InputTypes.Joystick4Input;
         }
@@ -119,15 +117,6 @@ public class InputHelper : MonoBehaviour
                     return false;
                 }
             case InputTypes.Joystick1Input:
-                if (Input.GetKeyDown(KeyCode.JoystickButton0))
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
-                }
-            case InputTypes.Joystick2Input:
                 if (Input.GetKeyDown(KeyCode.Joystick1Button0))
                 {
                     return true;
@@ -136,7 +125,7 @@ public class InputHelper : MonoBehaviour
                 {
                     return false;
                 }
-            case InputTypes.Joystick3Input:
+            case InputTypes.Joystick2Input:
                 if (Input.GetKeyDown(KeyCode.Joystick2Button0))
                 {
                     return true;
@@ -145,8 +134,17 @@ public class InputHelper : MonoBehaviour
                 {
                     return false;
                 }
-            case InputTypes.Joystick4Input:
+            case InputTypes.Joystick3Input:
                 if (Input.GetKeyDown(KeyCode.Joystick3Button0))
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            case InputTypes.Joystick4Input:
+                if (Input.GetKeyDown(KeyCode.Joystick4Button0))
                 {
                     return true;
                 }

@@ -185,16 +185,17 @@ public class MusicController : MonoBehaviour
             next = Mathf.FloorToInt(Mathf.PingPong(current + 1, musicLoops.Length - 1));
         }
 
-        // Nothing is scheduled when the loop would not change, for example with a single clip.
-        if (next == current)
-        {
-            return;
-        }
-
         // The intro clip at index 0 is replaced by index 1 when skipIntro is set.
         if (next == 0 && skipIntro)
         {
             next = 1;
+        }
+
+        // Nothing is scheduled when the loop would not change, for example with a single clip
+        // or when the intro is skipped while loop 1 plays.
+        if (next == current)
+        {
+            return;
         }
 
         AudioSource nextSource = musicLoops[next];

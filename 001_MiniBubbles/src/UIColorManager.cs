@@ -122,4 +122,10 @@ public class UIColorManager : MonoBehaviour
         StopAllCoroutines();
     }
 
+    // The material made in Awake is this object's own and goes with it.
+    void OnDestroy()
+    {
+        if (img != null) Destroy(img.material);
+    }
+
 }

@@ -79,6 +79,10 @@ namespace UnityEngine {
       return now.buttons.Contains(name) || Mapped(name, now.down);
     }
 
+    public static bool GetButtonUp(string name) {
+      return Mapped(name, now.up);
+    }
+
     public static float GetAxis(string name) {
       float v;
       if (now.axes.TryGetValue(name, out v)) {

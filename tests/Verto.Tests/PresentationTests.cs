@@ -144,6 +144,9 @@ public class PresentationTests {
 			Assert.All(loops, l => Assert.True(l.loop && !l.mute && l.outputAudioMixerGroup.name == "Master"));
 			Assert.True(loops[0].isPlaying);
 			Assert.False(loops[1].isPlaying);
+			// Loops 0 1 2 3 2 1, then 1 again in place of the intro.
+			mc.loopType = MusicController.QLoopType.PingPong;
+			mc.skipIntro = true;
 
 			// A run from 5 s: the loop end at 8 s comes too soon, the one at 16 s moves on.
 			EngineHost.Advance(5 - loops[0].time);
@@ -160,7 +163,17 @@ public class PresentationTests {
 			EngineHost.Advance(2);
 			Assert.Equal(set.tilesA, st.scene.game.colorController.tileMaterial.GetColor("_ColorA"));
 
-			// The Pause menu's header and background take set 1 when it shows.
+			// Loop 1 is not started again where the order comes back to the intro (at 56 s).
+			EngineHost.Advance(36);
+			while (loops[1].time < 7.8f) {
+				EngineHost.Step(1);
+			}
+			// Past the point where the next loop is scheduled (0.1 s before the end), not yet at the end.
+			EngineHost.Step(7);
+			Assert.InRange(loops[1].time, 7.9f, 8f);
+			set = st.scene.game.colorController.palette[LevelController.Instance.GetColorIndex()];
+
+			// The Pause menu's header and background take the current set when it shows.
 			EngineHost.SendApplicationPause(true);
 			EngineHost.Step(1);
 			Assert.Equal("PauseMenu", st.Screen);

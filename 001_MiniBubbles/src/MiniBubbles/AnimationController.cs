@@ -32,6 +32,12 @@ namespace MiniBubbles
         /// </summary>
         private Dictionary<Transform, IEnumerator> translationRoutinesByTransform;
 
+        /// <summary>
+        /// Likewise one running scale routine per transform, and one moving-state routine per bubble.
+        /// </summary>
+        private Dictionary<Transform, IEnumerator> scaleRoutinesByTransform;
+        private Dictionary<Bubble, IEnumerator> movingStateRoutinesByBubble;
+
         public enum TranslationMethod
         {
             Lerp,
@@ -57,6 +63,8 @@ namespace MiniBubbles
             Instance = this;
             
             translationRoutinesByTransform = new Dictionary<Transform, IEnumerator>();
+            scaleRoutinesByTransform = new Dictionary<Transform, IEnumerator>();
+            movingStateRoutinesByBubble = new Dictionary<Bubble, IEnumerator>();
         }
 
         protected virtual void OnEnable()
@@ -125,9 +133,14 @@ namespace MiniBubbles
                 scalingTime = 0;
             }
             
-            // Scale routines are not tracked, so two calls on the same transform run side by side
-            // until both reach their targets.
-            StartCoroutine(ScaleRoutine(trans, targetScale, immediate));
+            // A new Scale stops the one still running on the same transform.
+            if (scaleRoutinesByTransform.ContainsKey(trans))
+            {
+                StopCoroutine(scaleRoutinesByTransform[trans]);
+            }
+
+            scaleRoutinesByTransform[trans] = ScaleRoutine(trans, targetScale, immediate);
+            StartCoroutine(scaleRoutinesByTransform[trans]);
             
             return scalingTime;
         }
@@ -151,7 +164,13 @@ namespace MiniBubbles
                 scalingTime = 0;
             }
             
-            StartCoroutine(ScaleRoutineRT(trans, targetSize, immediate));
+            if (scaleRoutinesByTransform.ContainsKey(trans))
+            {
+                StopCoroutine(scaleRoutinesByTransform[trans]);
+            }
+
+            scaleRoutinesByTransform[trans] = ScaleRoutineRT(trans, targetSize, immediate);
+            StartCoroutine(scaleRoutinesByTransform[trans]);
             
             return scalingTime;
         }
@@ -208,8 +227,14 @@ namespace MiniBubbles
         {
             float translationAnimLength = Translate(bubble.transform, targetPosition, instant);
             // Runs separately from the translation, so IsMoving clears after the estimated time,
-            // not when the transform actually arrives.
-            StartCoroutine(UpdateBubbleMovingStateRoutine(bubble, translationAnimLength));
+            // not when the transform actually arrives. A new move stops the earlier one's routine.
+            if (movingStateRoutinesByBubble.ContainsKey(bubble))
+            {
+                StopCoroutine(movingStateRoutinesByBubble[bubble]);
+            }
+
+            movingStateRoutinesByBubble[bubble] = UpdateBubbleMovingStateRoutine(bubble, translationAnimLength);
+            StartCoroutine(movingStateRoutinesByBubble[bubble]);
             return translationAnimLength;
         }
         
@@ -268,6 +293,7 @@ namespace MiniBubbles
                 yield return new WaitForSeconds(movingAnimationLength);
             }
             bubble.IsMoving = false;
+            movingStateRoutinesByBubble.Remove(bubble);
         }
         
         private IEnumerator ScaleRoutine(Transform trans, Vector3 targetScale, bool immediate = false)
@@ -291,6 +317,7 @@ namespace MiniBubbles
             {
                 trans.localScale = targetScale;
             }
+            scaleRoutinesByTransform.Remove(trans);
         }
 
         private IEnumerator ScaleRoutineRT(RectTransform trans, Vector2 targetSize, bool immediate = false)
@@ -302,7 +329,7 @@ namespace MiniBubbles
                 if (scalingMethod == ScalingMethod.Lerp)
                 {
                     Vector2 newSize = Vector3.Lerp(trans.GetSize(), targetSize,
-                        scaleSpeedInPixelsPerSecond * Time.deltaTime);
+                        scaleSpeed * Time.deltaTime);
                     trans.SetSize(newSize);
                 }
                 else if (scalingMethod == ScalingMethod.Normal)
@@ -319,6 +346,7 @@ namespace MiniBubbles
             {
                 trans.SetSize(targetSize);
             }
+            scaleRoutinesByTransform.Remove(trans);
         }
 
         private void InitializeAnimationSpeeds()
