@@ -133,14 +133,7 @@ namespace MiniBubbles
                 scalingTime = 0;
             }
             
-            // A new Scale stops the one still running on the same transform.
-            if (scaleRoutinesByTransform.ContainsKey(trans))
-            {
-                StopCoroutine(scaleRoutinesByTransform[trans]);
-            }
-
-            scaleRoutinesByTransform[trans] = ScaleRoutine(trans, targetScale, immediate);
-            StartCoroutine(scaleRoutinesByTransform[trans]);
+            StartScaleRoutine(trans, ScaleRoutine(trans, targetScale, immediate));
             
             return scalingTime;
         }
@@ -164,15 +157,23 @@ namespace MiniBubbles
                 scalingTime = 0;
             }
             
+            StartScaleRoutine(trans, ScaleRoutineRT(trans, targetSize, immediate));
+            
+            return scalingTime;
+        }
+
+        /// <summary>
+        /// Starts a scale routine, stopping the one still running on the same transform.
+        /// </summary>
+        private void StartScaleRoutine(Transform trans, IEnumerator scaleRoutine)
+        {
             if (scaleRoutinesByTransform.ContainsKey(trans))
             {
                 StopCoroutine(scaleRoutinesByTransform[trans]);
             }
 
-            scaleRoutinesByTransform[trans] = ScaleRoutineRT(trans, targetSize, immediate);
-            StartCoroutine(scaleRoutinesByTransform[trans]);
-            
-            return scalingTime;
+            scaleRoutinesByTransform[trans] = scaleRoutine;
+            StartCoroutine(scaleRoutine);
         }
 
         /// <summary>
