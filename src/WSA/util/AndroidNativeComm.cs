@@ -9,9 +9,7 @@ namespace WSA.util
 		{
 			// Matches only the public CallStatic(string, object[]) overload; yields null if the
 			// type lacks it.
-			System.Reflection.MethodInfo miCallStatic = anType.GetMethod("CallStatic", new Type[] {typeof(string), typeof(object[])});
-
-			return miCallStatic;
+			return anType.GetMethod("CallStatic", new Type[] {typeof(string), typeof(object[])});
 		}
 	}
 }

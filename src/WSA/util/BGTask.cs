@@ -5,8 +5,7 @@ using System.Reflection;
 
 namespace WSA.util {
   /**
-   * THis doi er BG task wif backups for cross-platform file stuff
-   *  
+   * A background task, with backups, for cross-platform file work.
    */
   public class BGTask {
     private readonly string path;

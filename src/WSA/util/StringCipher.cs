@@ -86,8 +86,7 @@ namespace WSA.util {
         if( deriveBytes == null )
           deriveBytes = Type.GetType("System.Security.Cryptography.PasswordDeriveBytes,mscorlib");
 
-        Type db = deriveBytes;
-        return (DeriveBytes)Activator.CreateInstance( db, new object[] {pass, null } );
+        return (DeriveBytes)Activator.CreateInstance( deriveBytes, new object[] {pass, null } );
       }
       else
         return new Rfc2898DeriveBytes( pass, salt );
