@@ -1,5 +1,11 @@
 namespace Verto {
+    using NativeComm;
+    using NativeComm.components;
+    using NativeComm.components.gamelib;
+    using NativeComm.components.store;
     using NativeComm.core;
+    using NativeComm.rand;
+    using NativeComm.storage;
     using System;
     using System.Collections.Generic;
 
@@ -64,7 +70,7 @@ namespace Verto {
         private const string DEFAULT_SKIN = "default";
         private AchievementsManager achievementsManager;
         private Action<bool, string> inAppCB;
-        private NativeComm.storage.Storage storage;
+        private Storage storage;
         private Action<int> starsUpdatedCB;
         private Action<int, int, bool> scoreUpdatedCB;
         private bool hasAds;
@@ -76,16 +82,16 @@ namespace Verto {
         private bool gameStarted;
         private int gamesCount;
         private int giftStars;
-        private NativeComm.rand.MersenneTwister rand;
+        private MersenneTwister rand;
         private int adsGamesCount;
         private int giftGamesCount;
         private bool hasUserGameOver;
         private Action adFinishedShowScreen;
-        private NativeComm.storage.Storage publicStorage;
+        private Storage publicStorage;
         private bool gamePaused;
         private bool gameStartedFromSaveMe;
         private static string inappBase;
-        private static NativeComm.components.store.StoreProductRequestInfo[] consumables;
+        private static StoreProductRequestInfo[] consumables;
         private Action<bool> gamesLoginStatusCB;
         private bool inMultiplayer;
 
@@ -95,27 +101,27 @@ namespace Verto {
         /// the achievements manager read from it.
         /// </summary>
         private VCore() {
-            if (base.getPlatform() == NativeComm.NComm.Platform.WSA) {
+            if (base.getPlatform() == NComm.Platform.WSA) {
                 inappBase = "com.gallenia.vertox.stars_";
             }
             else {
                 inappBase = "com.gallenia.verto.stars_";
             }
             // The last argument is the star amount credited on purchase, later read back as
-            // userData; 0x640 is 1600 and 0xbb8 is 3000.
-            consumables = new NativeComm.components.store.StoreProductRequestInfo[] { new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_200, 200), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_700, 700), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_1600, 0x640), new NativeComm.components.store.StoreProductRequestInfo(2, INAPP_STARS_3000, 0xbb8) };
-            AchievementsDataBase achievementsData = (base.getPlatform() == NativeComm.NComm.Platform.iOS) || (base.getPlatform() == NativeComm.NComm.Platform.WSA) ? new AchievementsDataiOS() : new AchievementsDataBase();
-            this.publicStorage = new NativeComm.storage.Storage("pstor");
-            this.rand = new NativeComm.rand.MersenneTwister();
+            // userData.
+            consumables = new StoreProductRequestInfo[] { new StoreProductRequestInfo(2, INAPP_STARS_200, 200), new StoreProductRequestInfo(2, INAPP_STARS_700, 700), new StoreProductRequestInfo(2, INAPP_STARS_1600, 1600), new StoreProductRequestInfo(2, INAPP_STARS_3000, 3000) };
+            AchievementsDataBase achievementsData = (base.getPlatform() == NComm.Platform.iOS) || (base.getPlatform() == NComm.Platform.WSA) ? new AchievementsDataiOS() : new AchievementsDataBase();
+            this.publicStorage = new Storage("pstor");
+            this.rand = new MersenneTwister();
             this.storage = base.getEncryptedStorage("privateds", "STORAGE_ENCRYPTION_KEY");
-            this.bestScore = this.storage.get("bscore", 0);
+            this.bestScore = this.storage.get(PREF_BEST_SCORE, 0);
             // Ads default to on except on WSA; a stored
             // "ads" value overrides the default.
             bool defaultAds = true;
-            if (base.getPlatform() == NativeComm.NComm.Platform.WSA) {
+            if (base.getPlatform() == NComm.Platform.WSA) {
                 defaultAds = false;
             }
-            this.hasAds = this.storage.get("ads", defaultAds);
+            this.hasAds = this.storage.get(PREF_ADS, defaultAds);
             this.achievementsManager = new AchievementsManager(this, achievementsData, this.storage);
             // The interstitial callback is only registered when ads are enabled at startup. When
             // the ad closes (status false), gift logic runs and the deferred game-over screen is
@@ -138,7 +144,7 @@ namespace Verto {
         public bool mustSaveStateOnGameOver() {
             if (!this.inMultiplayer) {
                 switch (base.getPlatform()) {
-                    case NativeComm.NComm.Platform.WSA:
+                    case NComm.Platform.WSA:
                         return true;
                     default: break;
                 }
@@ -153,9 +159,9 @@ namespace Verto {
 
         public bool hasGameServices() {
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.iOS:
-                case NativeComm.NComm.Platform.Android:
-                case NativeComm.NComm.Platform.WSA:
+                case NComm.Platform.iOS:
+                case NComm.Platform.Android:
+                case NComm.Platform.WSA:
                     return true;
                 default: break;
             }
@@ -164,21 +170,21 @@ namespace Verto {
 
         public bool hasMoreGames() {
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.iOS:
-                case NativeComm.NComm.Platform.Android:
+                case NComm.Platform.iOS:
+                case NComm.Platform.Android:
                     return true;
-                case NativeComm.NComm.Platform.WSA:
+                case NComm.Platform.WSA:
                 default: break;
             }
             return false;
         }
 
         public string getCurrentSkin() {
-            return this.storage.get<string>("cskin", "default");
+            return this.storage.get<string>(PREF_CURRENT_SKIN, DEFAULT_SKIN);
         }
 
         public bool isSkinPurchased(string skin) {
-            return (skin == "default") || this.storage.get<bool>(this.getSkinId(skin), false);
+            return (skin == DEFAULT_SKIN) || this.storage.get<bool>(this.getSkinId(skin), false);
         }
 
         /// <summary>
@@ -188,7 +194,7 @@ namespace Verto {
         /// own; the commit below covers both it and the purchase flag.
         /// </summary>
         public bool selectSkin(string skin, int stars) {
-            if ((stars < 1) && (skin != "default")) {
+            if ((stars < 1) && (skin != DEFAULT_SKIN)) {
                 throw new Exception("Wrong stars count: " + stars);
             }
             if (this.getCurrentSkin().Equals(skin)) {
@@ -201,21 +207,21 @@ namespace Verto {
                 this.onStarsPurchased(-stars, false);
                 this.storage.set(this.getSkinId(skin), true);
             }
-            this.storage.set("cskin", skin);
+            this.storage.set(PREF_CURRENT_SKIN, skin);
             this.storage.commit();
             return true;
         }
 
         /// <summary>
         /// Purchase flags are stored per skin under the prefix plus the skin name, e.g. "skinbbase"
-        /// + "red" gives "skinbbase" + "red" as a single key.
+        /// and "red" give the key "skinbbasered".
         /// </summary>
         private string getSkinId(string skin) {
-            return ("skinbbase" + skin);
+            return (PREF_SKIN_BUY_BASE + skin);
         }
 
         public bool mustShowGamesLoginButton() {
-            return ((base.getPlatform() == NativeComm.NComm.Platform.Android) && (base.getGamesVariant() == 1));
+            return ((base.getPlatform() == NComm.Platform.Android) && (base.getGamesVariant() == Misc.PLATFORM_VARIANT_PLAY));
         }
 
         public void setGamesLoginStatusCB(Action<bool> cb) {
@@ -268,9 +274,7 @@ namespace Verto {
             int yl;
             int w;
             int h;
-            // This uses the non-short-circuit | operator, so both sides are always evaluated; with
-            // two bools the result is the same as ||.
-            if ((this.currentScore == 0) | inSettings) {
+            if ((this.currentScore == 0) || inSettings) {
                 toShare = "Test your ability of survival in Cosmo Run!";
             }
             else {
@@ -293,7 +297,7 @@ namespace Verto {
                 }
             }
             switch (base.getPlatform()) {
-                case NativeComm.NComm.Platform.WSA:
+                case NComm.Platform.WSA:
                     x = 300;
                     y = 300;
                     xl = 0;
@@ -304,19 +308,19 @@ namespace Verto {
 
                 default:
                     if (inSettings) {
-                        x = 0x1a3;
-                        y = 0x376;
-                        xl = 0x224;
+                        x = 419;
+                        y = 886;
+                        xl = 548;
                         yl = 650;
                     }
                     else {
-                        x = 0x1ef;
-                        y = 0x308;
-                        xl = 0x30f;
-                        yl = 0x221;
+                        x = 495;
+                        y = 776;
+                        xl = 783;
+                        yl = 545;
                     }
-                    w = 0xae;
-                    h = 0x69;
+                    w = 174;
+                    h = 105;
                     break;
             }
             // If the achievements manager takes the share, it runs the share from its callback
@@ -329,7 +333,7 @@ namespace Verto {
             }
         }
 
-        public NativeComm.storage.Storage getPublicStorage() {
+        public Storage getPublicStorage() {
             return this.publicStorage;
         }
 
@@ -361,16 +365,16 @@ namespace Verto {
         }
 
         private string getLeaderboardId() {
-            NativeComm.NComm.Platform platform = base.getPlatform();
-            if ((platform == NativeComm.NComm.Platform.iOS) || (platform == NativeComm.NComm.Platform.WSA)) {
+            NComm.Platform platform = base.getPlatform();
+            if ((platform == NComm.Platform.iOS) || (platform == NComm.Platform.WSA)) {
                 return "grp.Cosmoboard";
             }
             return "LEADERBOARD_ID_MAIN";
         }
 
         private string getMiniGameLeaderboardId() {
-            NativeComm.NComm.Platform platform = base.getPlatform();
-            if ((platform == NativeComm.NComm.Platform.iOS) || (platform == NativeComm.NComm.Platform.WSA)) {
+            NComm.Platform platform = base.getPlatform();
+            if ((platform == NComm.Platform.iOS) || (platform == NComm.Platform.WSA)) {
                 return "grp.MiniGame";
             }
             return "LEADERBOARD_ID_MINIGAME";
@@ -406,12 +410,12 @@ namespace Verto {
             this.starsUpdatedCB = starsCallback;
         }
 
-        public void getInAppStarsData(Action<Dictionary<string, NativeComm.components.store.StoreProduct>, string> cb) {
+        public void getInAppStarsData(Action<Dictionary<string, StoreProduct>, string> cb) {
             base.getProductsData(consumables, cb);
         }
 
-        public void getInAppAdsData(Action<NativeComm.components.store.StoreProduct, string> cb) {
-            base.getProductData(new NativeComm.components.store.StoreProductRequestInfo(1, "com.gallenia.verto.noads", null), cb);
+        public void getInAppAdsData(Action<StoreProduct, string> cb) {
+            base.getProductData(new StoreProductRequestInfo(1, INAPP_NO_ADS, null), cb);
         }
 
         public void restorePurchases() {
@@ -419,7 +423,7 @@ namespace Verto {
         }
 
         public int getStarsCount() {
-            return this.storage.get<int>("stars", 0);
+            return this.storage.get<int>(PREF_STARS, 0);
         }
 
         public int getCurrentScore() {
@@ -434,8 +438,7 @@ namespace Verto {
         }
 
         public bool hasStarsForSaveMe() {
-            int cost = this.getSaveMeCost();
-            return (this.getStarsCount() >= cost);
+            return (this.getStarsCount() >= this.getSaveMeCost());
         }
 
         /// <summary>
@@ -487,7 +490,7 @@ namespace Verto {
             if (this.hasStarsForSaveMe()) {
                 int cost = this.getSaveMeCost();
                 this.saveMeCount++;
-                this.onStarsPurchased(cost * -1, false);
+                this.onStarsPurchased(-cost, false);
                 this.gameStarted = true;
                 this.giftStars = 0;
                 this.achievementsManager.onSaveMe();
@@ -587,13 +590,13 @@ namespace Verto {
                 throw new Exception("Game already started or there was no saved state");
             }
             this.gamePaused = !this.isSavedGameStateInDiedCondition();
-            this.currentScore = this.storage.get<int>("gssc", 0);
-            this.saveMeCount = this.storage.get<int>("gssvme", 0);
-            this.bestScoreReported = this.storage.get<bool>("gsbscrep", false);
-            this.doNotReportBestScore = this.storage.get<bool>("gsdnrbs", false);
-            this.gamesCount = this.storage.get<int>("gsgamesc", 0);
-            this.giftStars = this.storage.get<int>("gsgiftstars", 0);
-            this.giftGamesCount = this.storage.get<int>("gsgiftgc", 0);
+            this.currentScore = this.storage.get<int>(PREF_G_SCORE, 0);
+            this.saveMeCount = this.storage.get<int>(PREF_G_SAVEME, 0);
+            this.bestScoreReported = this.storage.get<bool>(PREF_G_BEST_SCORE_REPORTED, false);
+            this.doNotReportBestScore = this.storage.get<bool>(PREF_G_DO_NOT_REPORT_BEST_SCORE, false);
+            this.gamesCount = this.storage.get<int>(PREF_G_GAMES_COUNT, 0);
+            this.giftStars = this.storage.get<int>(PREF_G_GIFT_STARS, 0);
+            this.giftGamesCount = this.storage.get<int>(PREF_G_GIFT_GAMES_COUNT, 0);
         }
 
         public bool reportAchievement(string achievementId, Action<bool> cb, bool forceReport = false) {
@@ -640,8 +643,8 @@ namespace Verto {
         /// </summary>
         private void runGiftLogic() {
             if (!this.inMultiplayer) {
-                if (!this.storage.get<bool>("prgift", false)) {
-                    this.storage.set("prgift", true);
+                if (!this.storage.get<bool>(PREF_PRIME_GIFT, false)) {
+                    this.storage.set(PREF_PRIME_GIFT, true);
                     this.storage.commit();
                     this.giveGift();
                 }
@@ -677,16 +680,16 @@ namespace Verto {
         /// state also snapshots those fields so onGameRestoredFromSavedState can reload them.
         /// </summary>
         private void saveGameState(string gameState, bool died, bool doCommit) {
-            this.storage.set("gstate", gameState);
-            this.storage.set("gsdied", died);
+            this.storage.set(PREF_G_STATE, gameState);
+            this.storage.set(PREF_G_STATE_DIED, died);
             if (gameState != null) {
-                this.storage.set("gssc", this.currentScore);
-                this.storage.set("gssvme", this.saveMeCount);
-                this.storage.set("gsbscrep", this.bestScoreReported);
-                this.storage.set("gsdnrbs", this.doNotReportBestScore);
-                this.storage.set("gsgamesc", this.gamesCount);
-                this.storage.set("gsgiftstars", this.giftStars);
-                this.storage.set("gsgiftgc", this.giftGamesCount);
+                this.storage.set(PREF_G_SCORE, this.currentScore);
+                this.storage.set(PREF_G_SAVEME, this.saveMeCount);
+                this.storage.set(PREF_G_BEST_SCORE_REPORTED, this.bestScoreReported);
+                this.storage.set(PREF_G_DO_NOT_REPORT_BEST_SCORE, this.doNotReportBestScore);
+                this.storage.set(PREF_G_GAMES_COUNT, this.gamesCount);
+                this.storage.set(PREF_G_GIFT_STARS, this.giftStars);
+                this.storage.set(PREF_G_GIFT_GAMES_COUNT, this.giftGamesCount);
             }
             else {
                 this.currentScore = 0;
@@ -706,11 +709,11 @@ namespace Verto {
         }
 
         public bool isSavedGameStateInDiedCondition() {
-            return this.storage.get<bool>("gsdied", false);
+            return this.storage.get<bool>(PREF_G_STATE_DIED, false);
         }
 
         public string getSavedGameState() {
-            return this.storage.get<string>("gstate", null);
+            return this.storage.get<string>(PREF_G_STATE, null);
         }
 
         public void incrementScore() {
@@ -747,8 +750,8 @@ namespace Verto {
         /// committed, so callers skip a second commit.
         /// </summary>
         private bool saveBestScore() {
-            if (this.bestScore > this.storage.get<int>("bscore", 0)) {
-                this.storage.set("bscore", this.bestScore);
+            if (this.bestScore > this.storage.get<int>(PREF_BEST_SCORE, 0)) {
+                this.storage.set(PREF_BEST_SCORE, this.bestScore);
                 this.storage.commit();
                 return true;
             }
@@ -762,11 +765,11 @@ namespace Verto {
         /// </summary>
         protected override void onInAppCallback(bool status, string id, bool restored) {
             if (status) {
-                if (id.Equals("com.gallenia.verto.noads")) {
+                if (id.Equals(INAPP_NO_ADS)) {
                     this.onRemoveAds(restored);
                 }
                 else {
-                    foreach (NativeComm.components.store.StoreProductRequestInfo i in consumables) {
+                    foreach (StoreProductRequestInfo i in consumables) {
                         if (i.productId.Equals(id)) {
                             this.onStarsPurchased((int) i.userData, true);
                             break;
@@ -780,15 +783,15 @@ namespace Verto {
         }
 
         /// <summary>
-        /// A fresh ad-removal purchase also grants 1000 stars (0x3e8). A restore does not grant
+        /// A fresh ad-removal purchase also grants 1000 stars. A restore does not grant
         /// them, so stars are not credited again when purchases are restored.
         /// </summary>
         private void onRemoveAds(bool restored) {
             this.hasAds = false;
-            this.storage.set("ads", false);
+            this.storage.set(PREF_ADS, false);
             base.getAds().hideAds();
             if (!restored) {
-                this.onStarsPurchased(0x3e8, false);
+                this.onStarsPurchased(1000, false);
             }
             this.storage.commit();
         }
@@ -798,7 +801,7 @@ namespace Verto {
         /// first. The listener gets the new total even when it is not yet committed.
         /// </summary>
         private void onStarsPurchased(int stars, bool doCommit) {
-            this.storage.set("stars", this.getStarsCount() + stars);
+            this.storage.set(PREF_STARS, this.getStarsCount() + stars);
             if (doCommit) {
                 this.storage.commit();
             }
@@ -807,12 +810,12 @@ namespace Verto {
             }
         }
 
-        private NativeComm.components.MarketInfo getMarketInfo() {
+        private MarketInfo getMarketInfo() {
             return base.getMarketInfo("APPLE_APP_ID", "STORE_APP_ID", "com.gallenia.verto", "WINDOWS_STORE_ID");
         }
 
         /// <summary>
-        /// On the first failed login on Android with games variant 1, one automatic sign-in prompt
+        /// On the first failed login on Android with the Play games variant, one automatic sign-in prompt
         /// is triggered; the flag is stored before the prompt so it is never repeated.
         /// </summary>
         protected override void onGSLoginStatus(bool status) {
@@ -820,8 +823,8 @@ namespace Verto {
             if (status) {
                 this.checkAchievements();
             }
-            else if (((base.getPlatform() == NativeComm.NComm.Platform.Android) && (base.getGamesVariant() == 1)) && !this.storage.get<bool>("inilog", false)) {
-                this.storage.set("inilog", true);
+            else if (((base.getPlatform() == NComm.Platform.Android) && (base.getGamesVariant() == Misc.PLATFORM_VARIANT_PLAY)) && !this.storage.get<bool>(PREF_INITIAL_LOGIN, false)) {
+                this.storage.set(PREF_INITIAL_LOGIN, true);
                 this.storage.commit();
                 base.getGameLib().authenticateUser();
             }
@@ -836,7 +839,7 @@ namespace Verto {
         /// </summary>
         private void checkAchievements() {
             if (!this.achievementsManager.haveAchievementsBeenChecked()) {
-                base.getGameLib().getAchievements(delegate (List<NativeComm.components.gamelib.Achievement> list) {
+                base.getGameLib().getAchievements(delegate (List<Achievement> list) {
                     this.achievementsManager.checkAchievements(list);
                 });
             }
