@@ -171,14 +171,14 @@ public class LevelController : MonoBehaviour {
 	void Update () {
 		if (state == LevelState.IN_GAME) {
 			foreach (PlayerGuidance p in players) {
-				int conquer = p.UpdatePlayerPosition ();
-				if (conquer < 0) {
+				int moveResult = p.UpdatePlayerPosition ();
+				if (moveResult < 0) {
 					GameStopForPlayer (p.Player.PlayerId);
 					// Once one player has left the path the game is stopped, so the remaining
 					// players are not moved this frame.
 					break;
 				}
-				else if (conquer > 0) {
+				else if (moveResult > 0) {
 					GameController.Instance.OnPlayerMadeTurn (p.Player.PlayerId);
 				}
 			}
@@ -346,17 +346,17 @@ public class LevelController : MonoBehaviour {
 		}
 
 		if (t != null) {
-			Transform rocky = t.Rock;
+			Transform rock = t.Rock;
 			//tile spawn
-			StartCoroutine (CreateTileAnimCoroutin (t, BUILD_LEVEL_TILE_TIME, 
-				rocky != null ? null : execAfter));
+			StartCoroutine (CreateTileAnimCoroutine (t, BUILD_LEVEL_TILE_TIME, 
+				rock != null ? null : execAfter));
 
 			//rock spawn
-			if (rocky != null) {
+			if (rock != null) {
 				// Remember the rock's real scale and start it at zero so it grows back to that
 				// scale.
-				Vector3 targetScale = rocky.localScale;
-				rocky.localScale = Vector3.zero;
+				Vector3 targetScale = rock.localScale;
+				rock.localScale = Vector3.zero;
 
 				//rock removal time
 				PlayerGuidance pg = this.players [0];
@@ -368,10 +368,10 @@ public class LevelController : MonoBehaviour {
 
 				//if tile remained from multiplayer, it would have been destroyed already
 				//JP-290
-				if (rocky != null) {
-					rocky.gameObject.SetActive (true);
+				if (rock != null) {
+					rock.gameObject.SetActive (true);
 				}
-				StartCoroutine (CreateRockAnimCoroutine (rocky, targetScale, 0.5f, execAfter));
+				StartCoroutine (CreateRockAnimCoroutine (rock, targetScale, 0.5f, execAfter));
 			}
 		}
 	}
@@ -417,7 +417,7 @@ public class LevelController : MonoBehaviour {
 		}
 	}
 
-	IEnumerator CreateTileAnimCoroutin (Tile tl, float duration, Action execAfter) {
+	IEnumerator CreateTileAnimCoroutine (Tile tl, float duration, Action execAfter) {
 		if (tl != null && tl.Transform != null) {
 			Transform tile = tl.Transform;
 			Transform star = tl.Star;
@@ -539,33 +539,33 @@ public class LevelController : MonoBehaviour {
 	{
 		yield return new WaitForSeconds(delay);
 
-		Transform tsm = tile != null ? tile.Transform : null;
-		if (tsm != null) {
+		Transform tileTransform = tile != null ? tile.Transform : null;
+		if (tileTransform != null) {
 			Transform star = tile.Star;
 
 			float duration = delay / 2.0f;
 			float startTime = Time.time;
-			Vector3 tileLocalScale = tsm.localScale;
+			Vector3 tileLocalScale = tileTransform.localScale;
 			float t = 0.0f;
 
-			while (t < 1.0f && tsm != null) {
+			while (t < 1.0f && tileTransform != null) {
 				t = (Time.time - startTime) / duration;
 				Vector3 lerp = Vector3.Lerp (tileLocalScale, Vector3.zero, t);
-				tsm.localScale = lerp;
+				tileTransform.localScale = lerp;
 				if (star != null) {
 					star.localScale = lerp;
 				}
 
 				yield return null;
 			}
-			if (tsm != null && tile.Star != null) {
+			if (tileTransform != null && tile.Star != null) {
 				Destroy (tile.Star.gameObject);
 				tile.Star = null;
 			}
 		}
 
 		if (!hasRock) {
-			if (tsm != null) {
+			if (tileTransform != null) {
 				tilesPool.FreeGameObject (tile);
 			}
 
@@ -612,8 +612,7 @@ public class LevelController : MonoBehaviour {
 	// STATE SAVING ---------------------------------------
 
 	public string GetPersistentStateForPlayer (int playerId = 0) {
-		string s = levelFlow.GetPersistentStateForPlayer (GetPlayer(playerId));
-		return s;
+		return levelFlow.GetPersistentStateForPlayer (GetPlayer(playerId));
 	}
 
 	// STATE LOADING	------------------------------------
