@@ -244,7 +244,7 @@ public class GameController : MonoBehaviour {
     void CreatePlayer(int playerId = 0, bool detachPlayer = false, bool randomSkin = false) {
         DestroyPlayer(GetPlayer(playerId), detachPlayer);
 
-        Transform player = Instantiate(playerPFB, Vector3.zero, Quaternion.identity) as Transform;
+        Transform player = Instantiate(playerPFB, Vector3.zero, Quaternion.identity);
 
         PlayerController controller = player.GetComponent<PlayerController>();
 		controller.randomSkin = randomSkin;
@@ -490,7 +490,7 @@ public class GameController : MonoBehaviour {
     }
 
     IEnumerator AutoplayForPlayer(int playerId) {
-        float time = Time.time;
+        float startTime = Time.time;
         PlayerGuidance pg = levelController.GetPlayer(playerId);
         do
         {
@@ -501,7 +501,7 @@ public class GameController : MonoBehaviour {
             }
             levelController.TryAutoPlayTurnForPlayer(playerId);
             yield return null;
-        } while (Time.time - time < 0.8f);
+        } while (Time.time - startTime < 0.8f);
         pg.DestroyTrailingTiles(true);
         pg.Player.Deactivate(true);
 
@@ -524,15 +524,15 @@ public class GameController : MonoBehaviour {
         musicController.advance = false;
     }
 
-    float tTime = float.NegativeInfinity;
+    float lastBackTime = float.NegativeInfinity;
     public void OnBackDuringGamePlay() {
         if (GetPlayer().playerState != PlayerController.playerStates.Active) {
             return;
         }
 
         // A second back press within 2 s of the previous one quits the round. Otherwise a toast is
-        // shown. tTime is updated on every call.
-        if (Time.time - tTime < 2.0f) {
+        // shown. lastBackTime is updated on every call.
+        if (Time.time - lastBackTime < 2.0f) {
             levelController.GameStopped();
             VCore.get().onGameOver(false);
             GetPlayer().Deactivate(true);
@@ -544,7 +544,7 @@ public class GameController : MonoBehaviour {
         else {
             VCore.get().showToast("Tap again to quit");
         }
-        tTime = Time.time;
+        lastBackTime = Time.time;
     }
 
     public void OnPlayerMadeTurn(int playerId) {
@@ -589,13 +589,13 @@ public class GameController : MonoBehaviour {
     /// </summary>
     IEnumerator UpdateStarsCoroutine(Text starLabel, int newStarsCount) {
         float duration = 3.0f;
-        int currentScore = int.Parse(starLabel.text);
+        int currentStars = int.Parse(starLabel.text);
         while(duration > 0) {
             duration -= Time.deltaTime;
-            currentScore += 1;
-            starLabel.text = currentScore.ToString();
+            currentStars += 1;
+            starLabel.text = currentStars.ToString();
 
-            if (currentScore >= newStarsCount) {
+            if (currentStars >= newStarsCount) {
                 break;
             }
             yield return null;
