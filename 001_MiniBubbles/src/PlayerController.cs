@@ -69,7 +69,7 @@ public class PlayerController : MonoBehaviour
 
     /// <summary>
     /// Builds Euler angles from an axis direction, for example (1,0,0) gives a yaw of 90 and
-    /// (0,0,-1) gives a yaw of 180; tile types 3 and 1 add a roll so the piece lies on walls.
+    /// (0,0,-1) gives a yaw of 180; tiles on the Z and X axes add a roll so the piece lies on walls.
     /// </summary>
     public void RotateTowardDirection(Vector3 direction, int tileType)
     {
@@ -87,7 +87,7 @@ public class PlayerController : MonoBehaviour
             yAngle = direction.x * 90;
         }
 		
-        if(tileType == 3)
+        if(tileType == Tile.TILE_CONST_AXIS_Z)
 		{
 			if(direction.y < 0)
 			{
@@ -96,7 +96,7 @@ public class PlayerController : MonoBehaviour
 			
 			zAngle = direction.x * -90;
 		}
-		else if(tileType == 1)
+		else if(tileType == Tile.TILE_CONST_AXIS_X)
 		{
 			zAngle = (direction.z * 90);
 				
@@ -232,7 +232,7 @@ public class PlayerController : MonoBehaviour
             yield return null;
         }
 
-        Transform newExplosion = Instantiate(explosion, transform.position, explosion.rotation) as Transform;
+        Transform newExplosion = Instantiate(explosion, transform.position, explosion.rotation);
         // Takes the first active child renderer, so the explosion takes on the colour of the
         // current skin.
         newExplosion.GetComponent<Renderer>().material = transform.GetComponentInChildren<Renderer>().material;
@@ -249,7 +249,7 @@ public class PlayerController : MonoBehaviour
     /// <summary>
     /// Keyed by renderer, so restoring works only for renderers that were swapped before.
     /// </summary>
-    Dictionary<Renderer, Shader> replacementShaders = new Dictionary<Renderer, Shader>();
+    Dictionary<Renderer, Shader> originalShaders = new Dictionary<Renderer, Shader>();
 
     void ChangeShaders(bool removeOverlay = true)
     {
@@ -260,30 +260,30 @@ public class PlayerController : MonoBehaviour
         Shader alpha = Shader.Find("Particles/Alpha Blended");
         Shader premultiply = Shader.Find("Particles/Alpha Blended Premultiply");
 
-        Renderer[] ps = transform.GetComponentsInChildren<Renderer>();
-        foreach (Renderer p in ps)
+        Renderer[] renderers = transform.GetComponentsInChildren<Renderer>();
+        foreach (Renderer r in renderers)
         {
             if (removeOverlay)
             {
-                if (p.material.shader == overlayAdditive)
+                if (r.material.shader == overlayAdditive)
                 {
-                    replacementShaders[p] = p.material.shader;
-                    p.material.shader = additive;
+                    originalShaders[r] = r.material.shader;
+                    r.material.shader = additive;
                 }
-                if (p.material.shader == overlayAlpha)
+                if (r.material.shader == overlayAlpha)
                 {
-                    replacementShaders[p] = p.material.shader;
-                    p.material.shader = alpha;
+                    originalShaders[r] = r.material.shader;
+                    r.material.shader = alpha;
                 }
-                if (p.material.shader == overlayPremultiply)
+                if (r.material.shader == overlayPremultiply)
                 {
-                    replacementShaders[p] = p.material.shader;
-                    p.material.shader = premultiply;
+                    originalShaders[r] = r.material.shader;
+                    r.material.shader = premultiply;
                 }
             }
-            else if (replacementShaders.ContainsKey(p))
+            else if (originalShaders.ContainsKey(r))
             {
-                p.material.shader = replacementShaders[p];
+                r.material.shader = originalShaders[r];
             }
         }
     }
