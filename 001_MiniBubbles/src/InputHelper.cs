@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// Static helpers that classify and poll the player's confirm input across touch, mouse, Space and
@@ -67,7 +66,7 @@ public class InputHelper : MonoBehaviour
     /// Polls only the source given. Unknown, which is also the default, returns false before the
     /// switch, so the Unknown case inside the switch is never reached.
     /// </summary>
-    public static bool CheckInputByType([Optional, DefaultParameterValue(InputTypes.Unknown)] InputTypes inputType)
+    public static bool CheckInputByType(InputTypes inputType = InputTypes.Unknown)
     {
         if (inputType == InputTypes.Unknown)
         {
