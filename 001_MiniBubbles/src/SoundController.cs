@@ -65,9 +65,9 @@ public class SoundController : MonoBehaviour {
 	{
 		GameController.Instance.musicController.SetAudioSourcesMuted (mute);
 		AudioSource[] sources = transform.GetComponentsInChildren<AudioSource>();
-		foreach (AudioSource _as in sources)
+		foreach (AudioSource source in sources)
 		{
-			_as.mute = mute;
+			source.mute = mute;
 		}
 		
 		GameController.Instance.muteMusic = mute;
