@@ -57,7 +57,7 @@ public class MusicController : MonoBehaviour
     AudioSource[] musicLoops;
     int current;
 
-    // Used by some transformation functions
+    // Steps of the PingPong loop order
     int playhead;
 
     AudioSource currentSource { get { return musicLoops[current]; } }
