@@ -298,19 +298,18 @@ public class UIController : MonoBehaviour
 
 			// In tablet mode, multiplayer screens lock to portrait with every autorotation flag
 			// off. All other screens rotate freely in all four directions.
-			bool prefer_portrait = true;
+			bool autorotate = true;
 			if (IsMultiplayerScreen (screenId)) {
 				Screen.orientation = ScreenOrientation.Portrait;
-				prefer_portrait = false;
+				autorotate = false;
 			} else {
 				Screen.orientation = ScreenOrientation.AutoRotation;
-				prefer_portrait = true;
+				autorotate = true;
 			}
-			bool new_portrait = prefer_portrait;
-			Screen.autorotateToPortraitUpsideDown = new_portrait;
-			Screen.autorotateToPortrait = new_portrait;
-			Screen.autorotateToLandscapeRight = new_portrait;
-			Screen.autorotateToLandscapeLeft = new_portrait;
+			Screen.autorotateToPortraitUpsideDown = autorotate;
+			Screen.autorotateToPortrait = autorotate;
+			Screen.autorotateToLandscapeRight = autorotate;
+			Screen.autorotateToLandscapeLeft = autorotate;
 		}
 
 		if (visible && screenId == GameScreens.GamePlay) {
