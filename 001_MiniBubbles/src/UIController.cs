@@ -313,11 +313,10 @@ public class UIController : MonoBehaviour
 		}
 
 		if (visible && screenId == GameScreens.GamePlay) {
-			// -1 is Unity's SleepTimeout.NeverSleep, so only gameplay keeps the display awake. -2
-			// is SleepTimeout.SystemSetting.
-			Screen.sleepTimeout = -1;
+			// Only gameplay keeps the display awake.
+			Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		} else {
-			Screen.sleepTimeout = -2;
+			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 		}
     }
 
