@@ -31,7 +31,7 @@ public class UISaveMeController : MonoBehaviour {
 	void Update()
 	{
         if (updateUI) {
-            IsButtonActive(GameController.Instance.IsSaveMeAvailable());
+            SetButtonActive(GameController.Instance.IsSaveMeAvailable());
         }
 	}
 
@@ -40,7 +40,7 @@ public class UISaveMeController : MonoBehaviour {
 		starsImg.color = color;
 	}
 
-	private void IsButtonActive(bool active)
+	private void SetButtonActive(bool active)
     {
 		if (active) {
 			starsText.text = GameController.Instance.GetSaveMeStars ().ToString ();
