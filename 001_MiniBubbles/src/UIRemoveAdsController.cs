@@ -26,9 +26,9 @@ public class UIRemoveAdsController : MonoBehaviour {
 		SetStoreStatusText (labelText);
 
 		VCore vcore = VCore.get ();
-		vcore.getInAppAdsData(delegate(StoreProduct products, string error){
+		vcore.getInAppAdsData(delegate(StoreProduct product, string error){
 			if (error == null) {
-				button.product = products;
+				button.product = product;
 				SetStoreStatusText (string.Empty,true);
 			}
 			else
