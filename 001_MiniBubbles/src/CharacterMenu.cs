@@ -55,7 +55,7 @@ public class CharacterMenu:MonoBehaviour
 		selectedIndex = selected;
 		for (int i = 0; i < prefabs.Length; i++) 
 		{
-			GameObject row = (GameObject)Instantiate (rowPrototype);
+			GameObject row = Instantiate (rowPrototype);
 			row.transform.SetParent (listContainer, false);
 			row.GetComponent<Text> ().text = prefabs [i].name;
 

@@ -40,7 +40,7 @@ public class UIOptionsController : MonoBehaviour {
 
     Transform AddLayoutButton(Transform button)
 	{
-		Transform instance = Instantiate(button) as Transform;
+		Transform instance = Instantiate(button);
 		instance.SetParent(layout, false);
 		return instance;
 	}
