@@ -118,7 +118,7 @@ public class CreditsHelper : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     {
         if (isScrolling)
         {
-            targetScrollSpeed = defaultScrollSpeed * 5.0f;
+            targetScrollSpeed = defaultScrollSpeed * turboScroll;
         }
     }
 
