@@ -30,10 +30,9 @@ public class UIStorePriceController : MonoBehaviour {
 	}
 
 	private string ParsePriceString (string stringToParse) {
-		string textToReplace = stringToParse;
 		string finalString = string.Empty;
 		bool needEnd = false;
-		foreach (char c in textToReplace) {
+		foreach (char c in stringToParse) {
 			string n = c.ToString();
 			if(char.IsDigit(c) || n == " " || n == "." || n == "," || n == "'") {
 				if(needEnd) {
