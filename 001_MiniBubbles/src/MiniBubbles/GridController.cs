@@ -157,20 +157,20 @@ namespace MiniBubbles {
 		/// </summary>
 		public List<Bubble> GetCluster(int row, int column) {
 			List<Bubble> cluster = new List<Bubble>();
-			Queue<Bubble> stack = new Queue<Bubble>();
+			Queue<Bubble> queue = new Queue<Bubble>();
 
 			var firstBubble = GetBubble(row, column);
 			if (firstBubble == null) {
 				return cluster;
 			}
 
-			stack.Enqueue(firstBubble);
+			queue.Enqueue(firstBubble);
 			// Marked on enqueue, not on dequeue, so a bubble reachable from two neighbours is
 			// added only once.
 			SetCellVisited(row, column, true);
 
-			while (stack.Count != 0) {
-				var current = stack.Dequeue();
+			while (queue.Count != 0) {
+				var current = queue.Dequeue();
 				
 				cluster.Add(current);
 
@@ -178,7 +178,7 @@ namespace MiniBubbles {
 
 				foreach (var n in neighbors) {
 					if (!IsCellVisited(n.Row, n.Column) && n.Color == current.Color) {
-						stack.Enqueue(n);
+						queue.Enqueue(n);
 						SetCellVisited(n.Row, n.Column, true);
 					}
 				}
