@@ -242,9 +242,7 @@ namespace MiniBubbles {
 		public bool IsCellInRange(int row, int column) {
 			bool isRowInRange = row >= 0 && row < Rows;
 			bool isColumnInRange = column >= 0 && column < Columns;
-			bool isCellInRange = isRowInRange && isColumnInRange;
-
-			return isCellInRange;
+			return isRowInRange && isColumnInRange;
 		}
 
 		public void SetBubble(int row, int column, Bubble bubble) {
@@ -318,9 +316,9 @@ namespace MiniBubbles {
 
 			for (int r = 0; r < Rows; r++) {
 				for (int c = 0; c < Columns; c++) {
-					var bubbleBackground = InstantiateBubbleBackground(r, c);
+					InstantiateBubbleBackground(r, c);
 
-					var newBubble = InstantiateBubble(r, c);
+					InstantiateBubble(r, c);
 				}
 			}
 
@@ -590,7 +588,7 @@ namespace MiniBubbles {
 					// to be in the line it is gonna swap with
 					bubble.RectTransform.localPosition = GetCellLocalPosition(r - emptyCellsCount, column);
 
-					var swapAnimationLength = SwapBubbles(
+					SwapBubbles(
 						firstBubbleRow: r, firstBubbleColumn: column,
 						secondBubbleRow: r, secondBubbleColumn: column,
 						animate: animate);
