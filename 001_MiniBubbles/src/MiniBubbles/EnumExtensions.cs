@@ -18,9 +18,7 @@ namespace MiniBubbles
             // can be picked. Enums with duplicate values appear once per named constant.
             int randomIndex = UnityEngine.Random.Range(0, enumValues.Length);
         
-            var enumRandomValue = (TEnum) enumValues.GetValue(randomIndex);
-
-            return enumRandomValue;
+            return (TEnum) enumValues.GetValue(randomIndex);
         }
     }
 }
