@@ -33,7 +33,7 @@ public class GOPool {
 	}
 
 	private GameObject CreateObject(GameObject src, Vector3 position, Quaternion rotation) {
-		return UnityEngine.Object.Instantiate(src, position, rotation) as GameObject;
+		return UnityEngine.Object.Instantiate(src, position, rotation);
 	}
 
 	private GameObject RecycleGameObject(GameObject obj, Vector3 position) {
@@ -44,14 +44,14 @@ public class GOPool {
 		obj.SetActive (true);
 
 		//Restore default tile color
-		MeshRenderer mr = (MeshRenderer)obj.GetComponent<MeshRenderer>();
+		MeshRenderer mr = obj.GetComponent<MeshRenderer>();
 		mr.material = ColorController.Instance.tileMaterial;
 
 		return obj;
 	}
 
 	public void FreeGameObject(Tile t) {
-		//Destroy attached object's boy as well
+		//Destroy attached objects as well
 		if(t.Rock != null) {
 			UnityEngine.Object.Destroy(t.Rock.gameObject);
 			t.Rock = null;
@@ -78,7 +78,7 @@ public class GOPool {
 		}
 	}
 
-	/// <summary>Destroys all cashed GameObjects and empties queues.
+	/// <summary>Destroys all cached GameObjects and empties queues.
 	/// </summary>
 	public void Cleanse(Transform parent, GameObject quadObj, bool prepareNew = true) {
 		for(int i = 0; i < pool.Count; i++) {
