@@ -77,7 +77,7 @@ public class HollowTile {
 		// Pooled objects get the default material back, so gold must be set again here each time.
 		if(isAltPath) {
 			tile.IsAlternativePath = true;
-			MeshRenderer mr = (MeshRenderer)tile.Transform.GetComponent<MeshRenderer>();
+			MeshRenderer mr = tile.Transform.GetComponent<MeshRenderer>();
 			mr.material = ColorController.Instance.goldTileMaterial;
 		}
 
@@ -99,15 +99,15 @@ public class HollowTile {
 		float rY = 0f;
 		float rZ = 0f;
 
-		// Tile type selects the axis the tile lies along: 2 is Z, 1 is X, and anything else is
-		// treated as Y.
-		if(tile.Type == 2) {			//Along Z
+		// The tile's constant axis selects the rotation: Y, then X, and anything else is treated
+		// as Z.
+		if(tile.Type == Tile.TILE_CONST_AXIS_Y) {			//Along Z
 			if(dir.z < 0) {				//180 => Z mirror 0 <=> 180
 				rY = 180f;
 			} else if(dir.x != 0f) {
 				rY = dir.x > 0? 90 : -90;
 			} //else no direction
-		} else if (tile.Type == 1) {	//Along X
+		} else if (tile.Type == Tile.TILE_CONST_AXIS_X) {	//Along X
 			if(dir.y < 0) {
 				rX = 90f;
 				rY = 270f;
@@ -179,8 +179,9 @@ public class HollowTile {
 			viaPosition = v;
 			moveToViaPosition = true;
 			moveToTruePosition = true;
-			// A via position always means moving through both points, and it forces offset type 2.
-			offsetType = 2;
+			// A via position always means moving through both points, and it forces the random
+			// offset type.
+			offsetType = Tile.TILE_OFFSET_RANDOM;
 		}
 	}
 }
