@@ -48,8 +48,7 @@ public struct TileArea
 		int ydiff = (int)(prevDiff.y * 100);
 		int zdiff = (int)(prevDiff.z * 100);
 
-		// 2, 1 and the fallback case correspond to TILE_CONST_AXIS_Y, X and Z.
-		if (constAxis == 2)
+		if (constAxis == Tile.TILE_CONST_AXIS_Y)
 		{
 			x = position.x - localScale.x / 2;
 			z = position.z - localScale.y / 2;
@@ -81,7 +80,7 @@ public struct TileArea
 				}
 			}
 		}
-		else if (constAxis == 1)
+		else if (constAxis == Tile.TILE_CONST_AXIS_X)
 		{
 			// For X tiles, z is the upper edge and the width extends toward -z, as Contains
 			// expects.
@@ -147,11 +146,11 @@ public struct TileArea
 
 	public bool Contains(Vector3 point)
 	{
-		if (constAxis == 1)
+		if (constAxis == Tile.TILE_CONST_AXIS_X)
 		{
 			return (point.z <= z && point.z >= (z - width) && point.y >= y && point.y <= (y + height));
 		}
-		else if (constAxis == 2)
+		else if (constAxis == Tile.TILE_CONST_AXIS_Y)
 		{
 			return (point.x >= x && point.x <= (x + width) && point.z >= z && point.z <= (z + height));
 		}
@@ -165,12 +164,12 @@ public struct TileArea
     {
 		Vector3 p = player.Transform.position;
 
-		if (constAxis == 1)
+		if (constAxis == Tile.TILE_CONST_AXIS_X)
         {
 			// A 0.001 margin on every edge, and the player must lie within 0.001 of the plane.
 			return (p.z - 0.001f <= z && p.z + 0.001f >= (z - width) && p.y + 0.001f >= y && p.y - 0.001f <= (y + height) && Mathf.Abs(p.x - x) <= 0.001f);
 		}
-		else if (constAxis == 2)
+		else if (constAxis == Tile.TILE_CONST_AXIS_Y)
         {
 			return (p.x + 0.001f >= x && p.x - 0.001f <= (x + width) && p.z + 0.001f >= z && p.z - 0.001f <= (z + height) && Mathf.Abs(p.y - y) <= 0.001f);
 		}
