@@ -105,9 +105,9 @@ public class HollowSegment
             {
                 if (UnityEngine.Random.value * 100f <= step)
                 {
-                    tiles[j].SetOffsetPosition(tiles[j + 1].TruePosition, 1);
+                    tiles[j].SetOffsetPosition(tiles[j + 1].TruePosition, Tile.TILE_OFFSET_PATH);
                     Vector3 diff = tiles[j-1].TruePosition - tiles[j].TruePosition;
-                    tiles[j + 1].SetOffsetPosition(tiles[j + 1].TruePosition + diff, 1);
+                    tiles[j + 1].SetOffsetPosition(tiles[j + 1].TruePosition + diff, Tile.TILE_OFFSET_PATH);
 
                     count += 1;
                     step = anom.probabilityPerSeg;
@@ -216,7 +216,7 @@ public class HollowSegment
                 if (newPosIdx >= 0)
                 {
                     GetPositionFromMatrix(t, ref p, newPosIdx);
-                    t.SetOffsetPosition(p, 2);
+                    t.SetOffsetPosition(p, Tile.TILE_OFFSET_RANDOM);
 
                     Vector3 v = new Vector3();
                     // Records a free side next to the chosen corner as an intermediate point, so
@@ -246,7 +246,7 @@ public class HollowSegment
                 if (newPosIdx >= 0)
                 {
                     GetPositionFromMatrix(t, ref p, newPosIdx);
-                    t.SetOffsetPosition(p, 2);
+                    t.SetOffsetPosition(p, Tile.TILE_OFFSET_RANDOM);
                 }
             }
         }
@@ -364,11 +364,11 @@ public class HollowSegment
     /// </summary>
     private void GetPositionFromMatrix(HollowTile t, ref Vector3 pos, int id)
     {
-        if (t.Type == 2)
+        if (t.Type == Tile.TILE_CONST_AXIS_Y)
         {
             GetPositionFromMatrixConstAxisY(t.TruePosition, ref pos, id);
         }
-        else if (t.Type == 1)
+        else if (t.Type == Tile.TILE_CONST_AXIS_X)
         {
             GetPositionFromMatrixConstAxisX(t.TruePosition, ref pos, id);
         }
