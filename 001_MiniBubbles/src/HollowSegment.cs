@@ -175,8 +175,8 @@ public class HollowSegment
         for (int i = SIDE_START_IDX; i < isOkPos.Length; i++)
         {
             GetPositionFromMatrix(t, ref p, i);
-            bool ok = HasCheckIntersect(p, t.Type, currentIdx);
-            isOkPos[i] = ok ? 0 : 1;
+            bool blocked = HasCheckIntersect(p, t.Type, currentIdx);
+            isOkPos[i] = blocked ? 0 : 1;
         }
 
         bool offsetApplied = false;
@@ -193,8 +193,8 @@ public class HollowSegment
                 }
 
                 GetPositionFromMatrix(t, ref p, i);
-                bool ok = HasCheckIntersect(p, t.Type, currentIdx);
-                if (ok)
+                bool blocked = HasCheckIntersect(p, t.Type, currentIdx);
+                if (blocked)
                 {
                     isOkPos[i] = 0;
                 }
