@@ -146,8 +146,7 @@ public class SegmentFlow
 	{
 		if (t.Star == null && t.Transform != null) {
 			Transform starOrig = LevelController.Instance.stars[0];
-			Transform star = UnityEngine.Object.Instantiate(starOrig, t.Transform.position + starOrig.position, t.Transform.localRotation)
-				as Transform;
+			Transform star = UnityEngine.Object.Instantiate(starOrig, t.Transform.position + starOrig.position, t.Transform.localRotation);
 			star.parent = t.Transform.parent;
 			t.Star = star;
 			// The star follows the tile's visibility so that hidden tiles do not show floating
@@ -302,7 +301,7 @@ public class SegmentFlow
 			// tileCount indexes the rock prefabs, so it must stay below rocks.Length, which
 			// AddRocks ensures.
 			Transform rockOrig = LevelController.Instance.rocks[tileCount];
-			Transform rock = UnityEngine.Object.Instantiate(rockOrig, t.Transform.position, t.Transform.localRotation) as Transform;
+			Transform rock = UnityEngine.Object.Instantiate(rockOrig, t.Transform.position, t.Transform.localRotation);
 			rock.localScale = new Vector3(rock.localScale.x, rock.localScale.y * overlapMult, rock.localScale.z);
 			rock.parent = t.Transform.parent;
 			t.Rock = rock;
