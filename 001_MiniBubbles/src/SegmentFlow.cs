@@ -231,13 +231,13 @@ public class SegmentFlow
 		// The turn direction is taken along an axis the tile does not already move along, checked
 		// in a fixed order for each tile type. Zero means no usable offset, and callers then keep
 		// searching further tiles.
-		if (mainType == 2) {
+		if (mainType == Tile.TILE_CONST_AXIS_Y) {
 			if (offset.x != 0 && mainDirection.x == 0) {
 				return offset.x > 0 ? Vector3.right : Vector3.left;
 			} else if (offset.z != 0 && mainDirection.z == 0) {
 				return offset.z > 0 ? Vector3.forward : Vector3.back;
 			}
-		} else if (mainType == 1) {
+		} else if (mainType == Tile.TILE_CONST_AXIS_X) {
 			if (offset.z != 0 && mainDirection.z == 0) {
 				return offset.z > 0 ? Vector3.forward : Vector3.back;
 			} else if (offset.y != 0 && mainDirection.y == 0) {

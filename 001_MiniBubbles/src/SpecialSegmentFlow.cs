@@ -273,9 +273,9 @@ public class SpecialSegmentFlow : SegmentFlow {
 
 	private void SetDestinationIfCompatible(Tile t, Vector3 dest) {
 		int type = t.Type;
-        if((type == 2 && dest.y == 0f)
-            || (type == 3 && dest.z == 0f)
-            || (type == 1 && dest.x == 0f)) {
+        if((type == Tile.TILE_CONST_AXIS_Y && dest.y == 0f)
+            || (type == Tile.TILE_CONST_AXIS_Z && dest.z == 0f)
+            || (type == Tile.TILE_CONST_AXIS_X && dest.x == 0f)) {
 			t.Destination = dest;
 		} else {
 			t.Destination = t.Direction;
