@@ -459,7 +459,7 @@ public class SpecialSegmentFlow : SegmentFlow {
 		}
 
 		//Now work with alt tiles if possible
-		Tile fastestTile = null;
+		Tile currentlyPopulated = null;
         if (altTiles != null) {
             for (int i = altTiles.Length - 1; i >= 0; --i) {
                 // Scans from the end and stops at the first tile whose star and rock are complete.
@@ -467,16 +467,16 @@ public class SpecialSegmentFlow : SegmentFlow {
                 if ((!altTiles[i].HasStar || altTiles[i].Star != null) && (altTiles[i].RockLength < 0 || altTiles[i].Rock != null)) {
                     break;
                 }
-                fastestTile = altTiles[i];
+                currentlyPopulated = altTiles[i];
             }
 
-			if(fastestTile != null) {
+			if(currentlyPopulated != null) {
 				// Only one object is created per call. The rock comes before the star.
-				if(fastestTile.RockLength >= 0 && fastestTile.Rock == null) {
-					AttachRockToTile(fastestTile, fastestTile.RockLength);
+				if(currentlyPopulated.RockLength >= 0 && currentlyPopulated.Rock == null) {
+					AttachRockToTile(currentlyPopulated, currentlyPopulated.RockLength);
 					return true;
-				} else if(fastestTile.HasStar && fastestTile.Star == null) {
-					AttachStarToTile(fastestTile);
+				} else if(currentlyPopulated.HasStar && currentlyPopulated.Star == null) {
+					AttachStarToTile(currentlyPopulated);
 					return true;
 				}
 			}
