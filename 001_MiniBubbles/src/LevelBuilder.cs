@@ -560,18 +560,17 @@ public class LevelBuilder
         bool skipLastHollowTile, ref bool proximityAlert, List<HollowTile> obscuringTiles)
     {
         if (level != null) {
-            int startIndex = startIdx;
 			int end = level.Count;
 			if (skipLastHollowTile) {
 				end--;
             }
 			
-			for (int i = startIndex; i < end; i++) {
-                bool recursivelyObstructed = HasIntersectionWithTile(
+			for (int i = startIdx; i < end; i++) {
+                bool obstructed = HasIntersectionWithTile(
                     level[i].TruePosition, level[i].Type, position, tileType,
                     ref proximityAlert, obscuringTiles, level, i, false);
 
-                if (recursivelyObstructed) {
+                if (obstructed) {
 					return true;
 				}
 			}
