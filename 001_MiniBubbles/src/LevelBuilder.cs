@@ -377,17 +377,17 @@ public class LevelBuilder
             obscuringTile.ObscureOtherTile = true;
         }
 
-        Vector3 lastAfterScubDir = lastDirection;
+        Vector3 carriedDirection = lastDirection;
         // For specialFlag 2 and 3 the new tile's own direction is carried forward even from the
         // first column. For flag 0 and 1 the first tile of a continuing segment keeps the incoming
         // direction.
         if (index != 0 || lastTile == null || specialFlag > 1) {
-            lastAfterScubDir = tileDirection;
+            carriedDirection = tileDirection;
         }
 
         // If this is not last iteration continue on the waves baby ;)
 		if (index < meta.GetLength(1) - 1) {
-			bool rslt = ConstructTileSegment(meta, index + 1, tile, lastAfterScubDir, level,
+			bool rslt = ConstructTileSegment(meta, index + 1, tile, carriedDirection, level,
                 result, coef, subCoef, hasTurned || changeDirection != Vector3.zero, deadEnd,
                 specialFlag, checkIntersect);
 			
@@ -462,12 +462,12 @@ public class LevelBuilder
                 }
 
                 if (index != 0 || lastTile == null) {
-                    lastAfterScubDir = tileDirection;
+                    carriedDirection = tileDirection;
 				}
 				
 				// Second and last attempt for this column. Whatever the tail returns is final, so
 				// the whole segment fails if it fails.
-				rslt = ConstructTileSegment(meta, index + 1, tile, lastAfterScubDir, level, result,
+				rslt = ConstructTileSegment(meta, index + 1, tile, carriedDirection, level, result,
                     coef, subCoef, hasTurned || changeDirection != Vector3.zero, deadEnd,
                     specialFlag, checkIntersect);
 				if (!rslt) {
