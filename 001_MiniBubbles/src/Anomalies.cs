@@ -1,8 +1,7 @@
 using System;
 
  /// <summary>
- /// Inspector-edited anomaly settings for a zone; the shown code stores them without reading any
- /// field.
+ /// Inspector-edited anomaly settings for a zone.
  /// </summary>
  [Serializable]
     public class Anomalies
