@@ -36,18 +36,18 @@ public class GOPool {
 		return UnityEngine.Object.Instantiate(src, position, rotation);
 	}
 
-	private GameObject RecycleGameObject(GameObject obj, Vector3 position) {
+	private GameObject RecycleGameObject(GameObject tileObj, Vector3 position) {
 		// Reused objects may still carry scale, position and gold material from earlier use, so
 		// all are reset here.
-		obj.transform.localScale = Vector3.one;
-		obj.transform.position = position;
-		obj.SetActive (true);
+		tileObj.transform.localScale = Vector3.one;
+		tileObj.transform.position = position;
+		tileObj.SetActive (true);
 
 		//Restore default tile color
-		MeshRenderer mr = obj.GetComponent<MeshRenderer>();
+		MeshRenderer mr = tileObj.GetComponent<MeshRenderer>();
 		mr.material = ColorController.Instance.tileMaterial;
 
-		return obj;
+		return tileObj;
 	}
 
 	public void FreeGameObject(Tile t) {
@@ -64,17 +64,17 @@ public class GOPool {
 
 
 		if(t.Transform != null) {
-			GameObject obj = t.Transform.gameObject;
+			GameObject tileObj = t.Transform.gameObject;
 			for(int i = 0; i < pool.Count; i++) {
 				// Compared by reference. An object not from this pool is destroyed rather than
 				// pooled.
-				if(object.ReferenceEquals(obj, pool[i])) {
-					obj.SetActive (false);					//Return to pool as not in use
+				if(object.ReferenceEquals(tileObj, pool[i])) {
+					tileObj.SetActive (false);					//Return to pool as not in use
 					inUse[i] = false;
 					return;
 				}
 			}
-			UnityEngine.Object.Destroy(obj);
+			UnityEngine.Object.Destroy(tileObj);
 		}
 	}
 
