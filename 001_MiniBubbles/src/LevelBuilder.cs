@@ -1416,9 +1416,9 @@ public class LevelBuilder
     private static bool CheckSaveMeIntersect(SegmentFlow sf, int initialPosition, Vector3 newPosition, int newType,
         ref bool proximityAlert)
     {
-        SegmentFlow tmp = sf;
-        while (tmp != null) {
-            Tile[] tiles = tmp.MainTiles;
+        SegmentFlow flow = sf;
+        while (flow != null) {
+            Tile[] tiles = flow.MainTiles;
             if (tiles != null) {
                 // Scans main tiles from initialPosition to the first null, which marks the end of
                 // the tiles placed so far. Later flows are scanned from 0.
@@ -1435,9 +1435,9 @@ public class LevelBuilder
                 }
             }
 
-            HollowSegment hs = tmp.HollowSegment;
-            if (tmp is SpecialSegmentFlow && hs.altTiles != null) {
-                SpecialSegmentFlow ssf = (SpecialSegmentFlow)tmp;
+            HollowSegment hs = flow.HollowSegment;
+            if (flow is SpecialSegmentFlow && hs.altTiles != null) {
+                SpecialSegmentFlow ssf = (SpecialSegmentFlow)flow;
                 for (int i = 0; i < hs.altTiles.Count; i++) {
                     // Alt tiles are checked only while they are instantiated. The first one that
                     // is not ends the scan.
@@ -1453,7 +1453,7 @@ public class LevelBuilder
                 }
             }
 
-            tmp = tmp.Next;
+            flow = flow.Next;
             initialPosition = 0;
         }
 
