@@ -639,8 +639,8 @@ namespace NativeComm.components {
 		}
 
 		private void loginResult (int ls, Dictionary<string, object> data) {
-			// ls == 1 is success. Any other value clears the current user and is still reported.
-			if (ls == 1) {
+			// OK is success. Any other value clears the current user and is still reported.
+			if (ls == OK) {
 				UserInfo user = new UserInfo (data);
 				// A repeated login for the same id refreshes the stored info but does not call
 				// loginStatus again.
@@ -659,18 +659,18 @@ namespace NativeComm.components {
 
 		private void onTBGameResult (int type, int reqId, Dictionary<string, object> data) {
 
-			// Type 1 is success, 2 is error and 3 is cancel. Any other type calls neither
+			// OK is success, ERROR is error and MATCH_CANCEL is cancel. Any other type calls neither
 			// callback.
 			switch (type) {
 			case MATCH_CANCEL:
 				var cb = getCallback<Action<GameLib, TBErr>> (reqId, 1);
 				cb (this, TBErr.CANCEL);
 				break;
-			case 2: // error
+			case ERROR:
 				var eCb = getCallback<Action<GameLib, TBErr>> (reqId, 1);
 				eCb (this, TBErr.OTHER);
 				break;
-			case 1: // success
+			case OK:
 				var cb1 = getCallback<Action<GameLib, TBGameInfo>> (reqId, 0);
 				var info = new TBGameInfo (data);
 				cb1 (this, info);
@@ -681,7 +681,7 @@ namespace NativeComm.components {
 		private void onLoadGames (Dictionary<string, object> data, int type, int reqId) {
 
 			switch (type) {
-			case 1: // success
+			case OK:
 				var cb = getCallback<Action<GameLib, List<TBGameInfo>>> (reqId, 0);
 				// A success reply with no data yields an empty list rather than null.
 				if (data != null) {
@@ -699,7 +699,7 @@ namespace NativeComm.components {
 					cb (this, new List<TBGameInfo> ());
 				}
 				break;
-			case 2: // error
+			case ERROR:
 				var eCb = getCallback<Action<GameLib, TBErr>> (reqId, 1);
 				eCb (this, TBErr.OTHER);
 				break;
@@ -708,10 +708,10 @@ namespace NativeComm.components {
 
 		private void onGetPlayerInfo (Dictionary<string, object> data, int type, int reqId) {
 
-			// Any type other than 1 counts as an error here, whereas onLoadGames ignores unknown
+			// Any type other than OK counts as an error here, whereas onLoadGames ignores unknown
 			// types.
 			switch (type) {
-			case 1: // success
+			case OK:
 				// Each element under "u" is read as a user dictionary.
 				var ids = (List<object>)data ["u"];
 				var infos = new List<UserInfo> ();
@@ -733,7 +733,7 @@ namespace NativeComm.components {
 		private void onTBGetGameData (Dictionary<string, object> data, int type, int reqId) {
 
 			switch (type) {
-			case 1: // success
+			case OK:
 				string b64 = (string)data ["d"];
 				byte[] arr = null;
 
@@ -755,7 +755,7 @@ namespace NativeComm.components {
 		private void onTBSendMove (int type, int reqId, Dictionary<string, object> data) {
 
 			switch (type) {
-			case 1: // success
+			case OK:
 				var cb = getCallback<Action<TBGameInfo>> (reqId, 0);
 				cb (new TBGameInfo (data));
 				break;
@@ -796,7 +796,7 @@ namespace NativeComm.components {
 		private void onTBEndMatch (int type, int reqId, Dictionary<string, object> data) {
 
 			switch (type) {
-			case 1: // success
+			case OK:
 				var cb = getCallback<Action<TBGameInfo>> (reqId, 0);
 				cb (new TBGameInfo (data));
 				break;

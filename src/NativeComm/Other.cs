@@ -15,16 +15,16 @@ namespace NativeComm {
 
 		public override void send(int component, int command, int reqId, int arg1, int arg2, Dictionary<string, object> data) {
 			switch (component) {
-			case 1:
+			case COMP_GAME_LIB:
 				if (command == 1) {
 					Dictionary<string, object> d = new Dictionary<string, object>();
 					d["i"] = "asd";
 					d["n"] = "USER NAMEN";
 					// This reply always carries reqId 0, not the caller's reqId.
-					onNativeMessage(1, 1, 0, 1, 0, d);
+					onNativeMessage(COMP_GAME_LIB, 1, 0, 1, 0, d);
 				}
 				break;
-			case 2:
+			case COMP_STORE:
 				switch (command) {
 				case 4: {
 					Dictionary<string, object> d = new Dictionary<string, object>();
@@ -35,15 +35,15 @@ namespace NativeComm {
 
 					// Single-product reply: keys i, p, t and d hold id, price, title and
 					// description.
-					onNativeMessage(2, 3, reqId, 1, 0, d);
+					onNativeMessage(COMP_STORE, 3, reqId, 1, 0, d);
 					break;
 				}
 				case 7: {
-					onNativeMessage(2, 4, reqId, 1, 0, null);
+					onNativeMessage(COMP_STORE, 4, reqId, 1, 0, null);
 					break;
 				}
 				case 8:
-					onNativeMessage(2, 5, reqId, 1, 0, null);
+					onNativeMessage(COMP_STORE, 5, reqId, 1, 0, null);
 					break;
 				case 9: {
 					Dictionary<string, object> d = new Dictionary<string, object>();
@@ -79,23 +79,23 @@ namespace NativeComm {
 					e["d"] = "desc 3";
 					l.Add(e);
 
-					onNativeMessage(2, 6, reqId, 1, 0, d);
+					onNativeMessage(COMP_STORE, 6, reqId, 1, 0, d);
 					break;
 				}
 				}
 				break;
-			case 4:
+			case COMP_MISC:
 				switch (command) {
 				case 3:
-					onNativeMessage(4, 4, reqId, 0, 0, null);
+					onNativeMessage(COMP_MISC, 4, reqId, 0, 0, null);
 					break;
 				case 4:
-					onNativeMessage(4, 5, reqId, 2, 2, null);
+					onNativeMessage(COMP_MISC, 5, reqId, 2, 2, null);
 					break;
 				case 6: {
 					Dictionary<string, object> d = new Dictionary<string, object>();
 					d["v"] = "$BONR";
-					onNativeMessage(4, 6, reqId, 0, 0, d);
+					onNativeMessage(COMP_MISC, 6, reqId, 0, 0, d);
 					break;
 				}
 				}
